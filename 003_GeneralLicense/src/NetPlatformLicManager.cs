@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace GeneralLicense
+{
+    public class NetPlatformLicManager : MonoBehaviour
+    {
+        void Start()
+        {
+
+        }
+
+        void Update()
+        {
+
+        }
+    }
+}
