@@ -20,12 +20,13 @@ namespace GeneralCtrller
         None,
         Solid,
         LineRender,
-        Part
+        Part,
+        Empty = None
     }
 
     public enum ScreenType { Panel, VRHeadSet, SideBySideStereoScreen, QuadBufferStereoScreen, VRPNScreen }
 
-    public enum UIShowType { ScreenSpace, AheadOfView, At2ndHand, AtWorldPos, AroundBody }
+    public enum UIShowType { ScreenSpace, AheadOfView, At2ndHand, AtWorldPos, AroundBody, At1stHand, AtPerson }
 
     public enum HandMessageType { MessageToDoWnXXXX, CallInterface, CallActor, MessageToOnMouseX }
 
@@ -55,7 +56,21 @@ namespace GeneralCtrller
         SpaceTrackCtrllerAtScreen3SideBySide,
         SpaceTrackCtrllerAtScreen2SideBySide,
         SpaceMouseCtrllerAtScreen2SideBySide,
-        None
+        None,
+        TouchCtrller,
+        TraditionalCtrller,
+        CT19Ctrller,
+        SpaceMouseCtrllerAt2PassTopBottom,
+        SpaceMouseCtrllerAtScreenSideBySide,
+        SpaceTrackCtrllerAt2PassTopBottom,
+        SpaceTrackCtrllerAtScreenSideBySide,
+        Ctrller3rdPerson,
+        BrowserDemo,
+        GuitarDemo,
+        InternetDemo,
+        Projection,
+        TVbroadcast,
+        TVShow
     };
 
     public interface ITFSrcCellInfo { string GetSrcUrl(); }

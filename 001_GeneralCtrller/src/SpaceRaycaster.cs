@@ -18,6 +18,11 @@ namespace GeneralCtrller
     public class SpaceRaycaster : Pointer3DRaycaster
     {
         /// <summary>
+        /// 射线所在的手，按键与滚轮状态取自它的输入
+        /// </summary>
+        Hand myHand;
+
+        /// <summary>
         /// 初始化
         /// </summary>
         protected override void Start()

@@ -1,0 +1,40 @@
+// 宿主程序：替代 Unity 播放器。搭建启动场景，实时运行帧循环，从标准输入读取鼠标与键盘命令
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using StandIn;
+using UnityEngine;
+
+namespace NorriVanPlayer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "NorriVan");
+            Directory.CreateDirectory(persistent);
+            StartScene.Build(persistent);
+
+            BlockingCollection<string> lines = new BlockingCollection<string>();
+            Thread reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            });
+            reader.IsBackground = true;
+            reader.Start();
+
+            PlayerCommands commands = new PlayerCommands(Console.Out);
+            Engine.RunUntilQuit(() =>
+            {
+                if (!commands.Ready) return true;
+                if (lines.TryTake(out string line)) commands.Execute(line);
+                else if (lines.IsCompleted) Application.Quit();
+                return true;
+            });
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,86 @@
+// 替身：Unity 的 Animator、AnimatorControllerParameter(Type)、RuntimeAnimatorController（stand-in for UnityEngine.Animator; parameters and the requested state are kept, no state machine runs）
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name = "";
+        public AnimatorControllerParameterType type;
+        public float defaultFloat;
+        public int defaultInt;
+        public bool defaultBool;
+    }
+
+    public class RuntimeAnimatorController : Object { }
+
+    public class Animator : Behaviour
+    {
+        public RuntimeAnimatorController runtimeAnimatorController;
+        public float speed = 1f;
+
+        // No controller asset declares the parameters here: the first Set of a name declares it with that type.
+        readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
+        readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
+
+        /// <summary>Name of the state last asked for with Play, its layer and normalised start time.</summary>
+        [field: NonSerialized] public string standInStateName { get; private set; }
+        [field: NonSerialized] public int standInStateLayer { get; private set; }
+        [field: NonSerialized] public float standInStateNormalizedTime { get; private set; }
+
+        public AnimatorControllerParameter[] parameters => m_Parameters.ToArray();
+        public int parameterCount => m_Parameters.Count;
+
+        AnimatorControllerParameter Find(string name)
+        {
+            foreach (AnimatorControllerParameter p in m_Parameters) if (p.name == name) return p;
+            return null;
+        }
+
+        void Set(string name, AnimatorControllerParameterType type, object value)
+        {
+            if (name == null) return;
+            AnimatorControllerParameter p = Find(name);
+            if (p == null) m_Parameters.Add(new AnimatorControllerParameter { name = name, type = type });
+            else if (p.type != type)
+            {
+                Debug.LogWarning("Parameter '" + name + "' is of type " + p.type + ", not " + type + ".");
+                return;
+            }
+            m_Values[name] = value;
+        }
+
+        T Get<T>(string name, AnimatorControllerParameterType type, T fallback)
+        {
+            AnimatorControllerParameter p = name != null ? Find(name) : null;
+            if (p == null || p.type != type)
+            {
+                Debug.LogWarning("Parameter '" + name + "' does not exist.");
+                return fallback;
+            }
+            return m_Values.TryGetValue(name, out object v) && v is T t ? t : fallback;
+        }
+
+        public void SetBool(string name, bool value) => Set(name, AnimatorControllerParameterType.Bool, value);
+        public void SetInteger(string name, int value) => Set(name, AnimatorControllerParameterType.Int, value);
+        public void SetFloat(string name, float value) => Set(name, AnimatorControllerParameterType.Float, value);
+        public void SetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, true);
+        public void ResetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, false);
+
+        public bool GetBool(string name) => Get(name, AnimatorControllerParameterType.Bool, false);
+        public int GetInteger(string name) => Get(name, AnimatorControllerParameterType.Int, 0);
+        public float GetFloat(string name) => Get(name, AnimatorControllerParameterType.Float, 0f);
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            // NegativeInfinity keeps the current time when the state is already the current one.
+            if (!float.IsNegativeInfinity(normalizedTime)) standInStateNormalizedTime = normalizedTime;
+            else if (stateName != standInStateName) standInStateNormalizedTime = 0f;
+            standInStateName = stateName;
+            standInStateLayer = layer < 0 ? 0 : layer;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// 替身：Unity 的 Ray（stand-in for UnityEngine.Ray）
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Ray
+    {
+        private Vector3 m_Origin, m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+
+        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
+        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+
+        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
+
+        public override string ToString() => ToString(null);
+        public string ToString(string format) => "Origin: " + m_Origin.ToString(format) + ", Dir: " + m_Direction.ToString(format);
+    }
+}

@@ -1,0 +1,128 @@
+// 替身：Unity 的 Dropdown（stand-in for UnityEngine.UI.Dropdown: options, value, caption）
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    /// <summary>
+    /// Options and a chosen value shown in the caption. Show/Hide only record whether the list is open
+    /// (no list objects are built from the template); choose an option by setting value.
+    /// </summary>
+    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    {
+        [Serializable]
+        public class OptionData
+        {
+            [SerializeField] private string m_Text;
+            [SerializeField] private Sprite m_Image;
+            public string text { get => m_Text; set => m_Text = value; }
+            public Sprite image { get => m_Image; set => m_Image = value; }
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+            public OptionData(Sprite image) { this.image = image; }
+            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
+        }
+
+        [Serializable]
+        public class OptionDataList
+        {
+            [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+            public List<OptionData> options { get => m_Options; set => m_Options = value; }
+        }
+
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        [SerializeField] private RectTransform m_Template;
+        [SerializeField] private Text m_CaptionText;
+        [SerializeField] private Image m_CaptionImage;
+        [SerializeField] private Text m_ItemText;
+        [SerializeField] private Image m_ItemImage;
+        [SerializeField] private int m_Value;
+        [SerializeField] private OptionDataList m_Options = new OptionDataList();
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+        [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
+        [NonSerialized] private bool m_Expanded;
+
+        static readonly OptionData s_NoOptionData = new OptionData();
+
+        public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
+        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
+        public Text itemText { get => m_ItemText; set { m_ItemText = value; RefreshShownValue(); } }
+        public Image itemImage { get => m_ItemImage; set { m_ItemImage = value; RefreshShownValue(); } }
+        public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
+        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public float alphaFadeSpeed { get => m_AlphaFadeSpeed; set => m_AlphaFadeSpeed = value; }
+        public bool IsExpanded => m_Expanded;
+
+        public int value { get => m_Value; set => Set(value); }
+        public void SetValueWithoutNotify(int input) => Set(input, false);
+
+        void Set(int value, bool sendCallback = true)
+        {
+            if (value == m_Value || options.Count == 0) return;
+            m_Value = Mathf.Clamp(value, 0, options.Count - 1);
+            RefreshShownValue();
+            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            if (m_CaptionImage) m_CaptionImage.enabled = m_CaptionImage.sprite != null;
+            if (m_Template) m_Template.gameObject.SetActive(false);
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
+
+        public void RefreshShownValue()
+        {
+            OptionData data = s_NoOptionData;
+            if (options.Count > 0) data = options[Mathf.Clamp(m_Value, 0, options.Count - 1)];
+            if (m_CaptionText)
+                m_CaptionText.text = data != null && data.text != null ? data.text : "";
+            if (m_CaptionImage)
+            {
+                m_CaptionImage.sprite = data?.image;
+                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
+            }
+        }
+
+        public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
+        public void AddOptions(List<string> options)
+        {
+            foreach (string s in options) this.options.Add(new OptionData(s));
+            RefreshShownValue();
+        }
+        public void AddOptions(List<Sprite> options)
+        {
+            foreach (Sprite s in options) this.options.Add(new OptionData(s));
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_Expanded) return;
+            m_Expanded = true;
+        }
+
+        public void Hide() { m_Expanded = false; }
+
+        public virtual void OnPointerClick(PointerEventData eventData) => Show();
+        public virtual void OnSubmit(BaseEventData eventData) => Show();
+        public virtual void OnCancel(BaseEventData eventData) => Hide();
+    }
+}

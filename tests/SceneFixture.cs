@@ -1,0 +1,34 @@
+// 测试辅助：每个测试用全新的引擎状态与临时数据目录，通过播放器的同一段代码搭建启动场景
+using System;
+using System.IO;
+using NorriVanPlayer;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NorriVan.Tests
+{
+    public abstract class SceneTest : IDisposable
+    {
+        protected readonly string persistentDir;
+
+        protected SceneTest()
+        {
+            Engine.Reset();
+            persistentDir = Path.Combine(Path.GetTempPath(), "norrivan-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(persistentDir);
+            StartScene.Build(persistentDir);
+            Engine.Step();
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            try { Directory.Delete(persistentDir, true); } catch (IOException) { }
+        }
+
+        protected static GameObject Find(string path) => PlayerCommands.FindByPath(path);
+    }
+}
