@@ -17,6 +17,7 @@ namespace NorriVan.Tests
         protected SceneTest()
         {
             Engine.Reset();
+            DG.Tweening.DOTween.Clear();
             persistentDir = Path.Combine(Path.GetTempPath(), "norrivan-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(persistentDir);
             StartScene.Build(persistentDir);

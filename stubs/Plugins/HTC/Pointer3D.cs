@@ -23,6 +23,8 @@ namespace HTC.UnityPlugin.Pointer3D
 
         protected override void Start() { base.Start(); }
 
+        // Registers with Pointer3DInputModule only (base.OnEnable is deliberately not called): the EventSystem's own
+        // raycast (mouse, IsPointerOverGameObject) must not see a ray that follows this transform.
         protected override void OnEnable() => Pointer3DInputModule.AddRaycaster(this);
 
         protected override void OnDisable() => Pointer3DInputModule.RemoveRaycaster(this);

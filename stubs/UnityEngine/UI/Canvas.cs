@@ -90,6 +90,15 @@ namespace UnityEngine
 
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
 
+        // A root canvas brings its rects up to date when enabled and at the end of each frame
+        // (Unity rebuilds canvases before rendering), so a screen-space canvas is sized and placed.
+        void OnEnable() => UpdateRects();
+        void LateUpdate() => UpdateRects();
+        void UpdateRects()
+        {
+            if (isRootCanvas && transform is RectTransform rt) rt.SyncTree();
+        }
+
         public static void ForceUpdateCanvases()
         {
             foreach (Canvas c in Object.FindObjectsOfType<Canvas>())
