@@ -400,8 +400,8 @@ namespace GeneralCtrller
         }
 
         /// <summary>
-        /// type 0 or unknown is white, 1 green, 2 red, 3 yellow; types 1 and 3 use the translucent
-        /// back colour for the front as well.
+        /// type 0 or unknown is white, 1 green, 2 red, 3 yellow; each pairs its solid front colour
+        /// with its translucent back colour.
         /// </summary>
         public void ShowHighlight(float duration = 0.0f, int type = 0)
         {
@@ -411,7 +411,7 @@ namespace GeneralCtrller
                 {
                     case 1:
                         highlighter.BackParameters.Color = selectedBackColor;
-                        highlighter.FrontParameters.Color = selectedBackColor;
+                        highlighter.FrontParameters.Color = selectedColor;
                         break;
                     case 2:
                         highlighter.BackParameters.Color = errorHighlightBackColor;
@@ -419,7 +419,7 @@ namespace GeneralCtrller
                         break;
                     case 3:
                         highlighter.BackParameters.Color = yellowHighlightBackColor;
-                        highlighter.FrontParameters.Color = yellowHighlightBackColor;
+                        highlighter.FrontParameters.Color = yellowHighlightColor;
                         break;
                     default:
                         highlighter.BackParameters.Color = highlightBackColor;

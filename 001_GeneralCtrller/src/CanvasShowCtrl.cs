@@ -199,16 +199,17 @@ namespace GeneralCtrller
                 myCanvas.transform.position = camTran.TransformPoint(new Vector3(CtrllerManager.instance.myCtrller.fixedUIXPosOffset, CtrllerManager.instance.myCtrller.fixedUIYPosOffset, distanceAwayHead));
                 myCanvas.transform.localScale = new Vector3(scaleValue, scaleValue, scaleValue);
                 myCanvas.transform.forward = camTran.forward;
+                curPos = myCanvas.transform.position;
             }
             else
             {
-                myCanvas.transform.DOMove(camTran.TransformPoint(new Vector3(CtrllerManager.instance.myCtrller.fixedUIXPosOffset, CtrllerManager.instance.myCtrller.fixedUIYPosOffset, distanceAwayHead)), 0.5f);
+                // The tween's end point is recorded, so JudgeOffsetAhead compares against where the
+                // canvas is going, not where it was.
+                curPos = camTran.TransformPoint(new Vector3(CtrllerManager.instance.myCtrller.fixedUIXPosOffset, CtrllerManager.instance.myCtrller.fixedUIYPosOffset, distanceAwayHead));
+                myCanvas.transform.DOMove(curPos, 0.5f);
                 myCanvas.transform.DOScale(new Vector3(scaleValue, scaleValue, scaleValue), 0.5f);
                 myCanvas.transform.DORotate(camTran.eulerAngles, 0.5f);
             }
-            // In the tweened branch this records the position before the move; JudgeOffsetAhead
-            // compares against it.
-            curPos = myCanvas.transform.position;
         }
 
         internal void UpdateCanvasPoseAheadViewForVoxel(bool immediately = false)

@@ -270,10 +270,10 @@ namespace GeneralCtrller
         /// <param name="presetCamera"></param>
         public virtual void FollowingPreCam(Camera presetCamera, Transform targetTran)
         {
-            if (targetTran == null)
+            if (targetTran == null && presetCamera.transform.Find("Target") == null)
             {
                 // The new target is parented to the preset camera, so it follows that camera 1
-                // unit ahead of it.
+                // unit ahead of it; it is made once and found again by name on later calls.
                 targetTran = new GameObject("Target").transform;
                 targetTran.SetParent(presetCamera.transform);
                 targetTran.localPosition = new Vector3(0, 0, 1);

@@ -70,7 +70,11 @@ namespace GeneralCtrller
         InternetDemo,
         Projection,
         TVbroadcast,
-        TVShow
+        TVShow,
+        // 006 SystemSetting.Update 与 DontDestroyed 使用的名称
+        OnlyWand, WandLCD, WandLB, WandVue, WandLCDVue, WandKB, WandNun, WandMultiVue, WandMultiLCD,
+        Glove, GloveLCD, GloveVue, GloveKB, Android, VREdge, MobileTouch, MouseClickKb, KeyboardMouse, CarSimulator,
+        PCMK = MouseCtrller3rdPSAtNormalPC, ViveController = ViveVR, Null = None
     };
 
     public interface ITFSrcCellInfo { string GetSrcUrl(); }

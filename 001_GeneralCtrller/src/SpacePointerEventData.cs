@@ -24,6 +24,7 @@ namespace  GeneralCtrller
         {
             spaceRaycaster = ownerRaycaster;
             myHand = _myHand;
+            button = mouseButton;
         }
 
         /// <summary>

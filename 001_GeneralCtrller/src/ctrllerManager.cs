@@ -458,9 +458,9 @@ namespace GeneralCtrller
                     myCanvasRectTran.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
                     // Height is fixed at 1080 regardless of screen height.
                     myCanvasRectTran.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 1080);
-                    // This is integer division: with width equal to Screen.width, it is 0 whenever
-                    // Screen.width is 2 or more.
-                    _canvas.GetComponent<CanvasScaler>().scaleFactor = Screen.width / 2 / width;
+                    // Float division (integer division gave 0): with width equal to Screen.width the
+                    // factor is 0.5.
+                    _canvas.GetComponent<CanvasScaler>().scaleFactor = Screen.width * 1f / 2 / width;
                 }
             }
         }

@@ -357,6 +357,8 @@ namespace GeneralCtrller.MouseCtrller
         public override void FollowingPreCam(Camera cam, Transform targetTran)
         {
             base.FollowingPreCam(cam, targetTran);
+            // 目标为空时用基类在预置相机前方建的"Target"
+            if (targetTran == null) targetTran = cam.transform.Find("Target");
             rootObj.position = targetTran.position;
             rootObj.eulerAngles = targetTran.eulerAngles;
             //
