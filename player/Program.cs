@@ -14,7 +14,14 @@ namespace NorriVanPlayer
         {
             string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "NorriVan");
             Directory.CreateDirectory(persistent);
-            StartScene.Build(persistent);
+            // --serve DIR PORT：在 127.0.0.1:PORT 上启动资源/数据服务器与外部数据平台的替身，服务 DIR 目录
+            int serve = Array.IndexOf(args, "--serve");
+            if (serve >= 0)
+            {
+                Console.WriteLine("data server " + DataServer.Start(args[serve + 1], int.Parse(args[serve + 2])).url + " serving " + args[serve + 1]);
+                args = args[..serve];
+            }
+            StartScene.Build(persistent, args.Length > 0 ? args[0] : null);
 
             BlockingCollection<string> lines = new BlockingCollection<string>();
             Thread reader = new Thread(() =>

@@ -17,9 +17,9 @@ namespace NorriVanPlayer
         public static string DataPath => Path.Combine(AppContext.BaseDirectory, "Data");
 
         /// <summary>
-        /// 设定数据目录并搭建启动场景，返回场景根物体 [BaseManager]
+        /// 设定数据目录并搭建启动场景，返回场景根物体 [BaseManager]；source 是 Inspector 中 SystemSetting.bindingSrcPath 的值
         /// </summary>
-        public static GameObject Build(string persistentDataPath)
+        public static GameObject Build(string persistentDataPath, string source = null)
         {
             Engine.SetFolders(DataPath, Path.Combine(DataPath, "StreamingAssets"), persistentDataPath);
 
@@ -37,6 +37,9 @@ namespace NorriVanPlayer
             HoverTips hoverTips = hoverTipsObj.AddComponent<HoverTips>();
             hoverTips.tipsText = UIChild(hoverTipsObj, "TipsText").AddComponent<Text>();
             hoverTips.tipsText.raycastTarget = false;
+            // 平台的资源查看界面（资源卡片、课程目录、媒体窗口）与提示、消息、进度窗口
+            foreach (string win in new[] { "GeneralSourceView", "TipsWin", "MsgWin", "ProgressWin" })
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(win), desktopCanvas.transform).name = win;
 
             GameObject eventSystem = Child(baseManager, "EventSystem");
             eventSystem.AddComponent<EventSystem>();
@@ -46,6 +49,23 @@ namespace NorriVanPlayer
             ctrllerManager.interactiveType = InteractiveType.MouseCtrller3rdPSAtNormalPC;
 
             Child(baseManager, "ViewManager").AddComponent<ViewManager>();
+
+            // 平台管理器：系统设置（跨场景保留）、资源加载、平台与课程许可
+            GameObject systemSettingObj = Child(baseManager, "SystemSetting");
+            systemSettingObj.AddComponent<NorriVan.SystemSetting>().bindingSrcPath = source ?? "";
+            systemSettingObj.AddComponent<NorriVan.DontDestroyed>();
+            systemSettingObj.AddComponent<NorriVan.ResManager>();
+            systemSettingObj.AddComponent<NorriVan.ExtDataServerManager>();
+            GameObject licenseManager = Child(baseManager, "LicenseManager");
+            licenseManager.AddComponent<GeneralLicense.PlatformLicenseManager>();
+            licenseManager.AddComponent<GeneralLicense.CourseLicenseManager>();
+
+            // 课程与资源：类型识别、图标、课程授权、资源包导入
+            Child(baseManager, "CourseSrcUtility").AddComponent<NorriVan.Course.CourseSrcUtility>();
+
+            // 自定义场景（.cuss）管理：主场景、转场门
+            Child(baseManager, "CussesManager").AddComponent<NorriVan.CussesManager>().transitionScenePrefab =
+                Resources.Load<Transform>("CussesManager/TransitionScene");
 
             baseManager.SetActive(true);
             return baseManager;

@@ -131,12 +131,7 @@ namespace NorriVan
 				}
 			}
 
-			///更新观看视点
-			loadedAction += delegate{
-				if (actionLoadedNewSene != null) {
-					actionLoadedNewSene();
-				}
-			};
+			///更新观看视点：由 LoadSceneUnit 添加（此处再添加会执行两次）
 
 			Debug.Log("preSceneUnit.url : " + preSceneUnit.url);
 

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 using UnityEngine.Networking;
 
 namespace NorriVan
@@ -65,5 +66,37 @@ namespace NorriVan
         isvr = 3,
         smartedu = 4,
         ilabxtest = 5,
+        // 007 的写法（CommonStepsViewer / GeneralSrcInfoViewer），与上面同值
+        None = none, NONE = none,
+        Ilabx = ilabx, ILAB = ilabx,
+        Apv = tfstatic, STATIC = tfstatic,
+        ISVR = isvr,
+        SmartEdu = smartedu, SMART = smartedu,
+        Ilabxtest = ilabxtest, ILABTEST = ilabxtest,
+    }
+
+    /// <summary>
+    /// SystemSetting 物体上的外部数据服务器管理：收到 InitializeDataServerAdapter(名称) 时挂上对应的适配器并初始化（登录）
+    /// </summary>
+    public class ExtDataServerManager : MonoBehaviour
+    {
+        public void InitializeDataServerAdapter(string serverName)
+        {
+            Type adapterType;
+            switch (serverName)
+            {
+                case "ilab":
+                case "ilabx": adapterType = typeof(IlabxAdapter); break;
+                case "ilabxtest": adapterType = typeof(IlabxtestAdapter); break;
+                case "tfstatic": adapterType = typeof(TFStaticAdapter); break;
+                case "isvr": adapterType = typeof(ISVRAdapter); break;
+                case "smartedu": adapterType = typeof(SmartEduAdapter); break;
+                default: Debug.Log("未知的外部数据服务器：" + serverName); return;
+            }
+            // 同一种适配器只挂一个（按确切类型找，IlabxtestAdapter 派生自 IlabxAdapter）
+            DataServerAdapterBase adapter = Array.Find(GetComponents<DataServerAdapterBase>(), a => a.GetType() == adapterType);
+            if (adapter == null) adapter = (DataServerAdapterBase)gameObject.AddComponent(adapterType);
+            adapter.InitializeDataServerInfo();
+        }
     }
 }

@@ -130,6 +130,9 @@ namespace NorriVan
                         }
            
                         yield return StartCoroutine(DownLoadRemotePackage(loadPath, savePath, loadedAction, _progress,loadedFail));
+                        // 续传已由嵌套的下载报告结果，这个被中止的请求不再报告
+                        Request.Dispose();
+                        yield break;
                     }
                     // Set only while the request is being polled, and cleared once it finishes.
                     loading = true;

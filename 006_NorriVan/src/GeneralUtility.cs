@@ -93,9 +93,9 @@ namespace NorriVan
             byte[] bytes = Encoding.UTF8.GetBytes(str);
             for (int i = 0; i < bytes.Length; i++)
             {
-                // Each UTF-8 byte is written as "%" plus lowercase hex with no zero padding. For
-                // example, 0x41 gives "%41" and 0x0A gives "%a".
-                strBuilder.Append("%" + Convert.ToString(bytes[i], 16));
+                // Each UTF-8 byte is written as "%" plus two lowercase hex digits. For example,
+                // 0x41 gives "%41" and 0x0A gives "%0a".
+                strBuilder.Append("%" + bytes[i].ToString("x2"));
             }
             return strBuilder.ToString();
         }
@@ -110,10 +110,9 @@ namespace NorriVan
             byte[] bytes = Encoding.UTF8.GetBytes(str);
             for (int i = 0; i < bytes.Length; i++)
             {
-                // Convert.ToString(b, 16) writes no leading zero, so bytes below 0x10 come out as
-                // one character: 0x0A gives "a" and 0xE4 gives "e4". The output length is
-                // therefore not always twice the byte count.
-                strBuilder.Append(Convert.ToString(bytes[i], 16));
+                // Two hex digits a byte, as UrlDecode reads them: 0x0A gives "0a" and 0xE4 gives
+                // "e4".
+                strBuilder.Append(bytes[i].ToString("x2"));
             }
             return strBuilder.ToString();
         }
@@ -310,10 +309,9 @@ namespace NorriVan
             {
                 di.Create();
             }
-            // This starts as the target folder itself. If no .bind file is found it stays as that
-            // folder and is still reported as done, so failAction below runs only when
-            // targetDirPath is empty.
-            string mainFileUrl = targetDirPath;
+            // This stays empty until a .bind file is found; without one failAction reports the
+            // missing licence instead of passing the folder on as if it were the file.
+            string mainFileUrl = "";
             try
             {
                 // The full path is resolved once so that every entry's resolved path can be
@@ -361,7 +359,7 @@ namespace NorriVan
                 {
                     if (fArr[i].Extension == ".bind")
                     {
-                        mainFileUrl = Path.Combine(mainFileUrl, fArr[i].Name);
+                        mainFileUrl = Path.Combine(targetDirPath, fArr[i].Name);
                         break;
                     }
                 }

@@ -211,8 +211,9 @@ namespace NorriVan
                         // 获取PDF内容和模板
                         PdfContentByte cb = writer.DirectContent;
                         // The template is drawn at the page origin, so the absolute position set
-                        // above is read in page coordinates.
-                        PdfTemplate template = cb.CreateTemplate(A4Width, A4Height);  // 根据PDF大小设置
+                        // above is read in page coordinates; it covers the whole A4 page, so the
+                        // image placed near the top right is not cropped.
+                        PdfTemplate template = cb.CreateTemplate(document.PageSize.Width, document.PageSize.Height);  // 根据PDF大小设置
 
                         // 将图像添加到模板中
                         template.AddImage(pdfImg);

@@ -43,13 +43,14 @@ namespace NorriVan
             {
                 Transform tran = rootTran.GetChild(i);
                 Renderer renderer = tran.GetComponent<Renderer>();
-                if (renderer != null)
+                // 任一子孙的材质为 URP 即是；否则继续查看其余的子节点
+                if (renderer != null && renderer.material.shader.name.StartsWith("Universal Render Pipeline"))
                 {
-                    return renderer.material.shader.name.StartsWith("Universal Render Pipeline") ? true : IsURPMaterial(tran);
+                    return true;
                 }
-                else
+                if (IsURPMaterial(tran))
                 {
-                    return IsURPMaterial(tran);
+                    return true;
                 }
             }
 

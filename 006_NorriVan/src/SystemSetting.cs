@@ -236,7 +236,8 @@ namespace NorriVan
             {
                 // The first command-line argument is used by default. A non-empty
                 // StartingConfig.txt in the data folder replaces it, unless its text starts with
-                // "//", which leaves the command-line value in effect.
+                // "//", which leaves the command-line value in effect. The file text is trimmed, so
+                // a trailing newline does not end up in the last value.
                 Args = ParseExeArg();
 
                 {
@@ -245,7 +246,7 @@ namespace NorriVan
                     {
                         StreamReader sr = new StreamReader(configFilePath);
 
-                        string paramLine = sr.ReadToEnd();
+                        string paramLine = sr.ReadToEnd().Trim();
                         if (!string.IsNullOrEmpty(paramLine) && !paramLine.StartsWith("//"))
                         {
                             Args = paramLine;
@@ -469,9 +470,11 @@ namespace NorriVan
                 // UnityWebRequest is used to read from StreamingAssets because on some platforms,
                 // such as Android, that folder is inside the package and cannot be read with File
                 // APIs.
+                // Only a successful read is written; a failed one leaves no persistent copy, so the
+                // load below takes its error path and the next start tries the copy again.
                 UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Get(Path.Combine(Application.streamingAssetsPath, systemSettingUrl));
                 yield return www.SendWebRequest();
-                if (www.isDone)
+                if (www.result == UnityEngine.Networking.UnityWebRequest.Result.Success)
                 {
                     File.WriteAllBytes(tempUrlInPersistent, www.downloadHandler.data);
                 }
@@ -488,7 +491,7 @@ namespace NorriVan
             {
                 UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Get(Path.Combine(Application.streamingAssetsPath, courseListFileUrl));
                 yield return www.SendWebRequest();
-                if (www.isDone)
+                if (www.result == UnityEngine.Networking.UnityWebRequest.Result.Success)
                 {
                     File.WriteAllBytes(tempUrlInPersistent, www.downloadHandler.data);
                 }
@@ -1316,7 +1319,11 @@ namespace NorriVan
                     JudgeHelpPageLoaded();
                 }));
             }
-
+            // With no help pages no callback runs, so the empty list is judged here.
+            if (helpPages.Count == 0)
+            {
+                JudgeHelpPageLoaded();
+            }
         }
 
         /// <summary>
@@ -1627,7 +1634,7 @@ namespace NorriVan
 
 
                 // The first free slot is chosen before the license is decoded. If all slots are
-                // taken, tempInt stays -1 and neither callback is invoked.
+                // taken, tempInt stays -1 and the fail callback reports it.
                 int tempInt = -1;
                 for (int i = 0; i < bindingMaxCount; i++)
                 {
@@ -1693,6 +1700,10 @@ namespace NorriVan
                     {
                         failedAction?.Invoke("绑定资源的信息错误，请联系官方发布单机资源包");
                     }
+                }
+                else
+                {
+                    failedAction?.Invoke("超出可绑定的最大资源数【" + bindingMaxCount + "】");
                 }
             }, failedAction));
 

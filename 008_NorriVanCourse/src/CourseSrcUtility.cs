@@ -100,7 +100,7 @@ namespace NorriVan.Course
         public Action<TFSrcCell, RectTransform> platformLoadAction;
 
         /// <summary>
-        /// 从id到资源的字典，保证资源唯一
+        /// 从url到资源的字典，保证资源唯一
         /// </summary>
         private Dictionary<string, TFSrcCell> dicFromIDToSrcCell = new Dictionary<string, TFSrcCell>();
 
@@ -123,9 +123,9 @@ namespace NorriVan.Course
         /// <returns></returns>
         public TFSrcCell MakeSrcCell(string _url, string _id = "", string _name = "", string _intro = "")
         {
-            if (dicFromIDToSrcCell.ContainsKey(_id))
+            if (dicFromIDToSrcCell.ContainsKey(_url))
             {
-                return dicFromIDToSrcCell[_id];
+                return dicFromIDToSrcCell[_url];
             }
             else
             {
@@ -141,7 +141,7 @@ namespace NorriVan.Course
                     srcElement.AppendChild(introEle);
                 }
                 TFSrcCell _src = MakeSrcCell(srcElement);
-                dicFromIDToSrcCell.Add(_id, _src);
+                dicFromIDToSrcCell.Add(_url, _src);
                 return _src;
             }
         }
@@ -562,7 +562,7 @@ namespace NorriVan.Course
                 }
                 else if (targetPath.EndsWith("[gtf]"))
                 {
-                    return SrcType.TaskFlow;
+                    return SrcType.GeneralTaskFlow;
                 }
                 else if (targetPath.EndsWith("[cuss]"))
                 {
@@ -1377,7 +1377,7 @@ namespace NorriVan.Course
             switch (ext)
             {
                 case ".course":
-                    XmlNodeList courseXMLList = mainDoc.SelectNodes("course/content/chapter/subject/src");
+                    XmlNodeList courseXMLList = mainDoc.SelectNodes("course/content/chapter/subject/src | course/content/subject/src");
                     for (int i = 0; i < courseXMLList.Count; i++)
                     {
                         if ((courseXMLList[i] as XmlElement).HasAttribute("url"))
@@ -1385,8 +1385,8 @@ namespace NorriVan.Course
                             courseXMLList[i].Attributes["url"].Value = Path.Combine(prefix, RegOriUrl(courseXMLList[i].Attributes["url"].Value));
                         }
                     }
-                    ////课程线
-                    XmlNodeList courseLineListXML = mainDoc.SelectNodes("course/courseLines/courseLine/src");
+                    ////课程线与知识地图
+                    XmlNodeList courseLineListXML = mainDoc.SelectNodes("course/courseLines/courseLine/src | course/courseLines/courseLine/courseNode/src | course/kMaps/kMap");
                     for (int i = 0; i < courseLineListXML.Count; i++)
                     {
                         if ((courseLineListXML[i] as XmlElement).HasAttribute("url"))
@@ -1397,7 +1397,7 @@ namespace NorriVan.Course
 
                     break;
                 case ".courseline":
-                    XmlNodeList coureslineXMLList = mainDoc.SelectNodes("courseLine/src");
+                    XmlNodeList coureslineXMLList = mainDoc.SelectNodes("courseLine/src | courseLine/courseNode/src");
                     for (int i = 0; i < coureslineXMLList.Count; i++)
                     {
                         if ((coureslineXMLList[i] as XmlElement).HasAttribute("url"))
@@ -1569,7 +1569,7 @@ namespace NorriVan.Course
             if (IsBundleSrc(oriSrcPath))//如果是bundle文件
             {
                 DirectoryInfo unstackDir = new DirectoryInfo(new FileInfo(oriSrcPath).Directory.Parent.FullName);
-                string _mainFileParentUrl = Path.Combine("Custom", unstackDir.Name);//目标路径在PublicPath中的相对路径
+                string _mainFileParentUrl = Path.Combine("Custom", unstackDir.Name, new FileInfo(oriSrcPath).Directory.Name);//目标路径在PublicPath中的相对路径，含<OS>目录
                 if (Directory.Exists(Path.Combine(Application.persistentDataPath, _mainFileParentUrl)))
                 {
                     if (MsgWinManager.Instance == null)
@@ -1584,7 +1584,7 @@ namespace NorriVan.Course
                              TipsWinManager.Instance.ShowDyEllipsisTipsNeedCancel("正在导入资源");
                          }
 
-                         StartCoroutine(CopyFolderCoroutine(oriSrcPath, () =>
+                         StartCoroutine(CopyFolderCoroutine(unstackDir.FullName, () =>
                          {
                              doneAction(Path.Combine(_mainFileParentUrl, Path.GetFileName(oriSrcPath)));
                          }, null));
@@ -1597,7 +1597,7 @@ namespace NorriVan.Course
                         TipsWinManager.Instance.ShowDyEllipsisTipsNeedCancel("正在导入资源");
                     }
 
-                    StartCoroutine(CopyFolderCoroutine(oriSrcPath, () =>
+                    StartCoroutine(CopyFolderCoroutine(unstackDir.FullName, () =>
                       {
                           doneAction(Path.Combine(_mainFileParentUrl, Path.GetFileName(oriSrcPath)));
                       }, null));
@@ -1717,8 +1717,9 @@ namespace NorriVan.Course
         public static string GetUrlPrefix(string _url)
         {
             string fileName = Path.GetFileName(_url);
-            string parentUrl = _url.Remove(_url.Length - fileName.Length - 1);
-            if (IsBundleSrc(_url))
+            int parentLength = _url.Length - fileName.Length - 1;
+            string parentUrl = parentLength > 0 ? _url.Remove(parentLength) : "";
+            if (IsBundleSrc(_url) && !_url.EndsWith("]"))//pkg[tag]/<OS>/file.ext 形式；x[tag] 形式本身即包目录
             {
                 fileName = Path.GetFileName(parentUrl);
                 parentUrl = parentUrl.Remove(parentUrl.Length - fileName.Length - 1);

@@ -303,7 +303,7 @@ namespace NorriVan.Course {
                 this.enName = MsPinYinHelper.FirstPinYin(this.name).ToUpper();
 
                 //资源的缩略图
-                this.thumbnail = url.Replace(Path.GetExtension(url), ".png");
+                this.thumbnail = Path.ChangeExtension(url, ".png");
                 this.type = CourseSrcUtility.ParseType(url);
                 //获取资源的缩略图
                 this.icon = CourseSrcUtility.instance.GetIcon(type, Thumbnail);

@@ -57,9 +57,10 @@ namespace NorriVan.Course {
                 //节能的2个质子、磁铁平台中，MakeSrcCell执行时实例化每一个资源时，有的资源对应模板："Entities/Prefabs/TemplatesFacade/SrcMapTemplate_单阶段"
                 //电路课程只有主体，没有资源，止步于此
                 TFSrcCell newSrcCell = CourseSrcUtility.instance.MakeSrcCell(Xl[i],"");
-                // If MakeSrcCell returns something that is not a TFSource, the "as" cast adds null
-                // to the list.
-                this.sourcesList.Add(newSrcCell as TFSource);                
+                // Cells that are not TFSource (a course, subject or course line) are dropped.
+                if (newSrcCell is TFSource) {
+                    this.sourcesList.Add(newSrcCell as TFSource);
+                }
             }
         }
 
@@ -97,10 +98,12 @@ namespace NorriVan.Course {
                 this.intro = _XE.SelectSingleNode("intro").InnerText;
             }            
             XmlNode n = _xDoc.SelectSingleNode("subject");
-            XmlNodeList Xl = n.ChildNodes;
+            XmlNodeList Xl = n.SelectNodes("src");
             for(int i = 0,imax = Xl.Count; i < imax; i++){
                 TFSrcCell newSrcCell = CourseSrcUtility.instance.MakeSrcCell(Xl[i],"");
-                this.sourcesList.Add(newSrcCell as TFSource);
+                if (newSrcCell is TFSource) {
+                    this.sourcesList.Add(newSrcCell as TFSource);
+                }
             }
             this.xe = n as XmlElement;
         }

@@ -414,7 +414,7 @@ namespace StandIn
         }
 
         /// <summary>Length and format from a WAV header; other audio files are estimated at 128 kbit/s.</summary>
-        static void ReadWav(byte[] b, out int samples, out int channels, out int frequency)
+        internal static void ReadWav(byte[] b, out int samples, out int channels, out int frequency)
         {
             samples = 1; channels = 1; frequency = 44100;
             if (b == null) return;

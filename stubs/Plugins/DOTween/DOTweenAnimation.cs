@@ -131,6 +131,10 @@ namespace DG.Tweening
         public void DOPlayBackwards() => DOTween.PlayBackwards(gameObject);
         public void DOPlayForward() => DOTween.PlayForward(gameObject);
         public void DOPause() => DOTween.Pause(gameObject);
+        /// <summary>Plays the tweens of this GameObject that have that id.</summary>
+        public void DOPlayById(string id) => TweenManager.ForEach(id, t => { if (!ReferenceEquals(t.target, gameObject)) return false; t.DoPlay(); return true; });
+        /// <summary>Pauses every tween with that id, on any target.</summary>
+        public void DOPauseAllById(string id) => DOTween.Pause(id);
         public void DOTogglePause() => DOTween.TogglePause(gameObject);
         public void DORewind() => DOTween.Rewind(gameObject);
         public void DOComplete() => DOTween.Complete(gameObject);

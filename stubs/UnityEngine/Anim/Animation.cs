@@ -114,6 +114,10 @@ namespace UnityEngine
             foreach (AnimationState s in m_States.Values) { s.enabled = false; s.time = 0f; }
         }
 
+        public AnimationClip GetClip(string name) => this[name]?.clip;
+
+        public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
+
         public void Stop(string name)
         {
             AnimationState s = this[name];

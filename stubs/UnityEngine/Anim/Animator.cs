@@ -74,6 +74,26 @@ namespace UnityEngine
         public int GetInteger(string name) => Get(name, AnimatorControllerParameterType.Int, 0);
         public float GetFloat(string name) => Get(name, AnimatorControllerParameterType.Float, 0f);
 
+        /// <summary>Seconds of a state: there are no clips here, and Unity gives a state without motion 1 s.</summary>
+        public float standInStateLength = 1f;
+
+        public int layerCount => runtimeAnimatorController != null ? 1 : 0;
+        public bool IsInTransition(int layerIndex) => false;   // no state machine runs, so never between two states
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(FullPathHash(standInStateName), standInStateLength);
+
+        /// <summary>The state is known by the hash of "Base Layer.name" (or of its name alone); only the current state's hash is known here.</summary>
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            if (stateNameHash == FullPathHash(standInStateName) || stateNameHash == Hash(standInStateName ?? "")) Play(standInStateName, layer, normalizedTime);
+            else Debug.LogWarning("Animator.GotoState: State could not be found");
+        }
+
+        /// <summary>Evaluates the animator for deltaTime: the state's normalised time moves on at speed.</summary>
+        public void Update(float deltaTime) { if (standInStateLength > 0f) standInStateNormalizedTime += deltaTime * speed / standInStateLength; }
+
+        static int FullPathHash(string state) => Hash("Base Layer." + state);
+        static int Hash(string s) { uint h = 2166136261; foreach (char c in s) h = (h ^ c) * 16777619; return (int)h; }
+
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             // NegativeInfinity keeps the current time when the state is already the current one.

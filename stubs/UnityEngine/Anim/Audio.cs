@@ -26,6 +26,34 @@ namespace UnityEngine
             return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
         }
 
+        public delegate void PCMReaderCallback(float[] data);
+        PCMReaderCallback m_Reader;   // a streamed clip's source, pulled as the clip plays
+        double m_ReadPos;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
+        {
+            AudioClip c = Create(name, lengthSamples, channels, frequency, stream);
+            if (c == null || pcmreadercallback == null) return c;
+            if (stream) { c.m_Reader = pcmreadercallback; return c; }
+            for (int off = 0; off < lengthSamples; off += 4096)   // a clip that is not streamed is read whole now
+            {
+                var chunk = new float[Math.Min(4096, lengthSamples - off) * channels];
+                pcmreadercallback(chunk);
+                c.SetData(chunk, off);
+            }
+            return c;
+        }
+
+        /// <summary>A streamed clip asks its reader for the samples that dt seconds of playing take.</summary>
+        internal void Pull(float dt)
+        {
+            if (m_Reader == null) return;
+            int before = (int)m_ReadPos;
+            m_ReadPos += dt * (double)frequency;
+            int n = (int)m_ReadPos - before;
+            if (n > 0) m_Reader(new float[n * channels]);
+        }
+
         /// <summary>Reads data.Length interleaved values from sample offsetSamples, wrapping at the end.</summary>
         public bool GetData(float[] data, int offsetSamples)
         {
@@ -108,6 +136,7 @@ namespace UnityEngine
             if (!m_Playing) return;
             if (clip == null) { m_Playing = false; m_Time = 0f; return; }
             m_Time += dt;
+            clip.Pull(dt);
             float len = clip.length;
             if (m_Time < len) return;
             if (loop && len > 0f) m_Time %= len;

@@ -21,6 +21,11 @@ namespace UnityEngine.Playables
         /// <summary>Length of the timeline in seconds; settable in the stand-in since there is no timeline asset.</summary>
         public double duration { get => m_Duration; set => m_Duration = Math.Max(0.0, value); }
 
+        /// <summary>Speed of the graph's root playable (1 after each build of the graph).</summary>
+        [NonSerialized] internal double standInSpeed = 1.0;
+        internal bool standInGraphValid => m_GraphValid;
+        public PlayableGraph playableGraph => new PlayableGraph(this);
+
         public event Action<PlayableDirector> played;
         public event Action<PlayableDirector> paused;
         public event Action<PlayableDirector> stopped;
@@ -48,6 +53,7 @@ namespace UnityEngine.Playables
         {
             bool wasValid = m_GraphValid;
             m_GraphValid = false;
+            standInSpeed = 1.0;
             state = PlayState.Paused;
             time = initialTime;
             if (wasValid) stopped?.Invoke(this);
@@ -64,7 +70,7 @@ namespace UnityEngine.Playables
         void Update()
         {
             if (state != PlayState.Playing) return;
-            time += Time.deltaTime;
+            time += Time.deltaTime * standInSpeed;
             if (time < m_Duration) return;
             switch (extrapolationMode)
             {

@@ -16,6 +16,7 @@ namespace UnityEngine
         public static int height => s_height;
         public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static Resolution currentResolution => new Resolution { width = s_width, height = s_height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { currentResolution };
 

@@ -210,11 +210,28 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>State only: no dynamics are simulated.</summary>
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+
+    /// <summary>State only: no dynamics are simulated; a force or torque changes velocity / angularVelocity as one physics step would.</summary>
     public class Rigidbody : Component
     {
         public bool isKinematic;
         public bool useGravity = true;
         public Vector3 velocity;
+        public Vector3 angularVelocity;
+        public float mass = 1f;
+        /// <summary>Diagonal inertia; Unity computes it from the colliders, here (1,1,1) unless set.</summary>
+        public Vector3 inertiaTensor = Vector3.one;
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (!isKinematic) velocity += Change(force, mode, new Vector3(mass, mass, mass)); }
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { if (!isKinematic) angularVelocity += Change(torque, mode, inertiaTensor); }
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
+
+        static Vector3 Change(Vector3 f, ForceMode mode, Vector3 m)
+        {
+            if (mode == ForceMode.Force || mode == ForceMode.Impulse) f = new Vector3(f.x / m.x, f.y / m.y, f.z / m.z);
+            return mode == ForceMode.Force || mode == ForceMode.Acceleration ? f * Time.fixedDeltaTime : f;
+        }
     }
 }

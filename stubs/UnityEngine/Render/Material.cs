@@ -80,5 +80,17 @@ namespace UnityEngine
 
         public void SetTexture(string name, Texture value) => Writable()[name] = value;
         public Texture GetTexture(string name) => m_Properties != null && m_Properties.TryGetValue(name, out object v) ? v as Texture : null;
+
+        // Unity keeps ints as floats; shader keywords are kept beside the properties
+        public void SetInt(string name, int value) => SetFloat(name, value);
+        public void EnableKeyword(string keyword) => Writable()["keyword:" + keyword] = true;
+        public void DisableKeyword(string keyword) => Writable().Remove("keyword:" + keyword);
+        public bool IsKeywordEnabled(string keyword) => HasProperty("keyword:" + keyword);
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum BlendMode { Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5, OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
 }

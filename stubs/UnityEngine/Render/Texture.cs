@@ -101,6 +101,33 @@ namespace UnityEngine
             for (int i = 0; i < p.Length; i++) p[i] = ToColor32(colors[i]);
         }
 
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var result = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) result[j * blockWidth + i] = GetPixel(x + i, y + j);
+            return result;
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            if (colors == null || colors.Length != blockWidth * blockHeight)
+                throw new ArgumentException("Texture2D.SetPixels: array size does not match the block size");
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+        }
+
+        /// <summary>No renderer: the screen is blank (opaque black); the part of the rect on the screen is copied to (destX, destY).</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int j = 0; j < (int)source.height; j++)
+                for (int i = 0; i < (int)source.width; i++)
+                {
+                    float sx = source.x + i, sy = source.y + j;
+                    if (sx >= 0 && sy >= 0 && sx < Screen.width && sy < Screen.height) SetPixel(destX + i, destY + j, Color.black);
+                }
+        }
+
         /// <summary>No GPU: uploading is a no-op.</summary>
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
