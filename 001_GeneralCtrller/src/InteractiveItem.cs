@@ -24,9 +24,12 @@ namespace GeneralCtrller
         Empty = None
     }
 
-    public enum ScreenType { Panel, VRHeadSet, SideBySideStereoScreen, QuadBufferStereoScreen, VRPNScreen }
+    public enum ScreenType { Panel, VRHeadSet, SideBySideStereoScreen, QuadBufferStereoScreen, VRPNScreen,
+        // 007、015 使用的名称，接在末尾
+        stereoscopic, Vertical, WebGl, ConstantVisual, System3DHMD, PC3DKeyboard0, PC3DKeyboard1, ScreentAR,
+        HMD, Viewer, VR, Keyboard, Mouse, KeyboardAndMouse, HTCVIVE, PSVR_HMD, SIM_HMD }
 
-    public enum UIShowType { ScreenSpace, AheadOfView, At2ndHand, AtWorldPos, AroundBody, At1stHand, AtPerson }
+    public enum UIShowType { ScreenSpace, AheadOfView, At2ndHand, AtWorldPos, AroundBody, At1stHand, AtPerson, WorldPos = AtWorldPos, cameraCenter }
 
     public enum HandMessageType { MessageToDoWnXXXX, CallInterface, CallActor, MessageToOnMouseX }
 
@@ -74,7 +77,12 @@ namespace GeneralCtrller
         // 006 SystemSetting.Update 与 DontDestroyed 使用的名称
         OnlyWand, WandLCD, WandLB, WandVue, WandLCDVue, WandKB, WandNun, WandMultiVue, WandMultiLCD,
         Glove, GloveLCD, GloveVue, GloveKB, Android, VREdge, MobileTouch, MouseClickKb, KeyboardMouse, CarSimulator,
-        PCMK = MouseCtrller3rdPSAtNormalPC, ViveController = ViveVR, Null = None
+        PCMK = MouseCtrller3rdPSAtNormalPC, ViveController = ViveVR, Null = None,
+        // 007、012、014、015 使用的名称
+        Mouse = MouseCtrller3rdPSAtNormalPC, PC = MouseCtrller3rdPSAtNormalPC, VRBuildin = VR,
+        Desktop, GSensor, GeneralBrowse, Headphone, Keyboard, Kinect, LM, LeapMotionGesture, LeapMotionHand, Light,
+        LocomotionRoller, LocomotionTrapezohedron, LocomotionTreadmill, ML2Joystick, MouseDrag, NonIntelliDocViewer,
+        Rocker, Screen, TouchPad, Tracker, UltraLeap, VRRocker, WebGL
     };
 
     public interface ITFSrcCellInfo { string GetSrcUrl(); }

@@ -949,12 +949,12 @@ namespace NorriVan
         }
 
         /// <summary>
-        /// Launch arguments are read only on WebGL and Windows. Everywhere else, and when Args is
-        /// empty, the "isvr" adapter is requested.
+        /// Launch arguments are read on WebGL and the desktop players (Windows, Linux). Everywhere
+        /// else, and when Args is empty, the "isvr" adapter is requested.
         /// </summary>
         void ParseDataServerInfo()
         {
-            if (Application.platform == RuntimePlatform.WebGLPlayer || Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
+            if (Application.platform == RuntimePlatform.WebGLPlayer || Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.LinuxPlayer)
             {
 
                 if (!string.IsNullOrEmpty(Args))

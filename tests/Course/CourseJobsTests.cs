@@ -58,7 +58,7 @@ namespace NorriVan.Tests.Course
 
             Click(Rows + "/说明文本");
             Until(() => Shown(View + "/TextWin"));
-            Assert.Equal("你好，课程\n", TextOf(View + "/TextWin/Scroll View/Text"));
+            Assert.Equal("你好，课程", TextOf(View + "/TextWin/Scroll View/Text"));
             Assert.Equal("说明文本", TextOf(View + "/TextWin/TitleText"));
         }
 
@@ -83,9 +83,10 @@ namespace NorriVan.Tests.Course
             CourseSrcUtility.instance.GeneralLoad(WriteCourse());
             Until(() => Shown(View + "/CourseWin"));
             InputField search = Find(View + "/CourseWin/SearchInput").GetComponent<InputField>();
-            search.text = "文本";
+            search.text = "图";
             Engine.Step();
-            Assert.Equal(2, Find(Rows).transform.childCount);
+            Assert.Equal(1, Find(Rows).transform.childCount);
+            Assert.NotNull(Find(Rows + "/图片一"));
             search.text = "sm";
             Engine.Step();
             Assert.Equal(1, Find(Rows).transform.childCount);

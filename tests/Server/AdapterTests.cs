@@ -13,19 +13,27 @@ namespace NorriVan.Tests.Server
         public void RemoteSettingsLoadThenTheLaunchAdapterLogsIn()
         {
             Directory.CreateDirectory(Path.Combine(servedDir, "net"));
-            File.WriteAllText(Path.Combine(servedDir, "net", "SystemSetting.cff"), Settings("<ExtServerRequestUrlRoot id=\"isvr\">" + server.url + "isvr</ExtServerRequestUrlRoot>"));
+            File.WriteAllText(Path.Combine(servedDir, "net", "SystemSetting.cff"), Settings("<ExtServerRequestUrlRoot id=\"smartedu\">" + server.url + "smartedu</ExtServerRequestUrlRoot>"));
             File.WriteAllText(Path.Combine(servedDir, "net", "CourseCatalog.lib"), "<Root><course id=\"c1\"/></Root>");
-            Restart(Settings("<ServerStaticUrlRoot>" + server.url + "</ServerStaticUrlRoot><ServerRequestUrlRoot>" + server.url + "</ServerRequestUrlRoot>"
-                + "<NetSystemSetting>net/SystemSetting.cff</NetSystemSetting><NetCourseLib>net/CourseCatalog.lib</NetCourseLib>"));
-
-            Until(() => SystemSetting.netSystemSettingLoaded && SystemSetting.netCourseListLoaded);
+            string config = Path.Combine(NorriVanPlayer.StartScene.DataPath, "StartingConfig.txt");
+            try
+            {
+                File.WriteAllText(config, "?ext=smartedu&src=12");
+                Restart(Settings("<ServerStaticUrlRoot>" + server.url + "</ServerStaticUrlRoot><ServerRequestUrlRoot>" + server.url + "</ServerRequestUrlRoot>"
+                    + "<NetSystemSetting>net/SystemSetting.cff</NetSystemSetting><NetCourseLib>net/CourseCatalog.lib</NetCourseLib>"));
+                Until(() => SystemSetting.netSystemSettingLoaded && SystemSetting.netCourseListLoaded);
+            }
+            finally
+            {
+                File.Delete(config);
+            }
             Assert.Equal("c1", SystemSetting.netCourseLibXDoc.SelectSingleNode("Root/course").Attributes["id"].Value);
-            // 非 Windows/WebGL 的播放器不读启动参数，请求 isvr 适配器；它向远程设置中 id 为 isvr 的地址登录
-            ISVRAdapter adapter = SystemSetting.Instance.GetComponent<ISVRAdapter>();
+            // 启动参数 ext=smartedu 请求 SmartEdu 适配器，它向远程设置中 id 为 smartedu 的地址登录；src=12 记下要打开的资源
+            SmartEduAdapter adapter = SystemSetting.Instance.GetComponent<SmartEduAdapter>();
             Assert.NotNull(adapter);
             Until(() => adapter.haveLogined);
-            Assert.Equal("isvr_" + SystemSetting.loginCode, SystemSetting.userAcount);
-            Assert.Equal("用户" + SystemSetting.loginCode, SystemSetting.userName);
+            Assert.Equal("smartedu_" + SystemSetting.loginCode, SystemSetting.userAcount);
+            Assert.Equal("12", SystemSetting.srcIDbyExtRequest);
         }
 
         private XmlNodeList SrcConfig(string id)
