@@ -40,6 +40,15 @@ namespace NorriVanPlayer
             // 平台的资源查看界面（资源卡片、课程目录、媒体窗口）与提示、消息、进度窗口
             foreach (string win in new[] { "GeneralSourceView", "TipsWin", "MsgWin", "ProgressWin" })
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>(win), desktopCanvas.transform).name = win;
+            // 各部分 bundle 资源的卡片模板（各部分 Resources 中的预制件），放在 SourceUICells 下并列入 srcCellTemplates
+            NorriVan.Course.GeneralSourceViewAPI sourceView = desktopCanvas.transform.Find("GeneralSourceView").GetComponent<NorriVan.Course.GeneralSourceViewAPI>();
+            foreach (string cell in new string[] {
+                })
+            {
+                GameObject template = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(cell), sourceView.transform.Find("SourceUICells"));
+                template.name = cell;
+                sourceView.srcCellTemplates.Add(template.GetComponent<NorriVan.Course.BaseSourceUICell>());
+            }
 
             GameObject eventSystem = Child(baseManager, "EventSystem");
             eventSystem.AddComponent<EventSystem>();
