@@ -48,6 +48,7 @@ namespace NorriVanPlayer
                     case "down": Input.PressMouse(p.Length > 1 ? int.Parse(p[1]) : 0); framesToWait = 1; break;
                     case "up": Input.ReleaseMouse(p.Length > 1 ? int.Parse(p[1]) : 0); framesToWait = 1; break;
                     case "wheel": Input.Scroll(F(p[1])); framesToWait = 1; break;
+                    case "say": Microphone.StandInFeed(AIVoice.Speak(rest, 16000)); break;   // 麦克风听到这段话（替身的音调语音）
                     case "keydown": Input.PressKey(Key(p[1])); framesToWait = 1; break;
                     case "keyup": Input.ReleaseKey(Key(p[1])); framesToWait = 1; break;
                     case "frames": framesToWait = int.Parse(p[1]); break;
@@ -55,6 +56,12 @@ namespace NorriVanPlayer
                     case "click": Click(rest); framesToWait = 1; break;
                     case "show": Show(rest); break;
                     case "quit": Application.Quit(); break;
+                    // 编辑器（--editor）：菜单项、静态方法、编辑器窗口的按钮与输入框、打开场景文件运行
+                    case "menu": Menu(rest); framesToWait = 1; break;
+                    case "exec": Exec(rest); framesToWait = 1; break;
+                    case "guiclick": LastWindow()?.StandInClick(rest); framesToWait = 1; break;
+                    case "guitype": LastWindow()?.StandInType(rest); framesToWait = 1; break;
+                    case "open": Engine.Reset(); PrefabReader.Read(rest, true); framesToWait = 1; break;
                     default: output.WriteLine("unknown command: " + p[0]); break;
                 }
             }
@@ -93,14 +100,57 @@ namespace NorriVanPlayer
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
         }
 
+        private UnityEditor.EditorWindow LastWindow()
+        {
+            UnityEditor.EditorWindow[] open = UnityEditor.EditorWindow.standInOpenWindows;
+            if (open.Length == 0) output.WriteLine("no editor window open");
+            return open.Length > 0 ? open[^1] : null;
+        }
+
+        private void Menu(string path)
+        {
+            if (path == "") foreach (string item in UnityEditor.EditorApplication.StandInMenuPaths()) output.WriteLine(item);
+            else if (!UnityEditor.EditorApplication.ExecuteMenuItem(path)) output.WriteLine("no menu item: " + path);
+        }
+
+        /// <summary>
+        /// 执行静态无参方法，或读出静态字段、属性的值（编辑器的 -executeMethod）：exec 类型.成员
+        /// </summary>
+        private void Exec(string name)
+        {
+            int dot = name.LastIndexOf('.');
+            string typeName = dot > 0 ? name.Substring(0, dot) : "";
+            Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .FirstOrDefault(t => t.FullName == typeName || t.Name == typeName);
+            System.Reflection.MemberInfo member = type?.GetMember(name.Substring(dot + 1), System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).FirstOrDefault();
+            object value;
+            switch (member)
+            {
+                case System.Reflection.MethodInfo m when m.GetParameters().Length == 0: value = m.Invoke(null, null); if (m.ReturnType == typeof(void)) return; break;
+                case System.Reflection.FieldInfo f: value = f.GetValue(null); break;
+                case System.Reflection.PropertyInfo pr: value = pr.GetValue(null); break;
+                default: output.WriteLine("no static method, field or property: " + name); return;
+            }
+            output.WriteLine(name + " = " + value);
+        }
+
         private void Show(string path)
         {
             if (path == "")
             {
                 foreach (GameObject root in Engine.SceneRoots()) output.WriteLine(root.name + (root.activeSelf ? "" : " (inactive)"));
+                foreach (UnityEditor.EditorWindow w in UnityEditor.EditorWindow.standInOpenWindows) output.WriteLine("window " + w.name + " \"" + w.titleContent + "\"");
                 return;
             }
             GameObject go = FindByPath(path);
+            UnityEditor.EditorWindow window = UnityEditor.EditorWindow.standInOpenWindows.LastOrDefault(w => w.name == path || w.titleContent.text == path);
+            if (go == null && window != null)
+            {
+                window.StandInDrawGUI();
+                output.WriteLine("window " + window.name + " \"" + window.titleContent + "\"");
+                foreach (string l in window.standInLines) output.WriteLine("  " + l);
+                return;
+            }
             if (go == null) { output.WriteLine("not found: " + path); return; }
             Transform t = go.transform;
             output.WriteLine($"{path} active={go.activeInHierarchy} position={t.position} euler={t.eulerAngles} scale={t.lossyScale}");

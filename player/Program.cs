@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using StandIn;
 using UnityEngine;
@@ -14,6 +15,28 @@ namespace NorriVanPlayer
         {
             string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "NorriVan");
             Directory.CreateDirectory(persistent);
+            // --editor：扮演 Unity 编辑器（Application.isEditor）；授权服务器的替身在心跳地址的端口上一律拒绝
+            int editor = Array.IndexOf(args, "--editor");
+            if (editor >= 0)
+            {
+                Engine.isEditor = true;
+                args = args[..editor].Concat(args[(editor + 1)..]).ToArray();
+                int port = new Uri(GeneralBehaviour.EditorAuthCheck.authServerUrl).Port;
+                try { LicenceServer.Start(port); Console.WriteLine("licence server http://127.0.0.1:" + port + "/ (refuses)"); }
+                catch (System.Net.HttpListenerException e) { Console.WriteLine("licence server not started: " + e.Message); }
+                EditorStart.LoadScripts();
+            }
+            // --ai PORT：在 127.0.0.1:PORT 上启动 AI 服务的替身，并把数据虫洞的配置（Data/Resources）指向它
+            int ai = Array.IndexOf(args, "--ai");
+            if (ai >= 0)
+            {
+                AIServer aiServer = AIServer.Start(int.Parse(args[ai + 1]));
+                args = args[..ai].Concat(args[(ai + 2)..]).ToArray();
+                foreach (var cfg in new[] { ("WmhQuestionToAnswerStreamByAliCfg", AIServer.ChatPath), ("WmhQuestionToAnswerStreamByAliAgentCfg", AIServer.AgentPath),
+                    ("WmhStringToSoundStreamByAliCosyCfg", AIServer.TtsPath), ("WmhAudioFileUrlToStringByAliSenseVoiceCfg", AIServer.AsrPath) })
+                    File.WriteAllText(Path.Combine(StartScene.DataPath, "Resources", cfg.Item1 + ".json"), aiServer.Config(cfg.Item2));
+                Console.WriteLine("AI services " + aiServer.url + "/");
+            }
             // --serve DIR PORT：在 127.0.0.1:PORT 上启动资源/数据服务器与外部数据平台的替身，服务 DIR 目录
             int serve = Array.IndexOf(args, "--serve");
             if (serve >= 0)

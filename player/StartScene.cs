@@ -43,6 +43,9 @@ namespace NorriVanPlayer
             // 各部分 bundle 资源的卡片模板（各部分 Resources 中的预制件），放在 SourceUICells 下并列入 srcCellTemplates
             NorriVan.Course.GeneralSourceViewAPI sourceView = desktopCanvas.transform.Find("GeneralSourceView").GetComponent<NorriVan.Course.GeneralSourceViewAPI>();
             foreach (string cell in new string[] {
+                "TFCustomObjUICell", "TFCustomSceneUICell", "TFSimpleAniUICell", "WelviNixUICell",
+                "TFInterAniUICell", "TFPanoUICell",
+                "TFGeneralTaskFlowUICell",
                 })
             {
                 GameObject template = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(cell), sourceView.transform.Find("SourceUICells"));
@@ -75,6 +78,15 @@ namespace NorriVanPlayer
             // 自定义场景（.cuss）管理：主场景、转场门
             Child(baseManager, "CussesManager").AddComponent<NorriVan.CussesManager>().transitionScenePrefab =
                 Resources.Load<Transform>("CussesManager/TransitionScene");
+
+            // 声音管理（007）：错误提示音、播放音频、语音转文本与录音上传；语音识别虫洞（016）识别上传的录音，结果交回声音管理
+            GameObject soundManager = Child(baseManager, "SoundManager");
+            var recognized = new UnityEngine.Events.UnityEvent();
+            recognized.AddPersistentListener(soundManager.AddComponent<GeneralBehaviour.SoundManager>(), "ReceiveRecognizedText", null);
+            soundManager.AddComponent<Wormhole.WmhAudioFileUrlToStringByAliSenseVoice>().drivingEventByLastDatum = recognized;
+
+            // 全景播放器（012）：各全景资源卡片共用的场景单例
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PanoSourcePlayer"), baseManager.transform).name = "PanoSourcePlayer";
 
             baseManager.SetActive(true);
             return baseManager;

@@ -21,6 +21,12 @@ namespace GeneralCtrller
         public string srcUrl;
 
         /// <summary>
+        /// 所在资源包的目录（资源根物体 SetSrcUrl 时设置），相对的资源链接相对于它打开
+        /// </summary>
+        [HideInInspector]
+        public string urlPrefix = "";
+
+        /// <summary>
         /// 物体引导关联的步骤接口，用于交互式教程
         /// </summary>
         IStep step;
@@ -59,7 +65,7 @@ namespace GeneralCtrller
         private void OpenSrc()
         {
             if (CtrllerManager.instance.LoadSourceActionByUrlName != null)
-                CtrllerManager.instance.LoadSourceActionByUrlName(actorName, srcUrl, "", null, null);
+                CtrllerManager.instance.LoadSourceActionByUrlName(actorName, srcUrl.Contains(":") || srcUrl.StartsWith("[ISVR]") ? srcUrl : System.IO.Path.Combine(urlPrefix, srcUrl), "", null, null);
             else
                 Debug.Log("平台加载资源：" + srcUrl);
         }

@@ -263,7 +263,7 @@ namespace GeneralCtrller
         /// </summary>
         /// <param name="presetCamera">主摄像机</param>
         /// <param name="targetTran">目标</param>
-        public abstract void AlignHeadToPreCam(Camera presetCamera, Transform targetTran, Action loadedAction = null);
+        public abstract void AlignHeadToPreCam(Camera presetCamera, Transform targetTran = null, Action loadedAction = null);
         /// <summary>
         /// 主要用于2通道的情况
         /// </summary>

@@ -27,7 +27,9 @@ namespace GeneralCtrller
     public enum ScreenType { Panel, VRHeadSet, SideBySideStereoScreen, QuadBufferStereoScreen, VRPNScreen,
         // 007、015 使用的名称，接在末尾
         stereoscopic, Vertical, WebGl, ConstantVisual, System3DHMD, PC3DKeyboard0, PC3DKeyboard1, ScreentAR,
-        HMD, Viewer, VR, Keyboard, Mouse, KeyboardAndMouse, HTCVIVE, PSVR_HMD, SIM_HMD }
+        HMD, Viewer, VR, Keyboard, Mouse, KeyboardAndMouse, HTCVIVE, PSVR_HMD, SIM_HMD,
+        // 015 TF3DChoosingStep 用的中文名：键鼠即 KeyboardAndMouse，立体即 stereoscopic
+        键鼠 = KeyboardAndMouse, 混合, 手柄, 立体 = stereoscopic }
 
     public enum UIShowType { ScreenSpace, AheadOfView, At2ndHand, AtWorldPos, AroundBody, At1stHand, AtPerson, WorldPos = AtWorldPos, cameraCenter }
 

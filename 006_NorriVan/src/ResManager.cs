@@ -181,7 +181,8 @@ namespace NorriVan
         /// </summary>
         IEnumerator LoadBundle(string url, Action<float> progressAction, Action<string> failAction, Action<AssetBundle> doneAction)
         {
-            string fullUrl = FullUrl(Application.streamingAssetsPath, url);
+            // 以 [tag] 结尾的包目录地址换成当前操作系统的包文件 <包>[tag]/<OS>/<名>.<扩展名>
+            string fullUrl = FullUrl(Application.streamingAssetsPath, GeneralUtility.ReplacePlatformTagIfBeingBundleSrc(url));
             string path = fullUrl.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(fullUrl).LocalPath : fullUrl;
             if (IsWebUrl(fullUrl))
             {

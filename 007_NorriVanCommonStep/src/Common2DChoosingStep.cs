@@ -166,6 +166,7 @@ namespace NorriVan.CommonStep
             myStepTrigger = triggerTran.GetComponent<CommonChoosable2DTrigger>();
             myStepTrigger.InitializeTrigger(this);
             myStepTrigger.responseBehaviourWhenTrigger = responseBehaviourWhenTrigger;
+            myStepTrigger.myDatum = myDatum;
             if (myStepTrigger != null)
             {
                 myStepTrigger.SetTargetStep(this.gameObject);

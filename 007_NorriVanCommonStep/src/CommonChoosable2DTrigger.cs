@@ -356,8 +356,7 @@ namespace NorriVan.CommonStep
         {
             get
             {
-                // The getter returns the property itself, so reading it recurses without end.
-                return MyTriggerName;
+                return gameObject.name;
             }
             set
             {

@@ -168,6 +168,12 @@ namespace NorriVan.CommonStep
             {
                 //展示结果
                 choosable3DTriggerOptionsList[i].ShowResult();
+                // As in the 2D trigger, the last correct option selected is the value written to
+                // myDatum later.
+                if (choosable3DTriggerOptionsList[i].IsSelected && choosable3DTriggerOptionsList[i].optionInfo.isAnswer)
+                {
+                    curSltNum = i;
+                }
 
                 //扣分
                 selectWrongAnswer = selectWrongAnswer || choosable3DTriggerOptionsList[i].SelectWrongAnswer;
@@ -253,8 +259,7 @@ namespace NorriVan.CommonStep
             //修改数据
             if (myDatum != null)
             {
-                // curSltNum is never assigned in this class, so the datum always takes its right
-                // value here.
+                // If no correct option was selected, the datum is set to its right value.
                 if (curSltNum == -1)
                 {
                     myDatum.SetRightValue();
@@ -312,7 +317,7 @@ namespace NorriVan.CommonStep
         {
             get
             {
-                return MyTriggerName;
+                return gameObject.name;
             }
             set
             {

@@ -269,12 +269,12 @@ namespace NorriVan.CommonStep
 
         protected override void OnAutoExecute()
         {
-            // Auto-execute turns by half the angle range, which reaches the midpoint only when the
-            // current angle equals the minimum. The datum is set directly to the right value, not
+            // Auto-execute turns from the current angle to the middle of the angle range, about the
+            // same local axis as the hold code. The datum is set directly to the right value, not
             // from the angle.
             var totalOffsetAngle_new = (limitAngleMinMaxAroundNormal.x + limitAngleMinMaxAroundNormal.y) / 2;
-            var offsetAngle = totalOffsetAngle_new - limitAngleMinMaxAroundNormal.x;
-            this.transform.Rotate(-constraintQuadTransform.forward, offsetAngle);
+            var offsetAngle = totalOffsetAngle_new - totalOffsetAngle;
+            this.transform.Rotate(this.transform.InverseTransformDirection(-constraintQuadTransform.forward), offsetAngle);
             totalOffsetAngle += offsetAngle;
 
             switch (distributionType)

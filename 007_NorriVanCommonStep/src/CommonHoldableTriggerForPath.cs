@@ -252,9 +252,10 @@ namespace NorriVan.CommonStep
 
         IEnumerator AutoMoveAlongColPath()
         {
-            for (int i = 0, length = colliders.Length; i < length; i++)
+            // Walks the path the learner has to drag along, collider by collider.
+            for (int i = 0, length = pathColliders.Length; i < length; i++)
             {
-                transform.DOMove(colliders[i].transform.position, 0.5f);
+                transform.DOMove(pathColliders[i].transform.position, 0.5f);
                 yield return new WaitForSeconds(0.5f);
             }
 

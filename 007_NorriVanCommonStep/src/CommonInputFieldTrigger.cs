@@ -39,11 +39,9 @@ namespace NorriVan.CommonStep
         {
             canvasGroup = transform.GetComponentInChildren<CanvasGroup>();
             analysisTran = transform.Find("Bottom/Analysis");
-            // Runs before the null check on analysisTran, so a missing "Bottom/Analysis" child
-            // throws at this line.
-            analysisText = analysisTran.Find("AnalysisText").GetComponent<Text>();
             if (analysisTran != null)
             {
+                analysisText = analysisTran.Find("AnalysisText").GetComponent<Text>();
                 analysisTran.gameObject.SetActive(false);
             }
         }
@@ -308,11 +306,9 @@ namespace NorriVan.CommonStep
         /// </summary>
         public string MyTriggerName
         {
-            // The getter returns the property itself, so reading it recurses until the stack
-            // overflows.
             get
             {
-                return MyTriggerName;
+                return gameObject.name;
             }
             set
             {

@@ -35,11 +35,11 @@ namespace NorriVan.CommonStep
 
         internal override void SetValue(XmlNode xn)
         {
-            id = xn["id"].Value;
-            showName = xn["showName"].Value;
+            id = xn["id"].InnerText;
+            showName = xn["showName"].InnerText;
             datumType = CommonDatumType.IntDatum;
             // false keeps values loaded from XML out of the operation record.
-            SetValue(xn["value"].Value, false);
+            SetValue(xn["value"].InnerText, false);
         }
 
         public override void SetValue(string _value)

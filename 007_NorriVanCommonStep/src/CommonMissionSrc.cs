@@ -10,7 +10,7 @@ namespace NorriVan.CommonStep
     /// <summary>
     /// 任务源，保存了任务包/任务中所使用的图片文字等数据和相关功能
     /// </summary>
-    public class CommonMissionSrc : MonoBehaviour,ICommonMissionSrc
+    public class CommonMissionSrc : MonoBehaviour, NorriVan.ICommonMissionSrc
     {
         [Header("任务名称")]
         public string nameOfMission = "";

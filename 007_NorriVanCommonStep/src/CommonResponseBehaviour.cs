@@ -263,7 +263,11 @@ namespace NorriVan.CommonStep
             {
                 ifExecute = ifExecute && conditonTriggers[i].triggered;
             }
-            base.Execute(doneAction);
+            // Runs only when every condition trigger has fired.
+            if (ifExecute)
+            {
+                base.Execute(doneAction);
+            }
         }
     }
 }

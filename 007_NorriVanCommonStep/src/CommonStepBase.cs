@@ -333,11 +333,15 @@ namespace NorriVan.CommonStep
             finishEvent?.Invoke();//要执行一个完成的事件
             MyCommonMissionSrc.FocusStep(this);//让自身焦点到自己上，其他的都失去焦点
 
-            // Score and finished count are added once; the lock is released only by an undo with
-            // score reset, so a repeat finish cannot add the score twice.
-            if (!lockScore)
+            // The finished count follows IsFinished, so a finish after an undo counts again. The
+            // score is added once; the lock is released only by an undo with score reset, so a
+            // repeat finish cannot add the score twice.
+            if (!IsFinished)
             {
                 MyCommonMissionSrc.HaveFinishedStepsCount++;
+            }
+            if (!lockScore)
+            {
                 CalScoreOfStep();
                 // The mission score stays within 0 to 100 whatever the step scores add up to.
                 MyCommonMissionSrc.score = Mathf.Clamp(MyCommonMissionSrc.score+scoreOfStep,0,100);

@@ -78,10 +78,16 @@ namespace NorriVan.CommonStep
             return scrollRect;
         }
 
+        // LoadUIOfCommonMissionSrc opens the window right after Instantiate, before Start, so the
+        // canvas group is taken in Awake.
+        void Awake()
+        {
+            myCanvasGroup = GetComponent<CanvasGroup>();
+        }
+
         // Start is called before the first frame update
         void Start()
 		{
-            myCanvasGroup = GetComponent<CanvasGroup>();
             myRectTran = transform.GetComponent<RectTransform>();
             myCanvas = myRectTran.GetComponentInParent<Canvas>();
 
@@ -354,12 +360,12 @@ namespace NorriVan.CommonStep
                                 statusImg.color = Color.green;
                                 stepTemp.myTipsBtn.interactable = false;
                                 stepTemp.myAutoExecuteBtn.interactable = false;
-                                stepTemp.myUndoBtn.interactable = false;
+                                stepTemp.myUndoBtn?.interactable = false;
                                 if (stepTemp.undoEvent.GetPersistentEventCount() > 0)
                                 {
                                     if (JudgeCanUndoStep(stepTemp))
                                     {
-                                        stepTemp.myUndoBtn.interactable = true;
+                                        stepTemp.myUndoBtn?.interactable = true;
                                     }
                                 }
                             }
@@ -375,7 +381,7 @@ namespace NorriVan.CommonStep
                                 }
                                 stepTemp.myTipsBtn.interactable = true;
                                 stepTemp.myAutoExecuteBtn.interactable = true;
-                                stepTemp.myUndoBtn.interactable = false;
+                                stepTemp.myUndoBtn?.interactable = false;
                             }
                         };
                         stepTemp.uiActionFinishingEvent = () =>
@@ -385,12 +391,12 @@ namespace NorriVan.CommonStep
                             if (stepTemp.IsFinished)
                             {
                                 statusImg.color = Color.green;
-                                stepTemp.myUndoBtn.interactable = false;
+                                stepTemp.myUndoBtn?.interactable = false;
                                 if (stepTemp.undoEvent.GetPersistentEventCount() > 0)
                                 {
                                     if (JudgeCanUndoStep(stepTemp))
                                     {
-                                        stepTemp.myUndoBtn.interactable = true;
+                                        stepTemp.myUndoBtn?.interactable = true;
                                     }
                                 }
                             }
@@ -404,7 +410,7 @@ namespace NorriVan.CommonStep
                                 {
                                     statusImg.color = Color.white;
                                 }
-                                stepTemp.myUndoBtn.interactable = false;
+                                stepTemp.myUndoBtn?.interactable = false;
                             }
                             scoreText.text = stepTemp.GetScore.ToString() + " / " + stepTemp.GetFullScoreOfStep.ToString();
                         };
@@ -431,7 +437,7 @@ namespace NorriVan.CommonStep
                             });
                         });
                         // The undo button is optional in the prefab, so myUndoBtn may stay null;
-                        // only the initial setup below checks it.
+                        // every use of it checks for that.
                         var undoTran = stepRectTemp.Find("StatusPanels/UndoBtn");
                         if (undoTran != null)
                         {
@@ -495,12 +501,12 @@ namespace NorriVan.CommonStep
                                 stepTemp.statusImg.color = Color.green;
                                 stepTemp.myTipsBtn.interactable = false;
                                 stepTemp.myAutoExecuteBtn.interactable = false;
-                                stepTemp.myUndoBtn.interactable = false;
+                                stepTemp.myUndoBtn?.interactable = false;
                                 if (stepTemp.undoEvent.GetPersistentEventCount() > 0)
                                 {
                                     if (JudgeCanUndoStep(stepTemp))
                                     {
-                                        stepTemp.myUndoBtn.interactable = true;
+                                        stepTemp.myUndoBtn?.interactable = true;
                                     }
                                 }
                             }
@@ -519,7 +525,7 @@ namespace NorriVan.CommonStep
                                 }
                                 stepTemp.myTipsBtn.interactable = true;
                                 stepTemp.myAutoExecuteBtn.interactable = true;
-                                stepTemp.myUndoBtn.interactable = false;
+                                stepTemp.myUndoBtn?.interactable = false;
                             }
                         }
                     }

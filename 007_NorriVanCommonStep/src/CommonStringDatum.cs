@@ -32,10 +32,10 @@ namespace NorriVan.CommonStep
 
         internal override void SetValue(XmlNode xn)
         {
-            id = xn["id"].Value;
-            showName = xn["showName"].Value;
+            id = xn["id"].InnerText;
+            showName = xn["showName"].InnerText;
             datumType = CommonDatumType.StringDatum;
-            SetValue(xn["value"].Value,false);
+            SetValue(xn["value"].InnerText,false);
         }
 
         public override void SetValue(string _value)

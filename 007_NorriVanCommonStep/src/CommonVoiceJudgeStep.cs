@@ -237,7 +237,8 @@ namespace NorriVan.CommonStep
                       // Recognition starts only when the post mission has a datum to write to.
                       if (MyCourseSystem.MyCommonPostMissionSrc.HasPostDatumInWriteTransform)
                       {
-                          string tempAudioUrl = "http://files.example:9800/Static/TempFiles/TempAudio/Test.wav";
+                          // 识别刚上传的这段录音（原先这里写死了一个测试文件的地址）
+                          string tempAudioUrl = _audioUrl;
                           WmhAudioFileUrlToStringByAliSenseVoice myVoiceToStr = GetComponent<WmhAudioFileUrlToStringByAliSenseVoice>();
                           if (myVoiceToStr != null)
                           {

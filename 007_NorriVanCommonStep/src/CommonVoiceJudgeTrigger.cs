@@ -36,7 +36,7 @@ namespace NorriVan.CommonStep
         internal CommonResponseBehaviour responseBehaviourWhenTrigger;
 
         public GameObject MyGameObject { get { return gameObject; } }
-        public string MyTriggerName { get { return MyTriggerName; } set { } }
+        public string MyTriggerName { get { return gameObject.name; } set { } }
 
         void Awake()
         {

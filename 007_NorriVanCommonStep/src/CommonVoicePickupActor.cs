@@ -76,19 +76,18 @@ namespace NorriVan.CommonStep
         {
             base.DoWnFuncBtnUp(hand);
 
-            // Holds shorter than 1 s return before the end event, so startPressEventLoaded stays
-            // set.
-            if (Time.time-starTime < 1)
-            {
-                TipsWinManager.Instance.ShowTips("音频时间太短无效");
-                return;
-            }
-
-
+            // The end event runs first, so a hold shorter than 1 s still stops the recording
+            // started by the start event; such a hold then opens no window.
             if (null != endPressEvent && startPressEventLoaded)
             {
                 endPressEvent.Invoke();
                 startPressEventLoaded = false;
+            }
+
+            if (Time.time-starTime < 1)
+            {
+                TipsWinManager.Instance.ShowTips("音频时间太短无效");
+                return;
             }
 
             targetStep.ShowTrigger();

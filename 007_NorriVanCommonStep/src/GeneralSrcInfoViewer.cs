@@ -45,9 +45,15 @@ namespace NorriVan.CommonStep
             return scrollRect;
         }
 
-        void Start()
+        // LoadUI opens the window right after Instantiate, before Start, so the canvas group is
+        // taken in Awake.
+        void Awake()
         {
             myCanvasGroup = GetComponent<CanvasGroup>();
+        }
+
+        void Start()
+        {
             myRectTran = transform.GetComponent<RectTransform>();
             myCanvas = myRectTran.GetComponentInParent<Canvas>();
 

@@ -83,7 +83,7 @@ namespace NorriVan.CommonStep
             {
                 int iTemp = i + 1;
                 reportStr +=
-                    "\\n【" + iTemp.ToString() + "." + (i + 1).ToString() + "】" +
+                    "\\n【" + iTemp.ToString() + "】" +
                     generalSrcInfo.coreTrackedObjects[i].stepName +
                     "——" + generalSrcInfo.coreTrackedObjects[i].objOpStep.evaluation +
                     generalSrcInfo.coreTrackedObjects[i].objOpStep.scoringModel;

@@ -27,7 +27,9 @@ namespace NorriVan.CommonStep
         public GeneralSrcInfo MyGeneralSrcInfo { get; protected set; }//所属srcInfo
         public SrcOpStep objOpStep { get; protected set; }
         internal Action uiActionFinishingEvent;
-        public float GetFullScoreOfStep { get; protected set; }//实际取得的满分值，看情况有进行一定的修改，用于检查者检查分数使用
+        // Read from fullScoreOfStep, so preset scores and XML overrides that write the field directly
+        // show too (as CommonStepBase does).
+        public float GetFullScoreOfStep { get { return Mathf.RoundToInt(fullScoreOfStep * 10) / 10f; } }//实际取得的满分值，看情况有进行一定的修改，用于检查者检查分数使用
         public bool IsFinished { get; protected set; }
         public float scoreOfStep { get; protected set; }
         public float GetScore { get; internal set; }//最终得分
@@ -44,10 +46,9 @@ namespace NorriVan.CommonStep
 
         public void SetFullScoreOfStep(float f)
         {
+            // GetFullScoreOfStep rounds to one decimal, e.g. 7.46 gives 7.5; fullScoreOfStep keeps
+            // the unrounded value.
             fullScoreOfStep = f;
-            // Rounds to one decimal, e.g. 7.46 becomes 74.6, rounds to 75 and gives 7.5;
-            // fullScoreOfStep keeps the unrounded value.
-            GetFullScoreOfStep = Mathf.RoundToInt(fullScoreOfStep * 10) / 10f;
         }
 
 
@@ -98,7 +99,7 @@ namespace NorriVan.CommonStep
             MyGeneralSrcInfo.focusTrackedObj = this;
         }
 
-        internal void UpdateObjOpStep(string operatingDesc)
+        internal void UpdateObjOpStep(string operatingDesc = "")
         {
             CalScoreOfStep();
 

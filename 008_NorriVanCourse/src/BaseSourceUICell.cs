@@ -35,9 +35,13 @@ namespace NorriVan.Course
             mySrcCell.UIRectTranInActiveList = transform as RectTransform;
             srcBtn = transform.Find("SrcBtn").GetComponent<Button>();
             myText = transform.Find("SrcBtn/Text").GetComponent<Text>();
+            // 同一卡片再次载入资源时（编辑器模式的卡片），先去掉上一次的监听
+            srcBtn.onClick.RemoveAllListeners();
+            transform.Find("ExitBtn").GetComponent<Button>().onClick.RemoveAllListeners();
             srcBtn.onClick.AddListener(() =>
             {
-                if (srcShowing) HideSrc();
+                // 各卡片的 HideSrc 不调用基类，隐藏的状态在这里记下
+                if (srcShowing) { HideSrc(); srcShowing = false; }
                 else ShowSrc();
             });
             transform.Find("ExitBtn").GetComponent<Button>().onClick.AddListener(ExitSrc);

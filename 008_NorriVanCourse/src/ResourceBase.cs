@@ -30,7 +30,11 @@ namespace NorriVan.Course
         Zip,
         LocalApp,
         PPTXFile, DOCXFile, XLSXFile,
-        CoursePackage, CourseLinePackage, SubjectPackage
+        CoursePackage, CourseLinePackage, SubjectPackage,
+        // 014 结构、015 任务流附加媒体按钮所用的小写名
+        audio = Audio, text = Text, picture = Picture, pictures = Pics, video = Video, none = Undefine,
+        // 011 交互动画附加媒体按钮所用的名
+        None = Undefine, Image = Picture, Images = Pics
     }
     #endregion
 

@@ -31,9 +31,11 @@ namespace NorriVan.CustomObj
 		private CanvasGroup myCanvasGroup;
 		private int uiActorsCount;
 		#endregion
-		void Start()
+		// 在 Awake 中取得：资源包可能在 Start 之前就已载入并打开窗口（OpenWindow 要用 CanvasGroup）
+		void Awake()
 		{
 			myRectTran = GetComponent<RectTransform>();
+			myCanvasGroup = transform.GetComponent<CanvasGroup>();
 		}
 
 		internal void LoadCustomObjSrc(TFCustomObj _customObj)
@@ -93,8 +95,8 @@ namespace NorriVan.CustomObj
 
 		private string curPara = "";
 		/// <summary>
-		/// Builds one button per visible actor, then sets up tasks and sign-in. It must run once
-		/// per load, because each run adds buttons and raises uiActorsCount again.
+		/// Builds one button per visible actor, then sets up tasks and sign-in. The buttons of a
+		/// previous load are removed and uiActorsCount starts again from 0.
 		/// </summary>
 		void InitializeUI()
 		{
@@ -103,6 +105,12 @@ namespace NorriVan.CustomObj
 				myGO.SetActive(true);
 			}
 			OpenWindow();
+			//删除上一个物体的按钮（Destroy 在帧末生效，childCount 不变）
+			for (int i = 0, icount = uiContentParent.childCount; i < icount; i++)
+			{
+				Destroy(uiContentParent.GetChild(i).gameObject);
+			}
+			uiActorsCount = 0;
 			//初始化操作界面
 			if (null != myCustomObjSrc)
 			{
@@ -193,7 +201,6 @@ namespace NorriVan.CustomObj
 			// The height is set a frame later so the new buttons exist when the layout is
 			// measured.
 			StartCoroutine(DelayToUpdateLayout());
-			myCanvasGroup = transform.GetComponent<CanvasGroup>();
 			// A mission source takes precedence; IGeneralSrcInfo is only set up when no
 			// ICommonMissionSrc is present.
 			ICommonMissionSrc cms = myCustomObjSrc.GetComponent<ICommonMissionSrc>();
@@ -684,7 +691,8 @@ namespace NorriVan.CustomObj
 		/// </summary>
 		internal void HideCustomObjSrc()
 		{
-			myGO.SetActive(false);
+			// 载入失败的资源没有物体：别的资源获得焦点时也会隐藏它
+			if (myGO != null) myGO.SetActive(false);
 		}
 
 		private IEnumerator DelayToUpdateLayout()

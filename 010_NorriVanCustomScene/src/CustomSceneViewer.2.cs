@@ -38,9 +38,11 @@ namespace NorriVan.CustomScene
 
         private int uiActorsCount = 0;
 
-        void Start()
+        // 在 Awake 中取得：OpenWindow 要用 CanvasGroup，场景可能在 Start 之前就已载入
+        void Awake()
         {
             myRectTran = GetComponent<RectTransform>();
+            myCanvasGroup = transform.GetComponent<CanvasGroup>();
         }
 
         internal void LoadCustomSceneSrc(TFCustomScene _customScene)
@@ -143,18 +145,17 @@ namespace NorriVan.CustomScene
             {
                 isFirstOpeningCuss = true;
             }
-            // OpenWindow uses myCanvasGroup, which is only fetched further down in this method; on
-            // the first open it relies on an earlier assignment.
             OpenWindow();
 
 
 
             // childCount is read once and Destroy is deferred to the end of the frame, so every
-            // old button is removed even while indices stay valid.
+            // old button is removed even while indices stay valid; the count starts again.
             for (int i = 0, icount = uiContentParent.childCount;i < icount;i++)
             {
                 Destroy(uiContentParent.GetChild(i).gameObject);
             }
+            uiActorsCount = 0;
 
             if (null != myCustomSceneSrc)
             {
@@ -269,8 +270,6 @@ namespace NorriVan.CustomScene
             
             //调整layout,有一定的限制，以及优化问题，先采用计算的方式。
             StartCoroutine(DelayToUpdateLayout());
-
-            myCanvasGroup = transform.GetComponent<CanvasGroup>();
 
             
             // myCustomSceneSrc is dereferenced here without a null check, so this method needs a
@@ -394,9 +393,7 @@ namespace NorriVan.CustomScene
             if (_infoUrl.EndsWith("[cuss]")){
                 _infoUrl = Path.Combine(_infoUrl, Path.GetFileNameWithoutExtension(_infoUrl).Replace("[cuss]", ".xml"));
             }
-            // Trim returns a new string that is discarded here, so surrounding whitespace is kept
-            // in _infoUrl.
-            _infoUrl.Trim();
+            _infoUrl = _infoUrl.Trim();
             Debug.Log("OverrideInfoOrder_infoUrl：" + _infoUrl);
             // Whether the XML loads or fails, the UI is still built: success reaches InitializeUI
             // through OverridePartInfo, failure calls it directly.
@@ -849,7 +846,8 @@ namespace NorriVan.CustomScene
 
         internal void HideCustomObjSrc()
         {
-            myGO.SetActive(false);
+            // 载入失败的资源没有物体：别的资源获得焦点时也会隐藏它
+            if (myGO != null) myGO.SetActive(false);
         }
 
 

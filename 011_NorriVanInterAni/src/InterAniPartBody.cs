@@ -77,9 +77,17 @@ namespace NorriVan.InterAni
                 aniUnit[i].Resume();
             }
         }
+        /// <summary>
+        /// Stops every unit and the progress, so exitEvent does not fire later.
+        /// </summary>
         public void Stop()
         {
             Debug.Log("Stop " + aniName);
+            isPlaying = false;
+            for (int i = 0, num = aniUnit.Length; i < num; i++)
+            {
+                aniUnit[i].Stop();
+            }
         }
         protected virtual void Update()
         {

@@ -76,6 +76,8 @@ namespace NorriVan.InterAni
         private void Awake()
         {
             myRectTran = GetComponent<RectTransform>();
+            // 首次打开时 OpenWindow 就要淡入，须先取得 CanvasGroup
+            myCanvasGroup = GetComponent<CanvasGroup>();
             preBtn = transform.Find("PreBtn").GetComponent<Button>();
 			transform.Find("NextBtn").GetComponent<Button>().onClick.AddListener(()=>
             {
@@ -624,6 +626,8 @@ namespace NorriVan.InterAni
             Destroy(myGO);
             myGO = null;
             interAniSrc = null;
+            // 新的资源包从"未选步骤"开始，旧的步骤序号在新包中可能越界
+            curNum = -1;
 
             curPara = "";
 		}
@@ -939,8 +943,7 @@ namespace NorriVan.InterAni
 		public void OpenWindow()
         {
             gameObject.SetActive(true);
-            // OpenWindow relies on myCanvasGroup, which InitializeUI assigns; reopening before any
-            // UI was built would fail.
+            // OpenWindow relies on myCanvasGroup, which Awake (and again InitializeUI) assigns.
             myCanvasGroup.DOFade(1, 0.3f);
             myRectTran.DOScale(new Vector3(1, 1, 1), 0.3f);
         }

@@ -93,7 +93,8 @@ namespace NorriVan.InterAni
             Debug.Log("Play()");
             if (pointsTransList.Length >= 2)
             {
-                StartCoroutine(PlayAni());
+                // 记下协程，Stop 才能停止绘制
+                playCoroutine = StartCoroutine(PlayAni());
             }
         }
         private IEnumerator PlayAni()

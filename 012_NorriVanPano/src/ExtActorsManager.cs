@@ -31,6 +31,7 @@ namespace NorriVan.Pano
             // Old hotspots are destroyed first; Destroy is deferred to end of frame, so childCount
             // still includes them during this call.
             ClearAllExtActors();
+            panoSrc = PanoSourcePlayer.Instance.curPanoSrc;
 
             for (int i = 0,k= pn.extActors.Count; i<k; i++)
             {
@@ -69,8 +70,8 @@ namespace NorriVan.Pano
             {
                 pea = target.gameObject.AddComponent<PanoExtNodeActor>();
             }
-            // panoSrc is never assigned in this class, so GetNode only works once the lookup is
-            // already built; unknown ids give a null target.
+            // panoSrc is the player's current tour, from which GetNode builds the lookup if it is
+            // empty; unknown ids give a null target.
             pea.targetNode = PanoUtility.GetNode(panoSrc, extPN.targetNodeID);
         }
 

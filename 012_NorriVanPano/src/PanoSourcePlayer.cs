@@ -15,7 +15,8 @@ namespace NorriVan.Pano
         internal PanoSrc curPanoSrc;
         internal PanoNode curPanoNode;
 
-        internal GameObject panoTriggerSrcObj;
+        // 复写配置所针对的触发资源即当前全景资源的通用任务资源物体
+        internal GameObject panoTriggerSrcObj => curPanoSrc?.commonMissionSrcObj;
 
         //全景打开前的视角
         private Vector3 _lastViewPosition;
@@ -286,16 +287,17 @@ namespace NorriVan.Pano
                 return PanoSourceType.Video;
             }
 
+            // 远程的 .pano 也是全景文件，须在直播流的网址判断之前
+            if (extension == ".pano")
+            {
+                return PanoSourceType.PanoFile;
+            }
+
             // 直播流
             if (path.StartsWith("rtmp://") || path.StartsWith("rtsp://") ||
                 path.StartsWith("http://") || path.StartsWith("https://"))
             {
                 return PanoSourceType.LiveStream;
-            }
-
-            if (extension == ".pano")
-            {
-                return PanoSourceType.PanoFile;
             }
 
             return PanoSourceType.Unknown;
@@ -305,6 +307,8 @@ namespace NorriVan.Pano
         {
             curPanoSrc = _panoSrc;
             curPanoSrc.SetSrcUrl(PanoUtility.panoSrcPath);
+            // 编号字典是静态共用的，解析新的全景资源前先清空上一个的
+            PanoUtility.ClearDicFromIDtoPanoNode();
             PanoUtility.ParsePanoSrc(curPanoSrc);
 
             // With no groups, nothing else is set up: no main viewer, node or mission source.
@@ -446,9 +450,9 @@ namespace NorriVan.Pano
         /// <param name="_bgAudioUrl"></param>
         internal void PlayBgAudio(string _bgAudioUrl)
         {
-            // A new clip is loaded only when a url is already stored and it differs from the given
-            // one. Otherwise listening is turned back on and the current clip is resumed.
-            if ((!string.IsNullOrEmpty(curBGAudioUrl)) && curBGAudioUrl != _bgAudioUrl)
+            // A new clip is loaded when no url is stored yet or the stored one differs from the
+            // given one. Otherwise listening is turned back on and the current clip is resumed.
+            if (string.IsNullOrEmpty(curBGAudioUrl) || curBGAudioUrl != _bgAudioUrl)
             {
                 curBGAudioUrl=_bgAudioUrl;
                 StartCoroutine(PanoContentLoader.LoadAudioClip(curBGAudioUrl, bgAudioSource, canListenAudio));
@@ -595,7 +599,7 @@ namespace NorriVan.Pano
             }
             else
             {
-                panoScreen.transform.parent.Rotate(Vector3.up, 0);
+                panoScreen.transform.parent.Rotate(Vector3.up, 0f);
             }
         }
 
@@ -699,7 +703,8 @@ namespace NorriVan.Pano
             if (!string.IsNullOrEmpty(curPanoSrc.commonMissionSrcUrl))
             {
                 Debug.Log("复写Pano通用触发资源的配置信息！");
-                string commonMissionSrcUrl = curPanoSrc.commonMissionSrcUrl;
+                // 与加载任务资源包时一样，相对地址按全景文件解析
+                string commonMissionSrcUrl = PanoUtility.GetFullPath(curPanoSrc.commonMissionSrcUrl);
                 // A url ending in "[cms]" keeps its config inside it, with the tag turned into
                 // ".xml". "a/b[cms]" becomes "a/b[cms]/b.xml". Other urls get their config path
                 // from GeneralUtility.
@@ -1069,8 +1074,9 @@ namespace NorriVan.Pano
             }
             else if (curPanoNode.mediaType == PanoMediaType.Image)
             {
-                // For images, p is written straight into the pivot's y angle in degrees.
-                panoScreen.transform.parent.localEulerAngles = new Vector3(panoScreen.transform.parent.localEulerAngles.x, p, panoScreen.transform.parent.localEulerAngles.z);
+                // For images, p is turned into the pivot's y angle, the inverse of GetCurNodeProgress:
+                // y = 360 - 360p, so p = 0.25 gives 270.
+                panoScreen.transform.parent.localEulerAngles = new Vector3(panoScreen.transform.parent.localEulerAngles.x, 360 - 360 * p, panoScreen.transform.parent.localEulerAngles.z);
             }
         }
 

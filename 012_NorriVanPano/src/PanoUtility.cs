@@ -109,8 +109,9 @@ namespace NorriVan.Pano
             {
                 ParsePanoSrc(ps);
             }
-            // TryGetValue throws on a null id, so callers must pass a non-null id.
-            if (dicFromIDtoPanoNode.TryGetValue(targetNodeID, out PanoNode target))
+            // An empty or null id (a hotspot with no target) gives a null target, as for map points;
+            // TryGetValue itself would throw on null.
+            if (!string.IsNullOrEmpty(targetNodeID) && dicFromIDtoPanoNode.TryGetValue(targetNodeID, out PanoNode target))
             {
                 return target;
             }

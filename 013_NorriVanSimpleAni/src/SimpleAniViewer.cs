@@ -38,6 +38,7 @@ namespace NorriVan.SimpleAni
             // Takes the source from the enclosing UI cell so the buttons work even before
             // LoadSimpleAniSrc runs; the parent must have a TFSimpleAniUICell or this throws.
             simpleAniSrc = GetComponentInParent<TFSimpleAniUICell>().curSimpleAniSrc;
+            myCanvasGroup = GetComponent<CanvasGroup>();
         }
         // Start is called before the first frame update
         void Start()
@@ -155,7 +156,8 @@ namespace NorriVan.SimpleAni
         }
         internal void HideSimpleAniSrc()
         {
-            myGO.SetActive(false);
+            // 载入失败的资源没有物体：别的资源获得焦点时也会隐藏它
+            if (myGO != null) myGO.SetActive(false);
         }
         internal void LoadSimpleAniSrcUI(Object _srcObj) //生成交互动画
         {
@@ -200,15 +202,19 @@ namespace NorriVan.SimpleAni
                 //动态挂载小动画Toggle
                 var aniSectionTogglePatent = aniSectionToggleParent.GetComponent<ToggleGroup>();
                 var curNum = simpleAniSrc.aniBody.aniSections.Length;
+                //删除上一个动画的分段Toggle（Destroy 在帧末生效，默认执行的是新建的第一个）
+                for (int i = 0, oldNum = aniSectionToggleParent.childCount; i < oldNum; i++)
+                {
+                    Destroy(aniSectionToggleParent.GetChild(i).gameObject);
+                }
+                Toggle firstToggle = null;
                 for (int i = 0; i < curNum; i++)
                 {
                     // Copy of the loop index so each toggle handler keeps its own section number
                     // instead of sharing the final value of i.
                     int iTemp = i;//给匿名方法准备的
-                    // Toggles are added to the parent without clearing earlier ones, so
-                    // GetChild(0) below is the first child of the parent, not necessarily a new
-                    // one.
                     var curToggle = Instantiate(aniSectionTogglePrefab, aniSectionToggleParent).GetComponent<Toggle>();
+                    if (i == 0) firstToggle = curToggle;
                     curToggle.GetComponentInChildren<Text>().text = simpleAniSrc.aniBody.aniSections[i].ShowName;
                     curToggle.group = aniSectionTogglePatent;
                     curToggle.onValueChanged.AddListener((b) =>
@@ -221,7 +227,7 @@ namespace NorriVan.SimpleAni
                 }
 
                 //启动动画时，默认执行第一个
-                aniSectionToggleParent.GetChild(0).GetComponent<Toggle>().SetIsOnWithoutNotify(true);
+                firstToggle.SetIsOnWithoutNotify(true);
                 // The first toggle is set on without notification, so the section is started
                 // explicitly here and only once.
                 SwitchAniSection(0);
@@ -313,6 +319,12 @@ namespace NorriVan.SimpleAni
             if (_infoUrl == "")
             {
                 _infoUrl = mySimpleAni.Url.Replace(".sani", ".xml");
+            }
+            // 与其他包资源同一规则：去掉操作系统目录，"[sani]" 结尾的包目录取其中的 <名>.xml
+            _infoUrl = GeneralUtility.GetBundleSrcConfigUrlFromTagPlatformUrl(_infoUrl);
+            if (_infoUrl.EndsWith("[sani]"))
+            {
+                _infoUrl = Path.Combine(_infoUrl, Path.GetFileNameWithoutExtension(_infoUrl).Replace("[sani]", ".xml"));
             }
             // An URL without ".sani" is left unchanged and then fails this test, so the UI is
             // built without any override.
@@ -654,8 +666,6 @@ namespace NorriVan.SimpleAni
         {
             gameObject.SetActive(true);
 
-            // myCanvasGroup is never assigned in this class, so it must be set up elsewhere before
-            // the window opens.
             myCanvasGroup.DOFade(1, 0.3f);
             myRectTran.DOScale(new Vector3(1, 1, 1), 0.3f);
         }

@@ -311,9 +311,8 @@ namespace NorriVan.Struct
             }
         }
         /// <summary>
-        /// Places leaves immediately at oriPos + ratio * explodePos, with no tween. This treats
-        /// explodePos as an offset, while the tweened version moves to it as an absolute local
-        /// position.
+        /// Places leaves immediately at the ratio point between oriPos and explodePos, with no
+        /// tween; explodePos is the absolute local target, as in the tweened version.
         /// </summary>
         internal void ExplodeSelf(float ritio)
         {
@@ -321,7 +320,7 @@ namespace NorriVan.Struct
             {
                 if (this.sonsList.Count == 0)
                 {
-                    transform.localPosition = oriPos + ritio * explodePos;
+                    transform.localPosition = Vector3.Lerp(oriPos, explodePos, ritio);
                     return;
                 }
                 for (int i = 0, count = this.sonsList.Count; i < count; i++)

@@ -67,6 +67,7 @@ namespace NorriVan.Struct
             {
                 myRectTran = GetComponent<RectTransform>();
             }
+            myCanvasGroup = GetComponent<CanvasGroup>();
         }
 
         private Action loadedAction;
@@ -180,6 +181,8 @@ namespace NorriVan.Struct
             // An empty actorName falls back to the transform name. The XML override may have
             // filled actorName earlier.
             uiText.text = myStructSrc.RootPart.actorName == "" ? myStructSrc.RootPart.transform.name : myStructSrc.RootPart.actorName;
+            // 查看器会再次载入别的结构：先去掉上一次加上的监听，按钮才不会执行两次
+            resetPartT.GetComponent<Button>().onClick.RemoveAllListeners();
             resetPartT.GetComponent<Button>().onClick.AddListener(() => {
                 GeneralCtrller.CtrllerManager.instance.myCtrller.head.AlignGameObjectAheadOfView(myStructSrc.RootPart.gameObject, 0.8f);
                 myStructSrc.curFocusPart = myStructSrc.RootPart;
@@ -190,6 +193,9 @@ namespace NorriVan.Struct
             //查找爆炸按钮
             Transform btnTran = transform.Find("ExplodeBtn");
             explodeBtn = btnTran.GetComponent<Button>();
+            explodeBtn.onClick.RemoveAllListeners();
+            exploded = false;
+            explodeBtn.image.sprite = disasmSprite;
             // The button toggles between fully exploded and assembled and keeps the slider at its
             // end value to match.
             explodeBtn.onClick.AddListener(() => {
@@ -224,6 +230,8 @@ namespace NorriVan.Struct
                 explodeSlider = eT.GetComponent<Slider>();
                 if (explodeSlider!=null)
                 {
+                    explodeSlider.onValueChanged.RemoveAllListeners();
+                    explodeSlider.SetValueWithoutNotify(0);
                     explodeSlider.onValueChanged.AddListener((f) => {
                         myStructSrc.Explode(f);
                         // Any slider value above 0 counts as exploded, so the button and reset
@@ -237,6 +245,7 @@ namespace NorriVan.Struct
             //查找重置按钮
             Transform resetBtnT = transform.Find("ResetBtn");
             resetBtn = resetBtnT.GetComponent<Button>();
+            resetBtn.onClick.RemoveAllListeners();
             // Reset clears the exploded state before ResetStatus, so the next button press
             // explodes again.
             resetBtn.onClick.AddListener(() => {
@@ -251,6 +260,12 @@ namespace NorriVan.Struct
 
             //视图层信息初始化
             Transform viewLayerTran = transform.Find("ViewLayer"), toggleT = viewLayerTran.Find("LayerToggle");
+            //删除上一次克隆的视图层Toggle与模板上的监听
+            for (int i = 0; i < viewLayerTran.childCount; i++)
+            {
+                if (viewLayerTran.GetChild(i) != toggleT && viewLayerTran.GetChild(i).GetComponent<Toggle>() != null) Destroy(viewLayerTran.GetChild(i).gameObject);
+            }
+            toggleT.GetComponent<Toggle>().onValueChanged.RemoveAllListeners();
             // The scene template toggle is reused for layer 0. Layers 1 and up get clones of it,
             // each labelled with viewLayerName[i].
             if (myStructSrc.viewLayerName.Count > 0)
@@ -790,7 +805,8 @@ namespace NorriVan.Struct
             }
             else
             {
-                oriT = paTran.Find(tranPath);
+                // 父部件没有找到时（paTran 为空），只写名字的子部件无处可找
+                oriT = paTran != null ? paTran.Find(tranPath) : null;
             }
 
             if (oriT != null)
@@ -871,7 +887,8 @@ namespace NorriVan.Struct
 
         internal void HideStructSrc()
         {
-            myGO.SetActive(false);
+            // 载入失败的资源没有物体：别的资源获得焦点时也会隐藏它
+            if (myGO != null) myGO.SetActive(false);
         }
 
         IEnumerator DelayToUpdateLayout()

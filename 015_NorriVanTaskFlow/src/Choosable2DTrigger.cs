@@ -232,7 +232,7 @@ namespace NorriVan.TaskFlow
                 {
                     if (choosable2DTriggerOptionInfos[i].selectedEvent != null)
                     {
-                        choosable2DTriggerOptionInfos[i].selectedEvent();
+                        choosable2DTriggerOptionInfos[i].selectedEvent.Invoke();
                     }
                 }
             }

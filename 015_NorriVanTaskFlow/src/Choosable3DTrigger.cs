@@ -91,6 +91,7 @@ public class Choosable3DTrigger : MonoBehaviour {
         string msgOfSelectErrors = "";
         for (int i = 0, length = choosable3DTriggerOptionsList.Count; i < length; i++) {
             choosable3DTriggerOptionsList[i].ShowResult();
+            if (choosable3DTriggerOptionsList[i].IsSelected) { curSltNum = i; }
             // Flags accumulate across options and are never reset, so a wrong choice sticks for
             // this trigger's lifetime.
             selectWrongAnswer = selectWrongAnswer || choosable3DTriggerOptionsList[i].SelectWrongAnswer;
@@ -162,7 +163,7 @@ public class Choosable3DTrigger : MonoBehaviour {
 
         //驱动相关数据
         if (myDatum != null) {
-            // curSltNum stays at -1 unless set elsewhere, in which case the datum simply receives
+            // curSltNum is the last chosen option; with none chosen (-1) the datum simply receives
             // its right value.
             if (curSltNum == -1) {
                 myDatum.SetRightValue();

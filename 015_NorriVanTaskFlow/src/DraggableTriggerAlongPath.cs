@@ -202,9 +202,9 @@ public class DraggableTriggerAlongPath : DraggableTrigger {
     }
 
     IEnumerator AutoMoveAlongColPath() {
-        // Walks through colliders (from the base class), not pathColliders, at 0.5 s per point.
-        for (int i = 0, length = colliders.Length; i < length; i++) {
-            transform.DOMove(colliders[i].transform.position, 0.5f);
+        // Walks through the path colliders at 0.5 s per point.
+        for (int i = 0, length = pathColliders.Length; i < length; i++) {
+            transform.DOMove(pathColliders[i].transform.position, 0.5f);
             yield return new WaitForSeconds(0.5f);
         }
 

@@ -43,6 +43,7 @@ namespace NorriVan.TaskFlow
             // All transforms of the hierarchy, itself included, collected once; children added
             // later are not in the list.
             trans = transform.GetComponentsInChildren<Transform>();
+            oriLayerNum = gameObject.layer;
         }
 
         public override void DoWnFuncBtnDn(Hand hand)

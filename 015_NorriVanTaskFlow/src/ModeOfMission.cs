@@ -13,6 +13,9 @@ namespace NorriVan.TaskFlow
     {
         Practise = 0,
         Teaching,
-        Examine
+        Examine,
+        // TaskStepViewer 用的名称：演示即教学，验证即练习
+        Demonstrate = Teaching,
+        Verify = Practise
     }
 }

@@ -25,9 +25,9 @@ namespace NorriVan.TaskFlow
         {
             get
             {
-                // The index comes from the last IsInTargetStep call and is -1 until a call finds a
-                // match.
-                return targetSteps[curStepNumInList];
+                // The index comes from the last IsInTargetStep call; out of its steps (-1) the
+                // trigger's first target step is meant, so an out-of-step use is charged there.
+                return targetSteps[Mathf.Max(curStepNumInList, 0)];
             }
         }
 

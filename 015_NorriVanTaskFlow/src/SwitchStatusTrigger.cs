@@ -1,4 +1,5 @@
 using GeneralCtrller;
+using GeneralBehaviour;
 using NorriVan.Course;
 using UnityEngine;
 using UnityEngine.Events;

@@ -144,9 +144,7 @@ namespace NorriVan.TaskFlow
                     var DragPlaceTemp = (myStepTrigger as DraggableTriggerToTarget);
                     for (int i = 0, iCount = DragPlaceTemp.targetPlaces.Length; i < iCount; i++)
                     {
-                        // In this branch the drag targets are shown again with ShowHighlight
-                        // rather than hidden.
-                        DragPlaceTemp.targetPlaces[i].ShowHighlight(3, 3);
+                        DragPlaceTemp.targetPlaces[i].HideHighlight();
                     }
                 }
             }

@@ -292,10 +292,11 @@ namespace NorriVan.TaskFlow
             //准备
             uiEventEntering?.Invoke();
             // GetComponentsInChildren returns an empty array rather than null, so a task with no
-            // steps enters no step here and does not finish.
-            if (steps == null)
+            // steps is told apart by its length and finishes at once.
+            if (steps.Length == 0)
             {
                 TipsWinManager.Instance?.ShowTips("该子任务未定义任何操作步骤", 0);
+                haveMatchedNeedCondition = true;
                 myTaskFlowSrc.FinishCurTask();
                 return;
             }

@@ -20,12 +20,15 @@ namespace NorriVan.TaskFlow
         ByTool
     }
 
+    // 同一命名空间里 DraggableTrigger.cs 已有 DraggableStage（与 007 的取值顺序一致），这份重复定义不编译
+#if TASKFLOW_DUPLICATE_DRAGGABLESTAGE
     public enum DraggableStage
     {
         Initial = 0,
         Done,
         IsDragging
     }
+#endif
 
     public enum GrabableStage
     {

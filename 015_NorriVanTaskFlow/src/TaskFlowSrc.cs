@@ -178,8 +178,9 @@ namespace NorriVan.TaskFlow
                     if (taskList[i].fullScoreOfTask == 0)
                     {
                         taskList[i].fullScoreOfTask = tempMissionDivScore;
-                        taskList[i].SetStepScore();
                     }
+                    // 预设了分数的任务也要把分数分到步骤上
+                    taskList[i].SetStepScore();
                 }
             }
             if (null != initialCam)

@@ -48,10 +48,10 @@ namespace NorriVan.TaskFlow
 
         internal override void SetValue(XmlNode xn)
         {
-            id = xn["id"].Value;
-            showName = xn["showName"].Value;
+            id = xn["id"].InnerText;
+            showName = xn["showName"].InnerText;
             datumType = TaskDatumType.IntDatum;
-            SetValue(xn["value"].Value);
+            SetValue(xn["value"].InnerText);
         }
 
         internal override void SetValue(string _value, bool recordOperation = true)

@@ -52,6 +52,8 @@ namespace NorriVan.TaskFlow
         // Use this for initialization
         void Start()
         {
+            myCanvasGroup = GetComponent<CanvasGroup>();
+            myRectTran = transform as RectTransform;
             // Root of the whole list. RefreshUpdateLayout refreshes it last, after the inner
             // layouts.
             allGrpUpdateLayout = transform.Find("Scroll View/Viewport/Content").GetComponent<UpdateLayout>();
@@ -530,7 +532,7 @@ namespace NorriVan.TaskFlow
             for (var i = 0; i < temp.extPictures.Length; i++)
             {
                 var kTemp = i;
-                CreateExtMediaButton(rt, SrcType.image, temp.extPictures[kTemp].mediaName, delegate ()
+                CreateExtMediaButton(rt, SrcType.Picture, temp.extPictures[kTemp].mediaName, delegate ()
                 {
                     GeneralSourceViewAPI.Instance.OpenImage(temp.extPictures[kTemp].picture);
                 });
@@ -812,7 +814,7 @@ namespace NorriVan.TaskFlow
                 for (int j = 0, jMax = tfTaskGroup.tasksList.Count; j < jMax; j++)
                 {
                     TFTask tfTask = tfTaskGroup.tasksList[j];
-                    XmlElement ele3 = ele2.SelectSingleNode("task[@tranPath='" + tfTask.transform.name + "']") as XmlElement;
+                    XmlElement ele3 = ele2?.SelectSingleNode("task[@tranPath='" + tfTask.transform.name + "']") as XmlElement;
                     if (null != ele3)
                     {
 
@@ -854,7 +856,7 @@ namespace NorriVan.TaskFlow
 
                         //任务中的媒体源
                         XmlNode mediaNode = ele3.SelectSingleNode("medias");
-                        if (mediaNode.ChildNodes.Count > 0)
+                        if (mediaNode != null && mediaNode.ChildNodes.Count > 0)
                         {
                             for (int k = 0, kMax = mediaNode.ChildNodes.Count; k < kMax; k++)
                             {

@@ -25,10 +25,10 @@ namespace NorriVan.TaskFlow
 
         internal override void SetValue(XmlNode xn)
         {
-            id = xn["id"].Value;
-            showName = xn["showName"].Value;
+            id = xn["id"].InnerText;
+            showName = xn["showName"].InnerText;
             datumType = TaskDatumType.StringDatum;
-            value = xn["value"].Value;
+            value = xn["value"].InnerText;
         }
 
         public override void SetValue(string _value)

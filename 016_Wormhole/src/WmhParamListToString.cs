@@ -183,6 +183,18 @@ namespace Wormhole
             }
             Reset();
         }
+
+        /// <summary>
+        /// 一次运行结束后清空各参数条目的值，下一次运行从空白开始（否则旧值留在提示词里，SetActiveParamItem也找不到空条目）
+        /// </summary>
+        public override void Reset()
+        {
+            base.Reset();
+            foreach (var paramItem in paramItemList)
+            {
+                paramItem.filledValue = false;
+            }
+        }
     }
 
     [System.Serializable]
@@ -192,7 +204,8 @@ namespace Wormhole
         public string paramID;
 
         /// <summary>
-        /// Set only through the ParamValue setter, so assigning null still counts as filled.
+        /// Set only through the ParamValue setter, so assigning null still counts as filled;
+        /// cleared by the list's Reset.
         /// </summary>
         internal bool filledValue;
         string paramValue;

@@ -199,6 +199,9 @@ namespace Wormhole
                     {
                         DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);
                     }
+                    // 测试模式只走一次，结束后之后的正式运行不再进入这里
+                    isTestMode = false;
+                    EndTransData();
                 }
             }
         }

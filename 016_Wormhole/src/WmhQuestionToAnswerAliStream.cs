@@ -137,13 +137,9 @@ namespace Wormhole
                 while (true)
                 {
                     var newStr = request.downloadHandler.text;
-                    // Returning false means a "stop" finish_reason was seen. In that case the loop
-                    // exits without driving the last-datum event.
-                    if (!HandleStreamingResponse(newStr))
-                    {
-                        break;
-                    }
-                    if (request.downloadHandler.isDone)
+                    // Returning false means a "stop" finish_reason was seen: the answer is complete,
+                    // so the last-datum event is driven just as when the download is done.
+                    if (!HandleStreamingResponse(newStr) || request.downloadHandler.isDone)
                     {
                         if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                         {
@@ -164,6 +160,8 @@ namespace Wormhole
         {
             Debug.Log("response:" + response);
             result = "";
+            // 只解析收完整的行：最后一行还没收完（不以换行结尾）就留到下一帧，免得解析半行JSON出错中断
+            response = response.Substring(0, response.LastIndexOf('\n') + 1);
             var lineArray = response.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var line in lineArray)
             {
@@ -202,15 +200,18 @@ namespace Wormhole
             if (isTestMode)
             {
                 var testStr = "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行";
-                // Appends to result every frame rather than replacing it, about 10 characters per
-                // elapsed second, rounded. At 1 s it appends the first 10 characters each frame.
-                result += testStr.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testStr.Length));
+                // Replaces result with the part shown so far, about 10 characters per elapsed
+                // second, rounded (appending it every frame repeated the text).
+                result = testStr.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testStr.Length));
                 if (Time.time - startTestTime >= testTimeDuration)
                 {
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                     {
                         DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);
                     }
+                    // 测试模式只走一次，结束后之后的正式运行不再进入这里
+                    isTestMode = false;
+                    EndTransData();
                 }
             }
         }

@@ -148,11 +148,9 @@ namespace Wormhole
                 while (true)
                 {
                     var newStr = request.downloadHandler.text;
-                    if (!HandleStreamingResponse(newStr))
-                    {
-                        break;
-                    }
-                    if (request.downloadHandler.isDone)
+                    // A "stop" finish_reason ends the answer just as the end of the download does,
+                    // so both drive the last-datum event.
+                    if (!HandleStreamingResponse(newStr) || request.downloadHandler.isDone)
                     {
                         if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                         {
@@ -175,6 +173,9 @@ namespace Wormhole
         private bool HandleStreamingResponse(string response)
         {
             resultPart = "";
+            // 只解析收完整的事件（以空行结尾），半个事件留到下一帧，免得事件序号已前进却丢了它的数据
+            int completeLength = response.LastIndexOf("\n\n");
+            response = completeLength < 0 ? "" : response.Substring(0, completeLength + 2);
             var chunkArray = response.Split(new string[] { "\n\nid:" }, StringSplitOptions.RemoveEmptyEntries);
             foreach ( var chunk in chunkArray)
             {            
@@ -246,16 +247,21 @@ namespace Wormhole
             if (isTestMode)
             {
                 var testStr = "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行";
-                // Test mode appends growing prefixes each frame to both buffers, imitating
-                // streamed text.
-                resultPart += testStr.Substring(0, System.Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testStr.Length));
-                result += testStr.Substring(0, System.Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testStr.Length));               
+                // Test mode imitates streamed text: result is the growing prefix and resultPart
+                // only what it gained since the last frame (appending the prefix every frame
+                // repeated the text).
+                var shownStr = testStr.Substring(0, System.Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testStr.Length));
+                resultPart += shownStr.Substring(result.Length);
+                result = shownStr;
                 if (Time.time - startTestTime >= testTimeDuration)
                 {
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                     {
                         DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);
                     }
+                    // 测试模式只走一次，结束后之后的正式运行不再进入这里
+                    isTestMode = false;
+                    EndTransData();
                 }
             }
            

@@ -355,7 +355,8 @@ namespace Wormhole
                         countOfTextBufferIsNull++;
                         // finish-task goes out only on the second empty check in a row, giving
                         // late text one more interval; it repeats each interval until the send
-                        // succeeds and clears isTransfering.
+                        // succeeds and clears isTransfering (preSendTime restarts the interval,
+                        // otherwise it went out every frame).
                         if (countOfTextBufferIsNull > 1)
                         {
                             string finishTaskInstruction = CreateFinishTaskInstruction(taskID);
@@ -370,6 +371,7 @@ namespace Wormhole
                                 {
                                     Debug.LogError("文本结束指令发送失败: " + str);
                                 }));
+                            preSendTime = Time.time;
                         }
                     }
                 }
@@ -405,6 +407,8 @@ namespace Wormhole
                                         break;
                                     case "task-finished":
                                         Debug.Log("任务完成");
+                                        // 不足1秒的音频在任务完成时也开始播放，否则永远不播放、虫洞一直锁定
+                                        HandleAudioData(new byte[0], true);
                                         break;
                                     case "result-generated":
                                         ParseResult(node["payload"]);
@@ -435,10 +439,10 @@ namespace Wormhole
         }
 
         /// <summary>
-        /// Playback starts only after more than one second of samples (over 22050) is buffered,
-        /// which smooths out network jitter.
+        /// Playback starts after more than one second of samples (over 22050) is buffered,
+        /// which smooths out network jitter, or when the task has finished with any samples left.
         /// </summary>
-        private void HandleAudioData(byte[] audioData)
+        private void HandleAudioData(byte[] audioData, bool taskFinished = false)
         {
             if (buffer == null)
             {
@@ -458,7 +462,7 @@ namespace Wormhole
             {
                 if (playingAudioSource.clip == null)
                 {
-                    if (buffer.Count > sampleRate)
+                    if (buffer.Count > sampleRate || (taskFinished && buffer.Count > 0))
                     {
                         if (!drivenByFirstDatum && drivingEventByFirstDatum != null)
                         {
@@ -474,9 +478,13 @@ namespace Wormhole
 
         public void AppendData(float[] newData)
         {
-            foreach (var d in newData)
+            // 音频线程（OnAudioRead）与主线程共用缓冲，加锁
+            lock (bufferLock)
             {
-                buffer.Add(d);
+                foreach (var d in newData)
+                {
+                    buffer.Add(d);
+                }
             }
         }
 
@@ -486,13 +494,16 @@ namespace Wormhole
         /// </summary>
         private void OnAudioRead(float[] data)
         {
-            int preCount = Mathf.Min(data.Length, buffer.Count);
-            for (int i = 0; i < data.Length && i < buffer.Count; i++)
+            lock (bufferLock)
             {
-                data[i] = buffer[i];
-            }
+                int preCount = Mathf.Min(data.Length, buffer.Count);
+                for (int i = 0; i < data.Length && i < buffer.Count; i++)
+                {
+                    data[i] = buffer[i];
+                }
 
-            buffer.RemoveRange(0, preCount);
+                buffer.RemoveRange(0, preCount);
+            }
         }
 
         /// <summary>
@@ -530,10 +541,10 @@ namespace Wormhole
             // Short wait so the last buffered samples are read before the WAV is saved and the
             // wormhole reset.
             yield return new WaitForSeconds(0.5f);
-            //如果标记保存录音，则进行保存音频文件
+            //如果标记保存录音，则进行保存音频文件（文件名用24小时制，免得上下午同一时刻的录音互相覆盖）
             if (voiceRecord)
             {
-                SoundUtility.SaveWav(Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, DateTime.Now.ToString("yyyyMMddhhmmss") + ".wav"), bytesList.ToArray(), sampleRate, channels,
+                SoundUtility.SaveWav(Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, DateTime.Now.ToString("yyyyMMddHHmmss") + ".wav"), bytesList.ToArray(), sampleRate, channels,
                     bitsPerSample);
                 bytesList.Clear();
             }
@@ -565,6 +576,8 @@ namespace Wormhole
                     {
                         DriveEventWithAudioClip(drivingEventAllways, clip, out transferring);
                     }
+                    // 测试模式只走一次，之后的正式运行不再进入这里
+                    isTestMode = false;
                 }
             }
         }
@@ -581,15 +594,18 @@ namespace Wormhole
         public override void Reset()
         {
             base.Reset();
-            playingAudioSource.Stop();
-            playingAudioSource.clip = null;
+            // Initialize 之前也可能被调用，播放器与数据端口可能还没有
+            if (playingAudioSource != null)
+            {
+                playingAudioSource.Stop();
+                playingAudioSource.clip = null;
+            }
             clip = null;
             if (dataPort != null)
             { 
                 dataPort.ClosePort();
+                dataPort.ClearTask();
             }
-
-            dataPort.ClearTask();
             if (coroutine != null)
             {
                 StopCoroutine(coroutine);

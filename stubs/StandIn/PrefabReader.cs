@@ -45,6 +45,7 @@ namespace StandIn
                 try { ApplyFields(target, element, ctx); }
                 catch (Exception e) { Debug.LogWarning("PrefabReader: " + full + ": " + e.Message); }
             }
+            foreach (Component c in ctx.made) if (c.GetType().Assembly != typeof(Object).Assembly) FillUnsetFields(c, 0);
             GameObject[] roots = ctx.roots.ToArray();
             if (intoScene) Engine.AddHierarchiesToScene(roots);
             else s_prefabs[full] = roots;
@@ -119,6 +120,31 @@ namespace StandIn
         }
 
         // =================== fields ===================
+
+        /// <summary>As Unity's deserializer, a serialized field the file leaves out is never null: "" for strings, empty arrays
+        /// and lists, a new UnityEvent or [Serializable] class (whose own fields are filled the same way).</summary>
+        static void FillUnsetFields(object target, int depth)
+        {
+            if (depth > 7) return;
+            foreach (FieldInfo f in Cloner.SerializedFields(target.GetType()))
+            {
+                Type t = f.FieldType;
+                object v = f.GetValue(target);
+                if (v == null)
+                {
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (!typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null) v = Activator.CreateInstance(t);
+                    else continue;
+                    f.SetValue(target, v);
+                }
+                if (v is IList list && !(v is string)) { foreach (object item in list) if (item != null && IsPlainSerializable(item.GetType())) FillUnsetFields(item, depth + 1); }
+                else if (IsPlainSerializable(t)) FillUnsetFields(v, depth + 1);
+            }
+        }
+
+        static bool IsPlainSerializable(Type t) => !t.IsValueType && !typeof(Object).IsAssignableFrom(t) && !typeof(UnityEventBase).IsAssignableFrom(t)
+            && t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly;
 
         static void ApplyFields(object target, XElement parent, Context ctx)
         {

@@ -143,6 +143,8 @@ namespace UnityEditor
         {
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
+                // only assemblies that can hold menu items: this one and those built against it
+                if (asm != typeof(MenuItem).Assembly && !Array.Exists(asm.GetReferencedAssemblies(), n => n.Name == typeof(MenuItem).Assembly.GetName().Name)) continue;
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
                 foreach (Type t in types)

@@ -28,7 +28,7 @@ namespace NorriVan.Tests.Course
             Assert.Equal(SrcType.Undefine, CourseSrcUtility.ParseType("a/b"));
 
             // 各 bundle 类型的卡片模板随其部分而来；没有模板时提示暂不支持，无扩展名的 url 不出错
-            CourseSrcUtility.instance.GeneralLoad("pkg/x[struct]");
+            CourseSrcUtility.instance.GeneralLoad("pkg/x[kmap]");
             Assert.Equal("暂时不支持该类型的资源", Tips);
             CourseSrcUtility.instance.GeneralLoad("http://127.0.0.1:9/page");
             Assert.Equal("资源已在外部打开。", Tips);

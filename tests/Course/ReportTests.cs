@@ -47,7 +47,7 @@ namespace NorriVan.Tests.Course
             ScrollRect report = UI("Report", template.transform, new Vector2(300, 300)).AddComponent<ScrollRect>();
             report.viewport = (RectTransform)UI("Viewport", report.transform, new Vector2(300, 300)).transform;
             report.content = (RectTransform)UI("Content", report.viewport, new Vector2(300, 500)).transform;
-            api.srcCellTemplates.Add(template.AddComponent<ReportTestCard>());
+            api.srcCellTemplates.Insert(0, template.AddComponent<ReportTestCard>());
 
             CourseSrcUtility.instance.GeneralLoad("pkg/cube[cuso]");
             ReportTestCard card = api.activeSrcList.GetComponentInChildren<ReportTestCard>();

@@ -29,7 +29,8 @@ namespace UnityEngine
         public static string persistentDataPath => s_persistentDataPath;
         public static string temporaryCachePath => s_temporaryCachePath;
 
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        // the editor stand-in plays the Windows editor the project is written for
+        public static RuntimePlatform platform => Engine.isEditor ? RuntimePlatform.WindowsEditor : RuntimePlatform.LinuxPlayer;
         public static bool isEditor => Engine.isEditor;
         public static bool isPlaying => true;
         public static bool isMobilePlatform => false;
