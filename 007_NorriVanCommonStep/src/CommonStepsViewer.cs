@@ -708,8 +708,8 @@ namespace NorriVan.CommonStep
 
                 if (submitDataBtn != null)
                 {
-                    // The adapter checks only add a click listener; the button component itself is
-                    // disabled here.
+                    // The button stays disabled unless an adapter that can take the data is there;
+                    // the adapter checks enable it and add its click listener.
                     submitDataBtn.enabled = false;
                     if (canSubmitReport)
                     {
@@ -725,6 +725,7 @@ namespace NorriVan.CommonStep
                                         (dsaTemp is IlabxtestAdapter && (dsaTemp as IlabxtestAdapter).srcCompForIlibx != null) ||
                                         (dsaTemp is ISVRAdapter))
                                     {
+                                        submitDataBtn.enabled = true;
                                         submitDataBtn?.onClick.AddListener(() =>
                                         {
                                             ShowBtns(false);

@@ -128,7 +128,15 @@ namespace NorriVan.Course
                 ReportError("该资源没有操作数据", errorAction);
                 return;
             }
-            dsa.SubmitSrcOpData(JsonUtility.ToJson(opData.GetSrcOpData()), () =>
+            // 国家智慧教育平台接收 SrcOpDataTransferForSmartEdu 生成的 POST 参数（trainingId 为资源在该平台登记的编号），其他平台接收 JSON
+            SrcOpData srcOpData = opData.GetSrcOpData();
+            string data = JsonUtility.ToJson(srcOpData);
+            if (dsa is SmartEduAdapter)
+            {
+                if (string.IsNullOrEmpty(srcOpData.originId) && dsa.srcInfo != null) srcOpData.originId = dsa.srcInfo.id;
+                data = (GetComponent<SrcOpDataTransferForSmartEdu>() ?? gameObject.AddComponent<SrcOpDataTransferForSmartEdu>()).TransformDataToHTTPPostPara(srcOpData, 0);
+            }
+            dsa.SubmitSrcOpData(data, () =>
             {
                 mySrcCell.haveSubmitOpData = true;
                 TipsWinManager.Instance?.ShowTips("操作数据已提交", 0f);
@@ -189,7 +197,21 @@ namespace NorriVan.Course
 
         private DataServerAdapterBase GetDataServerAdapter(Action<string> errorAction)
         {
-            DataServerAdapterBase dsa = SystemSetting.Instance != null ? SystemSetting.Instance.GetComponent<DataServerAdapterBase>() : null;
+            DataServerAdapterBase dsa = null;
+            if (SystemSetting.Instance != null)
+            {
+                // 平台按钮选定的数据平台（extServer）的适配器优先，没有选定时用已有的第一个
+                GameObject go = SystemSetting.Instance.gameObject;
+                switch (SystemSetting.Instance.extServer)
+                {
+                    case ExtServer.ilabx: dsa = go.GetComponent<IlabxAdapter>(); break;
+                    case ExtServer.ilabxtest: dsa = go.GetComponent<IlabxtestAdapter>(); break;
+                    case ExtServer.tfstatic: dsa = go.GetComponent<TFStaticAdapter>(); break;
+                    case ExtServer.isvr: dsa = go.GetComponent<ISVRAdapter>(); break;
+                    case ExtServer.smartedu: dsa = go.GetComponent<SmartEduAdapter>(); break;
+                }
+                if (dsa == null) dsa = go.GetComponent<DataServerAdapterBase>();
+            }
             if (dsa == null) ReportError("没有连接数据服务器", errorAction);
             return dsa;
         }

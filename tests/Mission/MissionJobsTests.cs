@@ -56,7 +56,7 @@ namespace NorriVan.Tests.Mission
             ClickAt(Part("Scene/QuizCard"));
             Engine.StepSeconds(0.4f);
             Transform quiz = Object.FindObjectOfType<CommonChoosable2DTrigger>().transform;
-            Press(quiz.Find("TextOptions").GetChild(1).gameObject);
+            Press(quiz.Find("TextOptions").GetChild(0).gameObject);
             Press(quiz.Find("ConfirmBtn").gameObject);
             Assert.Equal("硫酸铜溶液呈蓝色", quiz.Find("Analysis/ResultText").GetComponent<Text>().text);
             Press(quiz.Find("ConfirmBtn").gameObject);

@@ -25,13 +25,18 @@ namespace NorriVan.Tests.Mission
         protected MissionTest() => Until(() => SystemSetting.systemSettingLoaded);
 
         /// <summary>Opens a mission bundle (Data/NAME.cuso, packed as NAME[cuso]/Linux/NAME.cuso with config NAME.xml) and waits for its mission window.</summary>
-        protected CommonMissionSrc OpenMission(string name = "Lab", string config = null, string bundle = null)
+        protected CommonMissionSrc OpenMission(string name = "Lab", string config = null, string bundle = null, bool served = false)
         {
-            string dir = Path.Combine(persistentDir, "data", name + "[cuso]");
-            Directory.CreateDirectory(Path.Combine(dir, "Linux"));
-            File.WriteAllText(Path.Combine(dir, "Linux", name + ".cuso"), bundle ?? File.ReadAllText(Path.Combine(SourceDir(), "Data", name + ".cuso")));
-            if (config != null) File.WriteAllText(Path.Combine(dir, name + ".xml"), config);
-            CourseSrcUtility.instance.GeneralLoad(dir);
+            string dir = Package(name, "cuso", bundle ?? File.ReadAllText(Path.Combine(SourceDir(), "Data", name + ".cuso")), config, served ? servedDir : null);
+            if (served)
+            {
+                // 平台资源服务器上的计分资源（资源库条目有编号、地址以 [ISVR] 开头），如课程目录打开它
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.LoadXml("<src id=\"" + name + "-score\" name=\"" + name + "\" url=\"[ISVR]/" + name + "[cuso]\"/>");
+                GeneralSourceViewAPI.Instance.OpenTFSrcCell(new TFCustomObj(doc.DocumentElement), null, null);
+            }
+            else
+                Open(dir);
             Until(() => Object.FindObjectOfType<CommonStepsViewer>() != null);
             mission = GameObject.Find(name + "(Clone)").GetComponent<CommonMissionSrc>();
             viewer = Object.FindObjectOfType<CommonStepsViewer>().transform;
@@ -39,8 +44,21 @@ namespace NorriVan.Tests.Mission
             return mission;
         }
 
+        /// <summary>Writes a package folder NAME[TAG]/Linux/NAME.TAG with config NAME.xml (under data/ or the given folder) and returns it.</summary>
+        protected string Package(string name, string tag, string bundle, string config, string parent = null)
+        {
+            string dir = Path.Combine(parent ?? Path.Combine(persistentDir, "data"), name + "[" + tag + "]");
+            Directory.CreateDirectory(Path.Combine(dir, "Linux"));
+            File.WriteAllText(Path.Combine(dir, "Linux", name + "." + tag), bundle);
+            if (config != null) File.WriteAllText(Path.Combine(dir, name + ".xml"), config);
+            return dir;
+        }
+
+        protected static void Open(string url) => CourseSrcUtility.instance.GeneralLoad(url);
+        protected static string Tips => Find(Canvas + "/TipsWin/TipsPanel/Text").GetComponent<Text>().text;
+
         protected Transform Part(string path) => mission.transform.Find(path);
-        protected T Step<T>(string path) where T : Component => Part("StepGroupContent/" + path).GetComponent<T>();
+        protected T Step<T>(string path) where T : Component => (Part("StepGroupContent/" + path) ?? Part("Steps/" + path)).GetComponent<T>();
         protected string ViewerText(string path) => viewer.Find(path).GetComponent<Text>().text;
         protected void Press(string viewerPath) => Press(viewer.Find(viewerPath).gameObject);
 

@@ -1,4 +1,4 @@
-// 007 的报告页：下载为 PDF、经当前适配器（ISVR）提交操作数据，平台按钮先选 SmartEdu 适配器、等它登录后再提交
+// 007 的报告页：下载为 PDF、经当前适配器（ISVR）提交操作数据，平台按钮先选 SmartEdu 适配器、等它登录后经它提交
 using System.IO;
 using System.Linq;
 using NorriVan.CommonStep;
@@ -13,10 +13,10 @@ namespace NorriVan.Tests.Mission
         [Fact]
         public void ReportDownloadsAsPdfAndSubmitsThroughTheAdapters()
         {
-            Restart(Settings("<ExtServerRequestUrlRoot id=\"isvr\">" + server.url + "isvr</ExtServerRequestUrlRoot><ExtServerRequestUrlRoot id=\"smartedu\">" + server.url + "smartedu</ExtServerRequestUrlRoot>"));
+            Restart(Settings("<ServerStaticUrlRoot>" + server.url + "</ServerStaticUrlRoot><ExtServerRequestUrlRoot id=\"isvr\">" + server.url + "isvr</ExtServerRequestUrlRoot><ExtServerRequestUrlRoot id=\"smartedu\">" + server.url + "smartedu</ExtServerRequestUrlRoot>"));
             SystemSetting.Instance.SendMessage("InitializeDataServerAdapter", "isvr");
             Until(() => SystemSetting.Instance.GetComponent<ISVRAdapter>().haveLogined);
-            OpenMission("Lab", "<customObjSrc><srcInfoForExtDataServer id=\"smartedu\" appID=\"app1\" srcID=\"S1\"/></customObjSrc>");
+            OpenMission("Lab", "<customObjSrc><srcInfoForExtDataServer id=\"smartedu\" appID=\"app1\" srcID=\"S1\"/></customObjSrc>", served: true);
             StartMission();
 
             // 自动完成前两步（各扣全分），选择题不选而确认（确认框中确定），再确定完成
@@ -50,12 +50,15 @@ namespace NorriVan.Tests.Mission
             Assert.Contains("\"title\":\"溶液配制\"", opData);
             Assert.Contains("取烧杯", opData);
 
-            // 平台按钮（配置中有 smartedu 信息、未设外部服务器根）：换成 SmartEdu 适配器，登录后提交
+            // 平台按钮（配置中有 smartedu 信息、未设外部服务器根）：选 SmartEdu 适配器，等它登录后经它提交
             Until(() => viewer.Find("ReportScrollView/Btns/SubmitToSmartBtn").gameObject.activeSelf);
             Assert.False(viewer.Find("ReportScrollView/Btns/SubmitToILabxBtn").gameObject.activeSelf);
             Press("ReportScrollView/Btns/SubmitToSmartBtn");
             Until(() => server.Submitted("smartedu", "opdata").Any());
+            Assert.StartsWith("&trainingId=S1&", server.Submitted("smartedu", "opdata").Single().Text);
+            Assert.Single(server.Submitted("isvr", "opdata"));
             Assert.Equal(ExtServer.SmartEdu, SystemSetting.Instance.extServer);
+            Assert.True(SystemSetting.Instance.GetComponent<SmartEduAdapter>().haveLogined);
         }
     }
 }
