@@ -13,7 +13,7 @@ namespace NorriVanPlayer
     {
         public static int Main(string[] args)
         {
-            string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "NorriVan");
+            string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "NorriVan");
             Directory.CreateDirectory(persistent);
             // --editor：扮演 Unity 编辑器（Application.isEditor）；授权服务器的替身在心跳地址的端口上一律拒绝
             int editor = Array.IndexOf(args, "--editor");

@@ -157,6 +157,8 @@ namespace NorriVan
                     progressAction?.Invoke(async.progress);
                     yield return null;
                 }
+                // 场景载入完成：进度报满，进度窗随之关闭（循环里报的最后一个值不到 1）
+                progressAction?.Invoke(1f);
             }
             else if (ab != null)
             {

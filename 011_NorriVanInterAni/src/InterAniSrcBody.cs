@@ -73,6 +73,10 @@ namespace NorriVan.InterAni
                 Debug.Log("非编辑器中或资源非根物体，无需做ImageSpace编辑插件心跳检测");
             }
         }
+        private void Awake()
+        {
+            InitializeAtAwake();
+        }
         private void Start()
         {
             //非编辑器状态下，只允许ImageSpace运行

@@ -38,8 +38,9 @@ public abstract class DraggableTrigger : OperableTrigger {
         }
 
         // A failed condition releases the hand, so no drag starts and no start or end drag
-        // callbacks run for it.
-        if (!JudgeSpecialCondition(hand)) { hand.ClearCurHoldActor();return; }
+        // callbacks run for it. Only the step check runs on press: the derived checks judge the
+        // drop and run on release.
+        if (!base.JudgeSpecialCondition(hand)) { hand.ClearCurHoldActor();return; }
         
         OnStartDraggingTrigger(hand);
         curHand = hand;

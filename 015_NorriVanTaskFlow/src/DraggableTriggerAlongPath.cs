@@ -121,8 +121,8 @@ public class DraggableTriggerAlongPath : DraggableTrigger {
     }
 
     /// <summary>
-    /// This runs on press as well as on release. It succeeds only when every path collider has been
-    /// visited and the ray is on the last one.
+    /// This runs on release. It succeeds only when every path collider has been visited and the ray
+    /// is on the last one.
     /// </summary>
     protected override bool JudgeSpecialCondition(Hand hand) {
         if (!base.JudgeSpecialCondition(hand)) { return false; }

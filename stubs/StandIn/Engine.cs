@@ -109,6 +109,7 @@ namespace StandIn
             Application.targetFrameRate = -1;
             PrefabReader.ClearCache();
             PlayerPrefs.Forget();
+            UnityEngine.SceneManagement.SceneManager.Reset();
         }
 
         /// <summary>The root GameObjects of the scene, in hierarchy order.</summary>

@@ -1,12 +1,20 @@
 // 005 编辑器工具与各资源的编辑器路径：关于窗口、编辑模式、资源在编辑器中的预览与作者授权心跳；授权服务器一律拒绝
 using System;
+using System.IO;
 using System.Linq;
 using ISVREditor_Utility;
 using NorriVan.Course;
+using NorriVan.CustomObj;
+using NorriVan.CustomScene;
+using NorriVan.InterAni;
+using NorriVan.Pano;
+using NorriVan.SimpleAni;
 using NorriVan.Struct;
+using NorriVan.TaskFlow;
 using StandIn;
 using UnityEditor;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -108,6 +116,54 @@ namespace NorriVan.Tests.Editor
             Assert.Contains("tag=struct", licence.received.Last().Text);
             Assert.Contains(logs, l => l.StartsWith("Dialog \"错误\": 授权检测失败: 编辑插件未获授权（403）"));
             Assert.Equal("Root Part", cell.transform.Find("StructViewer/RootPart/NameText").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void EachCellPreviewsItsSourceAndTheInterAniHeartbeatStopsPlayWhenRefused()
+        {
+            // 作者在编辑器中打开的资源场景（场景包 Demo/Demoscene 成为当前场景），各卡片的 cur… 字段指向其中的资源
+            string dir = Path.Combine(persistentDir, "Demo"), scene = Path.Combine(dir, "Demoscene.xml");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "Lamp.cusoinfo"), "<customObjSrc><srcInfoForExtDataServer id=\"isvr\" srcID=\"L1\"/></customObjSrc>");
+            const string A = "<Component type=\"UnityEngine.BoxCollider\"/><Component type=\"GeneralCtrller.";
+            File.WriteAllText(scene, "<Prefab scene=\"Demo/Demoscene\">"
+                + "<GameObject name=\"Lamp\"><Component type=\"NorriVan.CustomObj.CustomObjSrc\"/><GameObject name=\"Switch\">" + A + "GeneralEventActor\"><Field name=\"actorName\" value=\"关灯\"/></Component></GameObject></GameObject>"
+                + "<GameObject name=\"CussRootHall\"><Component type=\"NorriVan.CustomScene.CustomSceneSrc\"/><GameObject name=\"Door\">" + A + "GeneralSourceActor\"><Field name=\"actorName\" value=\"去展室\"/></Component></GameObject></GameObject>"
+                + "<GameObject name=\"Gear\"><Component type=\"UnityEngine.Playables.PlayableDirector\"><Field name=\"m_Duration\" value=\"4\"/></Component><Component type=\"NorriVan.SimpleAni.SimplePlayableDirectorBody\"><Field name=\"playableDirector\" ref=\"Gear\"/>"
+                + "<Field name=\"aniSections\"><Item><Field name=\"aniStateName\" value=\"0-1\"/></Item><Item><Field name=\"aniStateName\" value=\"1-4\"/></Item></Field></Component><Component type=\"NorriVan.SimpleAni.SimpleAniSrc\"><Field name=\"aniBody\" ref=\"Gear\"/></Component></GameObject>"
+                + "<GameObject name=\"Task\"><Component type=\"NorriVan.InterAni.InterAniSrcBody\"><Field name=\"interAniGroups\"><Item ref=\"Task/G\"/></Field></Component><GameObject name=\"G\"><Component type=\"NorriVan.InterAni.InterAniPartGroupBody\"><Field name=\"grpName\" value=\"拆卸\"/><Field name=\"interAnis\"><Item ref=\"Task/G/S\"/></Field></Component>"
+                + "<GameObject name=\"S\"><Component type=\"NorriVan.InterAni.InterAniPartBody\"><Field name=\"aniName\" value=\"掀开盖子\"/><Field name=\"aniUnit\"/></Component></GameObject></GameObject></GameObject>"
+                + "<GameObject name=\"Tours\"><GameObject name=\"Tour\"><Component type=\"NorriVan.Pano.PanoSrcMono\"/><GameObject name=\"G\"><Component type=\"NorriVan.Pano.PanoGroupMono\"/><GameObject name=\"N\"><Component type=\"NorriVan.Pano.PanoNodeMono\"><Field name=\"nodeName\" value=\"门厅\"/></Component></GameObject></GameObject></GameObject></GameObject>"
+                + "<GameObject name=\"Lesson\"><Component type=\"NorriVan.TaskFlow.TaskFlowSrc\"/><GameObject name=\"TaskGroupContent\"><GameObject name=\"G\"><Component type=\"NorriVan.TaskFlow.TFTaskGroup\"><Field name=\"nameOfTaskGroup\" value=\"接线\"/></Component>"
+                + "<GameObject name=\"T\"><Component type=\"NorriVan.TaskFlow.TFTask\"><Field name=\"nameOfTask\" value=\"接通电源\"/></Component></GameObject></GameObject></GameObject></GameObject></Prefab>");
+            AssetBundle bundle = AssetBundle.LoadFromFile(scene);
+            SceneManager.LoadScene("Demo/Demoscene");
+            bundle.Unload(false);
+            GameObject cells = Find(Cells);
+            T Cell<T>() where T : Component => cells.GetComponentInChildren<T>(true);
+            Cell<TFCustomObjUICell>().curCustomObjXMLUrl = Path.Combine(dir, "Lamp.cusoinfo");
+            Cell<TFCustomObjUICell>().curCustomObjSrc = GameObject.Find("Lamp").GetComponent<CustomObjSrc>();
+            Cell<TFCustomSceneUICell>().curCustomSceneSrc = GameObject.Find("CussRootHall").GetComponent<CustomSceneSrc>();
+            Cell<TFSimpleAniUICell>().curSimpleAniSrc = GameObject.Find("Gear").GetComponent<SimpleAniSrc>();
+            Cell<TFInterAniUICell>().curInterAniGameObject = GameObject.Find("Task");
+            Cell<TFPanoUICell>().curPanoSrcMono = GameObject.Find("Tours/Tour").GetComponent<PanoSrcMono>();
+            Cell<TFGeneralTaskFlowUICell>().curTaskFlowSrc = GameObject.Find("Lesson").GetComponent<TaskFlowSrc>();
+            cells.SetActive(true);
+
+            Until(() => Engine.quitRequested);
+            Engine.Step(5);
+            bool Shows<T>(string text) where T : Component => Cell<T>().GetComponentsInChildren<Text>(true).Any(t => t.text == text);
+            Assert.True(Shows<TFCustomObjUICell>("关灯"));
+            Assert.True(Cell<CustomObjViewer>().HaveExtDataServerInfo("isvr"));   // 预览读了 .cusoinfo
+            Assert.True(Shows<TFCustomSceneUICell>("去展室"));
+            Assert.Equal(2, Cell<TFSimpleAniUICell>().transform.Find("SimpleAniViewer/Sections").childCount);
+            Assert.True(Shows<TFInterAniUICell>("拆卸") && Shows<TFInterAniUICell>("掀开盖子"));
+            Assert.True(Shows<TFPanoUICell>("门厅"));
+            Assert.Equal(Path.Combine(Application.dataPath, "Demo/Demo.pano"), PanoUtility.panoSrcPath);
+            Assert.True(Shows<TFGeneralTaskFlowUICell>("接线") && Shows<TFGeneralTaskFlowUICell>("接通电源"));
+            // 根物体上的交互动画发出作者心跳（平台中的自定义场景与任务流不发），被拒绝即停止播放并弹出对话框
+            Assert.Contains("tag=iani", licence.received.Single().Text);
+            Assert.Contains(logs, l => l.StartsWith("Dialog \"错误\": 授权检测失败: 编辑插件未获授权（403）"));
         }
 
         [Theory]

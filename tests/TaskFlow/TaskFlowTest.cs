@@ -1,10 +1,11 @@
-// 任务流测试的场景：把测试用的 .gtf 场景包及其复写 XML 拷到临时目录，经平台的 GeneralLoad 打开，等面板建好
+// 任务流测试的场景：把测试用的 .gtf 场景包及其复写 XML 拷到临时目录，经平台的 GeneralLoad 打开，等面板建好（数据服务器替身也已启动，供提交用）
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using NorriVan.Course;
 using NorriVan.TaskFlow;
+using NorriVan.Tests.Server;
 using StandIn;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -12,7 +13,7 @@ using Xunit;
 
 namespace NorriVan.Tests.TaskFlow
 {
-    public abstract class TaskFlowTest : SceneTest
+    public abstract class TaskFlowTest : ServerTest
     {
         protected const string Cell = "[BaseManager]/CanvasesManager/DesktopCanvas/GeneralSourceView/ActiveSrcList/TFGeneralTaskFlowUICell";
         protected const string Viewer = Cell + "/TaskStepViewer";
@@ -28,10 +29,13 @@ namespace NorriVan.Tests.TaskFlow
         private static string SourceDir([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
         /// <summary>打开临时目录中的流程，等到面板建好（或加载失败）</summary>
-        protected TFGeneralTaskFlow Open(string name = "Lesson.gtf")
+        protected TFGeneralTaskFlow Open(string name = "Lesson.gtf", string id = null)
         {
-            // 与 CourseSrcUtility.GeneralLoad 对 .gtf 所做的相同
-            TFGeneralTaskFlow flow = new TFGeneralTaskFlow(Path.Combine(flowDir, name) + "|");
+            // 与 CourseSrcUtility.GeneralLoad 对 .gtf 所做的相同；给了编号则如课程目录中带 id 的资源条目
+            System.Xml.XmlElement item = new System.Xml.XmlDocument().CreateElement("src");
+            item.SetAttribute("id", id);
+            item.SetAttribute("url", Path.Combine(flowDir, name));
+            TFGeneralTaskFlow flow = id == null ? new TFGeneralTaskFlow(Path.Combine(flowDir, name) + "|") : new TFGeneralTaskFlow(item);
             GeneralSourceViewAPI.Instance.OpenTFSrcCell(flow, null, null);
             Until(() => flow.Loaded);
             Engine.StepSeconds(1.5f); // 头部对准初始相机
@@ -39,17 +43,6 @@ namespace NorriVan.Tests.TaskFlow
         }
 
         protected static TaskFlowSrc Src => UnityEngine.Object.FindObjectOfType<TaskFlowSrc>();
-
-        protected static void Until(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Engine.Step();
-                Thread.Sleep(1);
-            }
-        }
 
         /// <summary>按路径点击界面物体（同播放器的 click 命令），再走几帧</summary>
         protected static void Click(string path, int frames = 2)

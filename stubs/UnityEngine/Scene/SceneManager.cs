@@ -19,6 +19,9 @@ namespace UnityEngine.SceneManagement
     {
         static Scene s_active = new Scene { name = "StartScene", path = "", isLoaded = true };
 
+        /// <summary>Back to the start scene (StandIn.Engine.Reset).</summary>
+        internal static void Reset() => s_active = new Scene { name = "StartScene", path = "", isLoaded = true };
+
         public static Scene GetActiveScene() => s_active;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
