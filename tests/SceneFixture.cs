@@ -31,5 +31,17 @@ namespace NorriVan.Tests
         }
 
         protected static GameObject Find(string path) => PlayerCommands.FindByPath(path);
+
+        /// <summary>Runs frames (requests run on other threads) until the condition holds, at most 20 s.</summary>
+        protected static void Until(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!done())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Engine.Step();
+                System.Threading.Thread.Sleep(2);
+            }
+        }
     }
 }

@@ -41,17 +41,6 @@ namespace NorriVan.Tests.Server
             Until(() => SystemSetting.systemSettingLoaded);
         }
 
-        /// <summary>Runs frames (requests run on other threads) until the condition holds, at most 10 s.</summary>
-        protected static void Until(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Engine.Step();
-                Thread.Sleep(2);
-            }
-        }
 
         public new void Dispose()
         {
