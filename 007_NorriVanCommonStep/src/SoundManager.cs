@@ -19,11 +19,6 @@ namespace GeneralBehaviour
         [Header("操作错误时的提示音")]
         public AudioClip simpleErrorAudioClip;
 
-        /// <summary>
-        /// 语音识别：参数为上传后的录音地址、识别出文本后的回调、出错回调；由接入的语音识别服务设置，未设置时转文本报错
-        /// </summary>
-        public Action<string, Action<string>, Action<string>> voiceUrlToString;
-
         AudioSource audioSource;
         Action<string> tranDoneAction, tranFailedAction;
         Action<float> tranProgressAction;
@@ -78,9 +73,7 @@ namespace GeneralBehaviour
             Action<string> doneAction = tranDoneAction, failedAction = tranFailedAction;
             StartUploadAudioClipDataToServer(recorded, tranProgressAction, (string url) =>
             {
-                if (voiceUrlToString != null)
-                    voiceUrlToString(url, doneAction, failedAction);
-                else if (GetComponent<WmhAudioFileUrlToStringByAliSenseVoice>() != null)
+                if (GetComponent<WmhAudioFileUrlToStringByAliSenseVoice>() != null)
                 {
                     // 同一物体上的语音识别虫洞识别上传的录音，它的事件把结果交给 ReceiveRecognizedText
                     recognizedDoneAction = doneAction;

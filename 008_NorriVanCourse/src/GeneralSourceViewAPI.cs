@@ -47,7 +47,6 @@ namespace NorriVan.Course
         public VideoPlayer videoPlayer;
 
         private TFSrcCell curFocusTFSrcCell;
-        public TFSrcCell CurFocusTFSrcCell { get { return curFocusTFSrcCell; } }
         private TFSrcCell curCourseSrc;
         private Action courseExitAction;
         private Action mediaCloseAction;
@@ -323,7 +322,7 @@ namespace NorriVan.Course
                 }
                 foreach (TFCourseLine line in course.CourseLinesList)
                 {
-                    AddSrcRow(line, course.Verified || line.Verified);
+                    AddSrcRow(line, line.Verified);
                     foreach (TFSource src in line.SourcesList) AddSrcRow(src, line.Verified);
                 }
                 foreach (TFKnowledgeMap kMap in course.KMapsList) AddSrcRow(kMap, kMap.Verified);

@@ -316,7 +316,9 @@ namespace NorriVan.TaskFlow
                         transform.SetParent(oriParent);
                     }
                     // The place is marked taken only when the 0.5 s move completes, so a second
-                    // call within that time picks the same place again.
+                    // call within that time picks the same place again. AutoExecute sets triggered
+                    // as soon as this returns, so whether it was unset is read now, not on completion.
+                    bool firstTrigger = !triggered;
                     transform.DOMove(targetPlaces[i].targetPosTran.position, 0.5f)
                              .OnComplete(() =>
                              {
@@ -328,7 +330,7 @@ namespace NorriVan.TaskFlow
                                  Debug.Log("拖拽物体已备放置");
                                  SetCurPoseToOriPose();                                     //初始位姿指向当前位姿
                                  ActiveCols();
-                                 if (myTaskDatum != null && !triggered)
+                                 if (myTaskDatum != null && firstTrigger)
                                  {
                                      myTaskDatum.SetRightValue();          //实验数据设为合理值
                                  }

@@ -70,8 +70,6 @@ namespace StandIn
         public static void Step(int frames) { for (int i = 0; i < frames; i++) Frame(fixedStep); }
         /// <summary>Steps whole frames of fixedStep until at least s seconds have passed (at least one frame).</summary>
         public static void StepSeconds(float s) => Step(Math.Max(1, (int)Math.Ceiling(s / fixedStep - 1e-4)));
-        /// <summary>One frame with the given delta time.</summary>
-        public static void StepReal(float dt) => Frame(dt);
 
         /// <summary>Real-time loop. idle is called before every frame (the host reads its input there; return false
         /// to end the loop). Ends when Application.Quit() is called.</summary>

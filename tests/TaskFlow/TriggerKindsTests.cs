@@ -1,4 +1,5 @@
-// 015 触发器种类：八种三维触发器（真实鼠标经控制器）、五种界面触发器、数据驱动的物体、报告经适配器提交
+// 015 触发器种类：八种三维触发器（真实鼠标经控制器，及步骤面板的自动完成）、五种界面触发器、数据驱动的物体、报告经适配器（ISVR、SmartEdu、iLab-X）提交
+using System.IO;
 using System.Linq;
 using NorriVan.TaskFlow;
 using StandIn;
@@ -107,6 +108,32 @@ namespace NorriVan.Tests.TaskFlow
             Assert.Contains("Button", opData);
         }
 
+        [Theory]
+        [InlineData("smartedu", "&trainingId=S1&")]
+        [InlineData("ilabx", "{\"username\":\"ilabx_")]
+        public void ReportSubmitsThroughTheLaunchPlatformsAdapter(string ext, string sent)
+        {
+            // 启动参数 ext= 只挂该平台的适配器（extServer 随之选定；远程设置载入后生效），流程的登记信息交给它，报告页经它提交
+            string config = Path.Combine(NorriVanPlayer.StartScene.DataPath, "StartingConfig.txt");
+            File.WriteAllText(Path.Combine(servedDir, "Net.cff"), Settings("<ExtServerRequestUrlRoot id=\"" + ext + "\">" + server.url + ext + "</ExtServerRequestUrlRoot>"));
+            try
+            {
+                File.WriteAllText(config, "?ext=" + ext);
+                Restart(Settings("<ServerStaticUrlRoot>" + server.url + "</ServerStaticUrlRoot><NetSystemSetting>Net.cff</NetSystemSetting>"));
+                Until(() => SystemSetting.Instance.GetComponent<DataServerAdapterBase>() != null);
+            }
+            finally { File.Delete(config); }
+            Until(() => SystemSetting.Instance.GetComponent<DataServerAdapterBase>().haveLogined);
+            OpenKinds("F1");
+            Confirm("BtnTrigger");
+            Click(Viewer + "/TitleBar/MissionBtn", 30);
+            Click(Viewer + "/MissionStatusWin/Result/ReportBtn", 30);
+            Click(Viewer + "/ReportWin/SubmitDataBtn");
+            Until(() => server.Submitted(ext, "opdata").Any());
+            Assert.StartsWith(sent, server.Submitted(ext, "opdata").Single().Text);
+            Assert.Empty(server.Submitted("isvr", "opdata"));
+        }
+
         [Fact]
         public void ThreeDTriggersRunByMouseThroughTheController()
         {
@@ -177,6 +204,26 @@ namespace NorriVan.Tests.TaskFlow
             Assert.True(Datum<TaskBoolDatum>("Held").value);
             Assert.Equal(Obj("Holder").position, Obj("Holder/Tool").position);
             Assert.Equal(13, Src.HaveFinishedStepsCount);
+        }
+    
+        [Fact]
+        public void AutoExecuteRunsEachThreeDTriggerKindToTheEndOfItsStepForNoPoints()
+        {
+            OpenKinds();
+            foreach (string ui in new[] { "BtnTrigger", "SliderTrigger", "ToggleTrigger", "DropTrigger", "InputTrigger" }) Confirm(ui);
+            string[] steps = { "Select", "Switch", "Path", "Press", "Angle", "Position", "Target", "Grab" };
+            for (int i = 0; i < steps.Length; i++)
+            {
+                Click(Viewer + "/FunctionBtns/AutoExecuteBtn", 5);
+                Until(() => Src.HaveFinishedStepsCount == 6 + i);
+                Assert.Equal(0f, Step(steps[i]).percentScoreOfStepPercent);
+            }
+            Assert.True(Obj("Knob").Find("On").gameObject.activeSelf);
+            Assert.Equal(Obj("Socket").position, Obj("Socket/Plug").position);
+            Assert.Equal(Obj("Holder").position, Obj("Tool").position);
+            Assert.Equal(new[] { true, true, true, true, true }, new[] { "Picked", "KnobOn", "Pressed", "Plugged", "Held" }.Select(d => Datum<TaskBoolDatum>(d).value).ToArray());
+            Assert.InRange(Datum<TaskFloatDatum>("Angle").value, 9f, 10f);
+            Assert.InRange(Datum<TaskFloatDatum>("Position").value, 4f, 6f);
         }
     }
 }

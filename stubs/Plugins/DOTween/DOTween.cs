@@ -76,16 +76,12 @@ namespace DG.Tweening
         // ---- control by target or id
         public static int Kill(object targetOrId, bool complete = false)
             => TweenManager.ForEach(targetOrId, t => { t.DoKill(complete); return true; });
-        public static int KillAll(bool complete = false)
-            => TweenManager.ForEach(null, t => { t.DoKill(complete); return true; });
         public static int Complete(object targetOrId, bool withCallbacks = false)
             => TweenManager.ForEach(targetOrId, t => { bool c = !t.isComplete; t.DoComplete(withCallbacks); return c; });
         public static int Pause(object targetOrId)
             => TweenManager.ForEach(targetOrId, t => { bool p = t.isPlaying; t.DoPause(); return p; });
-        public static int PauseAll() => Pause(null);
         public static int Play(object targetOrId)
             => TweenManager.ForEach(targetOrId, t => { bool p = !t.isPlaying && !t.isComplete; t.DoPlay(); return p; });
-        public static int PlayAll() => Play(null);
         public static int PlayForward(object targetOrId)
             => TweenManager.ForEach(targetOrId, t => { t.DoPlayForward(); return true; });
         public static int PlayBackwards(object targetOrId)
@@ -97,20 +93,6 @@ namespace DG.Tweening
         public static int TogglePause(object targetOrId)
             => TweenManager.ForEach(targetOrId, t => { t.DoTogglePause(); return true; });
 
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            foreach (var t in TweenManager.tweens)
-                if (t.active && TweenManager.Matches(t, targetOrId) && (!alsoCheckIfIsPlaying || t.isPlaying)) return true;
-            return false;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            int n = 0;
-            foreach (var t in TweenManager.tweens) if (t.active && t.isPlaying) n++;
-            return n;
-        }
-
         /// <summary>Kills every tween (without callbacks) and restores the defaults.</summary>
         public static void Clear(bool destroy = false)
         {
@@ -120,9 +102,6 @@ namespace DG.Tweening
             defaultAutoKill = true; defaultLoopType = LoopType.Restart; defaultTimeScaleIndependent = false;
             defaultUpdateType = UpdateType.Normal; timeScale = 1f;
         }
-
-        /// <summary>Advances the tweens whose update type is Manual.</summary>
-        public static void ManualUpdate(float deltaTime, float unscaledDeltaTime) => TweenManager.Tick(deltaTime, unscaledDeltaTime, true);
     }
 
     /// <summary>Holds the top-level tweens and advances them once per frame.</summary>

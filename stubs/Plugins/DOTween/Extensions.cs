@@ -62,7 +62,6 @@ namespace DG.Tweening
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) { s?.InsertTween(atPosition, t); return s; }
         public static Sequence AppendInterval(this Sequence s, float interval) { s?.AppendInterval(interval); return s; }
         public static Sequence PrependInterval(this Sequence s, float interval) { s?.PrependInterval(interval); return s; }
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { s?.InsertCallback(s.duration, callback); return s; }
         public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) { s?.InsertCallback(atPosition, callback); return s; }
     }
 
@@ -78,15 +77,9 @@ namespace DG.Tweening
         public static void TogglePause(this Tween t) => t?.DoTogglePause();
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f) => t?.DoRestart(includeDelay, changeDelayTo);
         public static void Rewind(this Tween t, bool includeDelay = true) => t?.DoRewind(includeDelay);
-        public static void Goto(this Tween t, float to, bool andPlay = false) => t?.DoGoto(to, andPlay);
 
         public static bool IsActive(this Tween t) => t != null && t.active;
         public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying;
-        public static bool IsComplete(this Tween t) => t != null && t.active && t.isComplete;
-        public static bool IsBackwards(this Tween t) => t != null && t.isBackwards;
-        public static int CompletedLoops(this Tween t) => t == null ? 0 : t.completedLoops;
-        public static int Loops(this Tween t) => t == null ? 0 : t.loops;
-        public static float Delay(this Tween t) => t == null ? 0f : t.delay;
         public static float Duration(this Tween t, bool includeLoops = true)
         {
             if (t == null) return 0f;
@@ -100,18 +93,6 @@ namespace DG.Tweening
             if (!includeLoops && t.isComplete) e = t.duration;
             return Math.Min(Math.Max(0f, e), includeLoops && t.loops > 0 ? t.duration * t.loops : float.MaxValue);
         }
-        public static float ElapsedPercentage(this Tween t, bool includeLoops = true)
-        {
-            if (t == null) return 0f;
-            float d = Duration(t, includeLoops);
-            if (float.IsInfinity(d)) { d = t.duration; includeLoops = false; }
-            return d <= 0f ? (t.isComplete ? 1f : 0f) : Math.Min(1f, Elapsed(t, includeLoops) / d);
-        }
-
-        /// <summary>For coroutines: waits until the tween completes or is killed.</summary>
-        public static CustomYieldInstruction WaitForCompletion(this Tween t) => new TweenWait(() => t != null && t.active && !t.isComplete);
-        /// <summary>For coroutines: waits until the tween is killed.</summary>
-        public static CustomYieldInstruction WaitForKill(this Tween t) => new TweenWait(() => t != null && t.active);
 
         sealed class TweenWait : CustomYieldInstruction
         {
@@ -136,16 +117,8 @@ namespace DG.Tweening
         // ---- Transform: position
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
             => Make(target, () => target.position, v => target.position = v, endValue, duration, TweenOps.V3, snapping);
-        public static Tweener DOMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-            => Make(target, () => target.position.x, v => { var p = target.position; p.x = v; target.position = p; }, endValue, duration, TweenOps.Float, snapping);
-        public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
-            => Make(target, () => target.position.y, v => { var p = target.position; p.y = v; target.position = p; }, endValue, duration, TweenOps.Float, snapping);
-        public static Tweener DOMoveZ(this Transform target, float endValue, float duration, bool snapping = false)
-            => Make(target, () => target.position.z, v => { var p = target.position; p.z = v; target.position = p; }, endValue, duration, TweenOps.Float, snapping);
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
             => Make(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, TweenOps.V3, snapping);
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-            => Make(target, () => target.localPosition.x, v => { var p = target.localPosition; p.x = v; target.localPosition = p; }, endValue, duration, TweenOps.Float, snapping);
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
             => Make(target, () => target.localPosition.y, v => { var p = target.localPosition; p.y = v; target.localPosition = p; }, endValue, duration, TweenOps.Float, snapping);
         public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration, bool snapping = false)
@@ -182,24 +155,6 @@ namespace DG.Tweening
 
         public static Tweener DORotateQuaternion(this Transform target, Quaternion endValue, float duration)
             => Make(target, () => target.rotation, v => target.rotation = v, endValue, duration, TweenOps.Quat);
-        public static Tweener DOLocalRotateQuaternion(this Transform target, Quaternion endValue, float duration)
-            => Make(target, () => target.localRotation, v => target.localRotation = v, endValue, duration, TweenOps.Quat);
-
-        public static Tweener DOLookAt(this Transform target, Vector3 towards, float duration, AxisConstraint axisConstraint = AxisConstraint.None, Vector3? up = null)
-        {
-            var t = (ValueTweener<Quaternion>)Make(target, () => target.rotation, v => target.rotation = v, target.rotation, duration, TweenOps.Quat);
-            t.adjustEnd = (s, e) =>
-            {
-                Vector3 p = target.position;
-                Vector3 dir = new Vector3(towards.x - p.x, towards.y - p.y, towards.z - p.z);
-                if ((axisConstraint & AxisConstraint.X) != 0) dir.x = 0f;
-                if ((axisConstraint & AxisConstraint.Y) != 0) dir.y = 0f;
-                if ((axisConstraint & AxisConstraint.Z) != 0) dir.z = 0f;
-                if (dir.x == 0f && dir.y == 0f && dir.z == 0f) return s;
-                return Quaternion.LookRotation(dir, up ?? new Vector3(0f, 1f, 0f));
-            };
-            return t;
-        }
 
         // ---- Transform: scale
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)

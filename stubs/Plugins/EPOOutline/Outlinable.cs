@@ -23,8 +23,6 @@ namespace EPOOutline
     {
         public Color Color = new Color(1f, 1f, 0f, 1f);
         public bool Enabled = true;
-        public float DilateShift = 1f;
-        public float BlurShift = 1f;
     }
 
     /// <summary>One renderer drawn with the outline.</summary>
@@ -49,8 +47,6 @@ namespace EPOOutline
         [SerializeField] OutlineParameters outlineParameters = new OutlineParameters();
 
         public RenderStyle RenderStyle { get => renderStyle; set => renderStyle = value; }
-        public int OutlineLayer { get => outlineLayer; set => outlineLayer = value; }
-        public List<OutlineTarget> OutlineTargets => outlineTargets;
         public OutlineParameters FrontParameters => frontParameters;
         public OutlineParameters BackParameters => backParameters;
         public OutlineParameters OutlineParameters => outlineParameters;

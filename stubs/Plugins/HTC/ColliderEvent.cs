@@ -24,8 +24,6 @@ namespace HTC.UnityPlugin.ColliderEvent
 
         public InputButton button;
         public bool isPressed;
-        public bool isDragging;
-        public GameObject pressedRawObject;
 
         public ColliderButtonEventData(MonoBehaviour caster, InputButton button = InputButton.Trigger) : base(caster) { this.button = button; }
 

@@ -27,13 +27,9 @@ namespace SimpleJSON
 
         public bool IsNull => Tag == JSONNodeType.NullValue || Tag == JSONNodeType.None;
         public bool IsArray => Tag == JSONNodeType.Array;
-        public bool IsObject => Tag == JSONNodeType.Object;
         public JSONArray AsArray => this as JSONArray;
-        public JSONObject AsObject => this as JSONObject;
         public virtual double AsDouble { get => double.TryParse(Value, NumberStyles.Float, Inv, out double d) ? d : 0; set => Value = value.ToString("R", Inv); }
-        public float AsFloat { get => (float)AsDouble; set => AsDouble = value; }
         public int AsInt { get => (int)AsDouble; set => AsDouble = value; }
-        public long AsLong { get => long.TryParse(Value, NumberStyles.Integer, Inv, out long l) ? l : (long)AsDouble; set => Value = value.ToString(Inv); }
         public virtual bool AsBool { get => bool.TryParse(Value, out bool b) ? b : !string.IsNullOrEmpty(Value); set => Value = value ? "true" : "false"; }
 
         public static JSONNode Parse(string aJSON)
@@ -164,7 +160,6 @@ namespace SimpleJSON
     public class JSONNull : JSONNode
     {
         public static readonly JSONNull Instance = new JSONNull();
-        public static JSONNull CreateOrGet() => Instance;
         public override JSONNodeType Tag => JSONNodeType.NullValue;
         internal override void Write(StringBuilder sb) => sb.Append("null");
     }

@@ -56,12 +56,6 @@ namespace UnityEngine
         void AddState(AnimationClip c, string stateName) =>
             m_States[stateName] = new AnimationState { name = stateName, clip = c, wrapMode = wrapMode };
 
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            if (clip == null || string.IsNullOrEmpty(newName)) return;
-            AddState(clip, newName);
-        }
-
         public AnimationState this[string name]
         {
             get

@@ -10,9 +10,6 @@ namespace UnityEngine
     {
         public string name = "";
         public AnimatorControllerParameterType type;
-        public float defaultFloat;
-        public int defaultInt;
-        public bool defaultBool;
     }
 
     public class RuntimeAnimatorController : Object { }
@@ -32,7 +29,6 @@ namespace UnityEngine
         [field: NonSerialized] public float standInStateNormalizedTime { get; private set; }
 
         public AnimatorControllerParameter[] parameters => m_Parameters.ToArray();
-        public int parameterCount => m_Parameters.Count;
 
         AnimatorControllerParameter Find(string name)
         {
@@ -68,10 +64,7 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => Set(name, AnimatorControllerParameterType.Int, value);
         public void SetFloat(string name, float value) => Set(name, AnimatorControllerParameterType.Float, value);
         public void SetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, true);
-        public void ResetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, false);
 
-        public bool GetBool(string name) => Get(name, AnimatorControllerParameterType.Bool, false);
-        public int GetInteger(string name) => Get(name, AnimatorControllerParameterType.Int, 0);
         public float GetFloat(string name) => Get(name, AnimatorControllerParameterType.Float, 0f);
 
         /// <summary>Seconds of a state: there are no clips here, and Unity gives a state without motion 1 s.</summary>

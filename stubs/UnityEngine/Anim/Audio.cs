@@ -108,7 +108,6 @@ namespace UnityEngine
         }
 
         public void Pause() { if (isPlaying) m_Paused = true; }
-        public void UnPause() { m_Paused = false; }
 
         public void Stop()
         {

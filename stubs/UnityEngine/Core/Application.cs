@@ -33,15 +33,11 @@ namespace UnityEngine
         public static RuntimePlatform platform => Engine.isEditor ? RuntimePlatform.WindowsEditor : RuntimePlatform.LinuxPlayer;
         public static bool isEditor => Engine.isEditor;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => false;
         public static bool isFocused => true;
         public static string version => "1.0";
         public static string productName => "NorriVan";
         public static string companyName => "DefaultCompany";
-        public static string identifier => "com." + companyName + "." + productName;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;

@@ -75,7 +75,6 @@ namespace UnityEngine
 
         public bool isDone => m_isDone;
         public float progress => m_isDone ? 1f : m_progress;
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
 
         public event Action<AsyncOperation> completed

@@ -6,7 +6,6 @@ namespace UnityEngine
     public static class Debug
     {
         static readonly object s_lock = new object();
-        public static bool isDebugBuild => true;
 
         static void Write(LogType type, object message, string stackTrace = "")
         {
@@ -35,13 +34,11 @@ namespace UnityEngine
             if (exception == null) return;
             Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
         }
-        public static void LogAssertion(object message) => Write(LogType.Assert, message);
 
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args)); }
 
         // no renderer: gizmo lines are not drawn
         public static void DrawLine(Vector3 start, Vector3 end) { }

@@ -181,17 +181,10 @@ namespace UnityEngine
 
         // ---- finding ----
         public static GameObject Find(string name) => Engine.FindGameObject(name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject go in Engine.AllSceneObjects()) if (go.activeInHierarchy && go.m_tag == tag) return go;
             return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (GameObject go in Engine.AllSceneObjects()) if (go.activeInHierarchy && go.m_tag == tag) l.Add(go);
-            return l.ToArray();
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

@@ -10,7 +10,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
         static readonly List<(KeyCode key, bool press)> s_pending = new List<(KeyCode, bool)>();
-        static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
         static Vector3 s_mousePosition, s_lastFrameMouse, s_mouseDelta;
         static float s_pendingScroll, s_scroll;
         static string s_inputString = "";
@@ -22,7 +21,6 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) => s_pending.Add((key, true));
         public static void ReleaseKey(KeyCode key) => s_pending.Add((key, false));
         public static void Scroll(float delta) => s_pendingScroll += delta;
-        public static void SetAxis(string name, float value) => s_axes[name] = value;
 
         internal static void BeginFrame()
         {
@@ -49,7 +47,7 @@ namespace UnityEngine
         }
         internal static void Reset()
         {
-            s_held.Clear(); s_pending.Clear(); s_axes.Clear();
+            s_held.Clear(); s_pending.Clear();
             s_mousePosition = s_lastFrameMouse = Vector3.zero;
             s_pendingScroll = 0f;
             EndFrame();
@@ -73,12 +71,7 @@ namespace UnityEngine
         // ---- Unity API ----
         public static Vector3 mousePosition => s_mousePosition;
         public static Vector2 mouseScrollDelta => new Vector2(0f, s_scroll);
-        public static bool mousePresent => true;
-        public static bool anyKey => s_held.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
         public static string inputString => s_inputString;
-        public static int touchCount => 0;
-        public static bool touchSupported => false;
 
         public static bool GetKey(KeyCode key) => s_held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
@@ -90,10 +83,8 @@ namespace UnityEngine
         static float Keys(KeyCode neg1, KeyCode neg2, KeyCode pos1, KeyCode pos2) =>
             (GetKey(pos1) || GetKey(pos2) ? 1f : 0f) - (GetKey(neg1) || GetKey(neg2) ? 1f : 0f);
 
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static float GetAxis(string axisName)
         {
-            if (axisName != null && s_axes.TryGetValue(axisName, out float v) && v != 0f) return v;
             switch (axisName)
             {
                 case "Horizontal": return Keys(KeyCode.LeftArrow, KeyCode.A, KeyCode.RightArrow, KeyCode.D);
@@ -117,8 +108,6 @@ namespace UnityEngine
             "Cancel" => new[] { KeyCode.Escape },
             _ => new KeyCode[0],
         };
-        public static bool GetButton(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKey(k)) return true; return false; }
         public static bool GetButtonDown(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKeyDown(k)) return true; return false; }
-        public static bool GetButtonUp(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKeyUp(k)) return true; return false; }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++) if (s_names[i] != null && s_names[i] == layerName) return i;

@@ -20,7 +20,6 @@ namespace UnityEngine
         internal virtual void SetName(string value) => m_name = value ?? "";
 
         public string name { get => GetName(); set => SetName(value); }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_id;
 
         internal static bool IsAlive(Object o) => !(o is null) && !o.m_destroyed;
@@ -58,7 +57,6 @@ namespace UnityEngine
             if (!IsAlive(obj)) return;
             Engine.DestroyNow(obj);
         }
-        public static void DestroyObject(Object obj) => Destroy(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;

@@ -21,7 +21,6 @@ namespace UnityEngine
         }
         public string text => m_text;
         public byte[] bytes => m_bytes;
-        public long dataSize => m_bytes.Length;
         public override string ToString() => m_text;
     }
 
@@ -90,6 +89,5 @@ namespace UnityEngine
             op.SetDone();
             return op;
         }
-        public static void UnloadAsset(Object assetToUnload) => PrefabReader.Forget(assetToUnload);
     }
 }

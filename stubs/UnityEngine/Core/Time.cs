@@ -11,17 +11,11 @@ namespace UnityEngine
         public static float deltaTime => s_deltaTime;
         public static float unscaledTime => s_unscaledTime;
         public static float unscaledDeltaTime => s_unscaledDeltaTime;
-        public static float smoothDeltaTime => s_deltaTime;
-        public static float timeSinceLevelLoad => s_timeSinceLevelLoad;
-        public static float fixedTime => s_time;
-        public static float fixedUnscaledTime => s_unscaledTime;
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount => s_frameCount;
         /// <summary>The loop's own clock (unscaled time of the stepped frames).</summary>
         public static float realtimeSinceStartup => s_unscaledTime;
-        public static double realtimeSinceStartupAsDouble => s_unscaledTime;
-        public static double timeAsDouble => s_time;
         public static float timeScale
         {
             get => s_timeScale;

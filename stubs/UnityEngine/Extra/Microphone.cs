@@ -35,8 +35,6 @@ namespace UnityEngine
         public static bool IsRecording(string deviceName) => Known(deviceName) && s_Recording;
         public static int GetPosition(string deviceName) => IsRecording(deviceName) ? (int)s_Position % s_Clip.samples : 0;
 
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }   // 0,0 = any frequency
-
         static void Record()
         {
             if (!s_Recording) return;

@@ -42,16 +42,5 @@ namespace UnityEngine
         }
 
         // True if the box is inside or crosses every plane (is not fully behind any of them).
-        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-        {
-            Vector3 c = bounds.center, e = bounds.extents;
-            foreach (Plane p in planes)
-            {
-                Vector3 n = p.normal;
-                float r = e.x * Math.Abs(n.x) + e.y * Math.Abs(n.y) + e.z * Math.Abs(n.z);
-                if (Vector3.Dot(n, c) + p.distance + r < 0f) return false;
-            }
-            return true;
-        }
     }
 }

@@ -55,42 +55,8 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 p = insideUnitSphere;
-                    float sq = p.sqrMagnitude;
-                    if (sq > 1e-6f) return p / (float)Math.Sqrt(sq);
-                }
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    var p = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (p.sqrMagnitude <= 1f) return p;
-                }
-            }
-        }
-
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
 
         // Uniformly distributed rotation (Shoemake's method).
-        public static Quaternion rotationUniform
-        {
-            get
-            {
-                double u1 = value, u2 = value * 2 * Math.PI, u3 = value * 2 * Math.PI;
-                double a = Math.Sqrt(1 - u1), b = Math.Sqrt(u1);
-                return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
-            }
-        }
     }
 }

@@ -54,7 +54,6 @@ namespace UnityEngine
         public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
         public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
         public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-        public static Vector2 Perpendicular(Vector2 inDirection) => new Vector2(-inDirection.y, inDirection.x);
         public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal) =>
             -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
 

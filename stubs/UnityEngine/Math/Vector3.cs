@@ -46,7 +46,6 @@ namespace UnityEngine
         public Vector3 normalized => Normalize(this);
         public void Normalize() { this = Normalize(this); }
 
-        public static float Magnitude(Vector3 v) => v.magnitude;
         public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
         public static Vector3 Normalize(Vector3 value)
         {
@@ -95,13 +94,6 @@ namespace UnityEngine
             float sqrMag = Dot(onNormal, onNormal);
             if (sqrMag < Mathf.Epsilon) return zero;
             return onNormal * (Dot(vector, onNormal) / sqrMag);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqrMag = Dot(planeNormal, planeNormal);
-            if (sqrMag < Mathf.Epsilon) return vector;
-            return vector - planeNormal * (Dot(vector, planeNormal) / sqrMag);
         }
 
         public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) =>

@@ -35,7 +35,6 @@ namespace UnityEngine.Networking
     {
         readonly string m_path;
         FileStream m_file;
-        public bool removeFileOnAbort { get; set; }
         public DownloadHandlerFile(string path) : this(path, false) { }
         public DownloadHandlerFile(string path, bool append)
         {
@@ -100,11 +99,6 @@ namespace UnityEngine
 
         public void AddField(string fieldName, string value) => m_fields.Add((fieldName, Encoding.UTF8.GetBytes(value ?? ""), null, null));
         public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-        {
-            m_multipart = true;
-            m_fields.Add((fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-        }
 
         public string contentType => m_multipart ? "multipart/form-data; boundary=\"" + m_boundary + "\"" : "application/x-www-form-urlencoded";
         public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", contentType } };

@@ -68,14 +68,12 @@ namespace UnityEngine.Networking
             => new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType });
 
         public void SetRequestHeader(string name, string value) => m_requestHeaders[name] = value;
-        public string GetRequestHeader(string name) => m_requestHeaders.TryGetValue(name, out string v) ? v : null;
         public string GetResponseHeader(string name)
         {
             if (m_responseHeaders == null) return null;
             foreach (var kv in m_responseHeaders) if (string.Equals(kv.Key, name, StringComparison.OrdinalIgnoreCase)) return kv.Value;
             return null;
         }
-        public Dictionary<string, string> GetResponseHeaders() => m_responseHeaders;
 
         /// <summary>Starts the request; it finishes in a later frame (the loop polls it after Update).</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()

@@ -216,7 +216,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public float mass = 1f;

@@ -17,7 +17,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float depth;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderTexture targetTexture;
         public float stereoSeparation = 0.022f;
@@ -65,8 +64,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount => allCameras.Length;
-
         // ---- viewport in pixels ----
         float TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
         float TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -86,9 +83,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
-
         public float aspect
         {
             get
@@ -99,8 +93,6 @@ namespace UnityEngine
             }
             set { m_Aspect = value; m_AspectSet = true; }
         }
-
-        public void ResetAspect() { m_AspectSet = false; }
 
         // ---- matrices ----
         public Matrix4x4 projectionMatrix
@@ -118,16 +110,12 @@ namespace UnityEngine
             set { m_Projection = value; m_ProjectionSet = true; }
         }
 
-        public void ResetProjectionMatrix() { m_ProjectionSet = false; }
-
         /// <summary>World to camera space; the camera looks down -Z in camera space (OpenGL convention).</summary>
         public Matrix4x4 worldToCameraMatrix
         {
             get => m_WorldToCameraSet ? m_WorldToCamera : cameraToWorldMatrix.inverse;
             set { m_WorldToCamera = value; m_WorldToCameraSet = true; }
         }
-
-        public void ResetWorldToCameraMatrix() { m_WorldToCameraSet = false; }
 
         public Matrix4x4 cameraToWorldMatrix =>
             m_WorldToCameraSet ? m_WorldToCamera.inverse
@@ -141,11 +129,6 @@ namespace UnityEngine
 
         public Matrix4x4 GetStereoProjectionMatrix(StereoscopicEye eye) =>
             m_StereoProjectionSet[(int)eye] ? m_StereoProjection[(int)eye] : projectionMatrix;
-
-        public void ResetStereoProjectionMatrices()
-        {
-            m_StereoProjectionSet[0] = m_StereoProjectionSet[1] = false;
-        }
 
         /// <summary>No renderer: nothing is drawn.</summary>
         public void Render() { }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public float range = 10f;
         public float intensity = 1f;
         public Color color = Color.white;
-        public float spotAngle = 30f;
     }
 
     public sealed class TextMesh : Component
@@ -17,6 +16,5 @@ namespace UnityEngine
         public string text = "";
         public Color color = Color.white;
         public int fontSize;
-        public float characterSize = 1f;
     }
 }

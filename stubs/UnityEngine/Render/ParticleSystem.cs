@@ -20,8 +20,6 @@ namespace UnityEngine
         /// <summary>Playback position in seconds.</summary>
         [field: NonSerialized] public float time { get; set; }
         public bool isPlaying => m_Playing && !m_Paused;
-        public bool isPaused => m_Paused;
-        public bool isStopped => !m_Playing;
 
         /// <summary>Like Unity's module structs: a handle whose setters write through to the system.</summary>
         public struct MainModule
@@ -72,18 +70,6 @@ namespace UnityEngine
 
         /// <summary>No particles are kept, so there is nothing to remove.</summary>
         public void Clear(bool withChildren = true) { }
-
-        /// <summary>Advances the system by t seconds and leaves it paused, as Unity does.</summary>
-        public void Simulate(float t, bool withChildren = true, bool restart = true)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                if (restart) ps.time = 0f;
-                ps.m_Playing = true;
-                ps.m_Paused = true;
-                ps.Advance(t);
-            }
-        }
 
         void Advance(float dt)
         {

@@ -117,21 +117,6 @@ namespace UnityEngine
             return m_Positions[index];
         }
 
-        /// <summary>Sets the first positionCount positions (the count itself is not changed).</summary>
-        public void SetPositions(Vector3[] positions)
-        {
-            if (positions == null) return;
-            Array.Copy(positions, m_Positions, Math.Min(positions.Length, m_Positions.Length));
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            if (positions == null) return 0;
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
-
         // Unity keeps a width curve scaled by widthMultiplier; start/end width read the scaled values.
         public float widthMultiplier
         {

@@ -18,7 +18,6 @@ namespace UnityEngine
     {
         protected int m_Width, m_Height;
         public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-        public FilterMode filterMode = FilterMode.Bilinear;
 
         protected Texture() { }
 

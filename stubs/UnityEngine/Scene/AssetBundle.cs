@@ -33,8 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => s_loaded.ToArray();
-
         GameObject[] Roots => isStreamedSceneAssetBundle ? new GameObject[0] : PrefabReader.Read(m_file, false);
 
         public string[] GetAllAssetNames() => Array.ConvertAll(Roots, r => ("assets/" + r.name + ".prefab").ToLowerInvariant());

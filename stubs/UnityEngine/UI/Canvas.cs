@@ -35,15 +35,11 @@ namespace UnityEngine
         }
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
         public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
-        public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
         public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
-        public string sortingLayerName { get => "Default"; set { } }
-        public int targetDisplay { get => m_TargetDisplay; set => m_TargetDisplay = value; }
         public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
         public int renderOrder => 0;
-        public int cachedSortingLayerValue => 0;
 
         /// <summary>The scaler's factor is applied as soon as it changes (Unity applies it in the scaler's Update).</summary>
         public float scaleFactor
@@ -98,12 +94,6 @@ namespace UnityEngine
         {
             if (isRootCanvas && transform is RectTransform rt) rt.SyncTree();
         }
-
-        public static void ForceUpdateCanvases()
-        {
-            foreach (Canvas c in Object.FindObjectsOfType<Canvas>())
-                if (c != null && c.transform is RectTransform rt) rt.ForceUpdateRectTransforms();
-        }
     }
 
     /// <summary>Alpha, interactable and raycast blocking for a sub-tree.</summary>
@@ -127,25 +117,9 @@ namespace UnityEngine
     {
         Color m_Color = Color.white;
         public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved => false;
-        public int absoluteDepth => -1;
-        public int materialCount { get; set; }
 
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
-        public void SetAlpha(float alpha) { m_Color.a = alpha; }
-        public float GetAlpha() => m_Color.a;
-        public float GetInheritedAlpha()
-        {
-            float a = m_Color.a;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled) { a *= g.alpha; if (g.ignoreParentGroups) break; }
-            }
-            return a;
-        }
         public void Clear() { }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_DefaultSpriteDPI = 96;
         [SerializeField] protected float m_DynamicPixelsPerUnit = 1;
 
-        public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
         public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
         public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = Mathf.Max(0.01f, value); }
         public Vector2 referenceResolution
@@ -36,12 +35,6 @@ namespace UnityEngine.UI
                 if (m_ReferenceResolution.y > -1e-5f && m_ReferenceResolution.y < 1e-5f) m_ReferenceResolution.y = 1e-5f * Mathf.Sign(m_ReferenceResolution.y);
             }
         }
-        public ScreenMatchMode screenMatchMode { get => m_ScreenMatchMode; set => m_ScreenMatchMode = value; }
-        public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set => m_MatchWidthOrHeight = value; }
-        public Unit physicalUnit { get => m_PhysicalUnit; set => m_PhysicalUnit = value; }
-        public float fallbackScreenDPI { get => m_FallbackScreenDPI; set => m_FallbackScreenDPI = value; }
-        public float defaultSpriteDPI { get => m_DefaultSpriteDPI; set => m_DefaultSpriteDPI = Mathf.Max(1, value); }
-        public float dynamicPixelsPerUnit { get => m_DynamicPixelsPerUnit; set => m_DynamicPixelsPerUnit = value; }
 
         /// <summary>The factor the canvas gets for the current screen size (Unity's Handle* methods).</summary>
         internal float ComputeScaleFactor()
@@ -102,8 +95,6 @@ namespace UnityEngine.UI
         [SerializeField] protected LayerMask m_BlockingMask = -1;
 
         public bool ignoreReversedGraphics { get => m_IgnoreReversedGraphics; set => m_IgnoreReversedGraphics = value; }
-        public BlockingObjects blockingObjects { get => m_BlockingObjects; set => m_BlockingObjects = value; }
-        public LayerMask blockingMask { get => m_BlockingMask; set => m_BlockingMask = value; }
 
         Canvas canvas => GetComponent<Canvas>();
 

@@ -49,13 +49,8 @@ namespace UnityEngine.UI
 
         public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
         public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Text itemText { get => m_ItemText; set { m_ItemText = value; RefreshShownValue(); } }
-        public Image itemImage { get => m_ItemImage; set { m_ItemImage = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float alphaFadeSpeed { get => m_AlphaFadeSpeed; set => m_AlphaFadeSpeed = value; }
-        public bool IsExpanded => m_Expanded;
 
         public int value { get => m_Value; set => Set(value); }
         public void SetValueWithoutNotify(int input) => Set(input, false);
@@ -103,13 +98,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<Sprite> options)
         {
             foreach (Sprite s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
             RefreshShownValue();
         }
 

@@ -12,7 +12,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() => enabled && gameObject.activeInHierarchy;
-        public bool IsDestroyed() => this == null;
         protected virtual void OnRectTransformDimensionsChange() { }
         protected virtual void OnBeforeTransformParentChanged() { }
         protected virtual void OnTransformParentChanged() { }
@@ -31,20 +30,12 @@ namespace UnityEngine.EventSystems
     public abstract class PointerInputModule : BaseInputModule
     {
         public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
         public const int kMouseMiddleId = -3;
     }
 
     /// <summary>Present for scenes that add it; the pointer work is done by EventSystem.Update.</summary>
     public class StandaloneInputModule : PointerInputModule
     {
-        public string horizontalAxis = "Horizontal";
-        public string verticalAxis = "Vertical";
-        public string submitButton = "Submit";
-        public string cancelButton = "Cancel";
-        public float inputActionsPerSecond = 10;
-        public float repeatDelay = 0.5f;
-        public bool forceModuleActive;
     }
 
     public abstract class BaseRaycaster : UIBehaviour
@@ -80,7 +71,6 @@ namespace UnityEngine.EventSystems
     public class PhysicsRaycaster : BaseRaycaster
     {
         [SerializeField] protected LayerMask m_EventMask = -1;
-        public LayerMask eventMask { get => m_EventMask; set => m_EventMask = value; }
         public override Camera eventCamera => GetComponent<Camera>();
         public virtual int finalEventMask => eventCamera != null ? eventCamera.cullingMask & m_EventMask : -1;
 
@@ -140,9 +130,6 @@ namespace UnityEngine.EventSystems
         PointerEventData m_Pointer;
         readonly List<RaycastResult> m_RaycastCache = new List<RaycastResult>();
 
-        public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
         [System.Obsolete("lastSelectedGameObject is no longer supported")]
         public GameObject lastSelectedGameObject => null;
@@ -167,8 +154,6 @@ namespace UnityEngine.EventSystems
             base.Start();
             if (m_FirstSelected != null && m_CurrentSelected == null) SetSelectedGameObject(m_FirstSelected);
         }
-
-        public void UpdateModules() { }
 
         BaseEventData baseEventDataCache => m_DummyData ??= new BaseEventData(this);
 

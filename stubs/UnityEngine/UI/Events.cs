@@ -34,7 +34,6 @@ namespace UnityEngine.Events
         public UnityEngine.Object target => m_Target;
         public string methodName => m_MethodName;
         public PersistentListenerMode mode => m_Mode;
-        public UnityEventCallState callState { get => m_CallState; set => m_CallState = value; }
 
         internal PersistentCall Copy(Func<UnityEngine.Object, UnityEngine.Object> remap) => new PersistentCall
         {
@@ -145,10 +144,6 @@ namespace UnityEngine.Events
         public int GetPersistentEventCount() => Persistent.Count;
         public UnityEngine.Object GetPersistentTarget(int index) => index >= 0 && index < Persistent.Count ? Persistent[index].m_Target : null;
         public string GetPersistentMethodName(int index) => index >= 0 && index < Persistent.Count ? Persistent[index].m_MethodName : string.Empty;
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-            if (index >= 0 && index < Persistent.Count) Persistent[index].m_CallState = state;
-        }
 
         /// <summary>StandIn hook (prefab reader): adds an Inspector-style listener. A null argument means the
         /// event's own arguments (or none); otherwise it is converted to the method's parameter type.</summary>

@@ -22,7 +22,6 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => null;
 
         /// <summary>The nearest active and enabled Canvas at or above this object.</summary>
@@ -67,11 +66,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { }
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
-        public virtual void Rebuild(CanvasUpdate update) { }
         public virtual void SetNativeSize() { }
 
         /// <summary>Raycast filters on this object and its parents (CanvasGroup, Mask…) may reject the point.</summary>
@@ -120,15 +117,6 @@ namespace UnityEngine.UI
 
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) =>
             CrossFadeColor(new Color(1f, 1f, 1f, alpha), duration, ignoreTimeScale, true, false);
-
-        public virtual void GraphicUpdateComplete() { }
-        public virtual void LayoutComplete() { }
-        public void RegisterDirtyLayoutCallback(UnityAction action) { }
-        public void UnregisterDirtyLayoutCallback(UnityAction action) { }
-        public void RegisterDirtyVerticesCallback(UnityAction action) { }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { }
-        public void RegisterDirtyMaterialCallback(UnityAction action) { }
-        public void UnregisterDirtyMaterialCallback(UnityAction action) { }
     }
 
     public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
@@ -139,14 +127,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private bool m_Maskable = true;
         [SerializeField] private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
-        public bool isMaskingGraphic { get; set; }
-        public CullStateChangedEvent onCullStateChanged { get => m_OnCullStateChanged; set => m_OnCullStateChanged = value; }
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void Cull(Rect clipRect, bool validRect) { }
     }
 
     public class Image : MaskableGraphic, ICanvasRaycastFilter
@@ -175,16 +155,7 @@ namespace UnityEngine.UI
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : sprite; set => m_OverrideSprite = value; }
         public Type type { get => m_Type; set => m_Type = value; }
-        public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
-        public bool fillCenter { get => m_FillCenter; set => m_FillCenter = value; }
-        public FillMethod fillMethod { get => m_FillMethod; set { if (m_FillMethod != value) { m_FillMethod = value; m_FillOrigin = 0; } } }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
-        public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set => m_UseSpriteMesh = value; }
-        public float pixelsPerUnitMultiplier { get => m_PixelsPerUnitMultiplier; set => m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
-        public float alphaHitTestMinimumThreshold { get => m_AlphaHitTestMinimumThreshold; set => m_AlphaHitTestMinimumThreshold = value; }
-        public bool hasBorder => false;
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
 
         public override void SetNativeSize()
@@ -224,10 +195,8 @@ namespace UnityEngine.UI
     public class Mask : UIBehaviour, ICanvasRaycastFilter
     {
         [SerializeField] private bool m_ShowMaskGraphic = true;
-        public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
         public RectTransform rectTransform => transform as RectTransform;
         public Graphic graphic => GetComponent<Graphic>();
-        public virtual bool MaskEnabled() => IsActive() && graphic != null;
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) =>
             !IsActive() || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
     }
@@ -240,7 +209,6 @@ namespace UnityEngine.UI
         [SerializeField] private Vector4 m_Padding;
         [SerializeField] private Vector2Int m_Softness;
         public Vector4 padding { get => m_Padding; set => m_Padding = value; }
-        public Vector2Int softness { get => m_Softness; set => m_Softness = value; }
         public RectTransform rectTransform => transform as RectTransform;
         public Rect canvasRect => rectTransform.rect;
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) =>
@@ -258,9 +226,6 @@ namespace UnityEngine.UI
         [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
         [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
         [SerializeField] private bool m_UseGraphicAlpha = true;
-        public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
-        public Vector2 effectDistance { get => m_EffectDistance; set => m_EffectDistance = value; }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set => m_UseGraphicAlpha = value; }
     }
 
     public class Outline : Shadow { }

@@ -53,39 +53,17 @@ namespace UnityEngine.UI
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get => m_ContentType; set { m_ContentType = value; EnforceContentType(); } }
         public InputType inputType { get => m_InputType; set { m_InputType = value; SetToCustom(); } }
-        public LineType lineType { get => m_LineType; set { m_LineType = value; SetToCustomIfContentTypeIsNot(ContentType.Standard, ContentType.Autocorrected); } }
-        public CharacterValidation characterValidation { get => m_CharacterValidation; set { m_CharacterValidation = value; SetToCustom(); } }
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); }
-        }
-        public char asteriskChar { get => m_AsteriskChar; set { m_AsteriskChar = value; UpdateLabel(); } }
-        public bool hideMobileInput { get => m_HideMobileInput; set => m_HideMobileInput = value; }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool shouldActivateOnSelect { get => m_ShouldActivateOnSelect; set => m_ShouldActivateOnSelect = value; }
         public bool multiLine => m_LineType != LineType.SingleLine;
         public bool isFocused => m_AllowInput;
-        public bool wasCanceled => m_WasCanceled;
-        public Color caretColor { get => m_CustomCaretColor ? m_CaretColor : (m_TextComponent != null ? m_TextComponent.color : m_CaretColor); set => m_CaretColor = value; }
-        public bool customCaretColor { get => m_CustomCaretColor; set => m_CustomCaretColor = value; }
-        public Color selectionColor { get => m_SelectionColor; set => m_SelectionColor = value; }
-        public float caretBlinkRate { get => m_CaretBlinkRate; set => m_CaretBlinkRate = value; }
-        public int caretWidth { get => m_CaretWidth; set => m_CaretWidth = value; }
         public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         [Obsolete("onValueChange has been renamed to onValueChanged")]
         public OnChangeEvent onValueChange { get => onValueChanged; set => onValueChanged = value; }
-        public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
 
-        public int caretPosition { get => m_CaretPosition; set { m_CaretPosition = m_AnchorPosition = ClampPos(value); } }
-        public int selectionAnchorPosition { get => m_AnchorPosition; set => m_AnchorPosition = ClampPos(value); }
-        public int selectionFocusPosition { get => m_CaretPosition; set => m_CaretPosition = ClampPos(value); }
         int ClampPos(int p) => Math.Max(0, Math.Min(p, m_Text.Length));
 
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         void SetText(string value, bool sendCallback)
         {
@@ -147,10 +125,6 @@ namespace UnityEngine.UI
             m_OnEndEdit.Invoke(m_Text);
             UpdateLabel();
         }
-
-        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; if (!shift) m_AnchorPosition = m_CaretPosition; }
-        public void MoveTextStart(bool shift) { m_CaretPosition = 0; if (!shift) m_AnchorPosition = 0; }
-        public void ForceLabelUpdate() => UpdateLabel();
 
         public override void OnSelect(BaseEventData eventData)
         {

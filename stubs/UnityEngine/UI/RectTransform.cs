@@ -171,20 +171,6 @@ namespace UnityEngine
             });
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            Change(() =>
-            {
-                float anchorValue = end ? 1 : 0;
-                m_AnchorMin[axis] = anchorValue;
-                m_AnchorMax[axis] = anchorValue;
-                m_SizeDelta[axis] = size;
-                m_AnchoredPosition[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            });
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             if (fourCornersArray == null || fourCornersArray.Length < 4)

@@ -46,11 +46,6 @@ namespace UnityEngine.UI
     public class AnimationTriggers
     {
         [SerializeField] private string m_NormalTrigger = "Normal", m_HighlightedTrigger = "Highlighted", m_PressedTrigger = "Pressed", m_SelectedTrigger = "Selected", m_DisabledTrigger = "Disabled";
-        public string normalTrigger { get => m_NormalTrigger; set => m_NormalTrigger = value; }
-        public string highlightedTrigger { get => m_HighlightedTrigger; set => m_HighlightedTrigger = value; }
-        public string pressedTrigger { get => m_PressedTrigger; set => m_PressedTrigger = value; }
-        public string selectedTrigger { get => m_SelectedTrigger; set => m_SelectedTrigger = value; }
-        public string disabledTrigger { get => m_DisabledTrigger; set => m_DisabledTrigger = value; }
     }
 
     /// <summary>Navigation settings only (keyboard navigation between selectables is not driven).</summary>
@@ -64,7 +59,6 @@ namespace UnityEngine.UI
         [SerializeField] private Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
 
         public Mode mode { get => m_Mode; set => m_Mode = value; }
-        public bool wrapAround { get => m_WrapAround; set => m_WrapAround = value; }
         public Selectable selectOnUp { get => m_SelectOnUp; set => m_SelectOnUp = value; }
         public Selectable selectOnDown { get => m_SelectOnDown; set => m_SelectOnDown = value; }
         public Selectable selectOnLeft { get => m_SelectOnLeft; set => m_SelectOnLeft = value; }
@@ -84,7 +78,6 @@ namespace UnityEngine.UI
 
         static readonly List<Selectable> s_Selectables = new List<Selectable>();
         public static Selectable[] allSelectablesArray { get { s_Selectables.RemoveAll(s => s == null); return s_Selectables.ToArray(); } }
-        public static int allSelectableCount => allSelectablesArray.Length;
 
         [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
@@ -99,8 +92,6 @@ namespace UnityEngine.UI
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
         public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
-        public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; OnSetProperty(); } }
-        public AnimationTriggers animationTriggers { get => m_AnimationTriggers; set => m_AnimationTriggers = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
         public bool interactable
         {
@@ -221,11 +212,6 @@ namespace UnityEngine.UI
         public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; EvaluateAndTransitionToSelectionState(); }
         public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; EvaluateAndTransitionToSelectionState(); }
         public virtual void OnMove(AxisEventData eventData) { }
-
-        public virtual Selectable FindSelectableOnLeft() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnLeft : null;
-        public virtual Selectable FindSelectableOnRight() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnRight : null;
-        public virtual Selectable FindSelectableOnUp() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnUp : null;
-        public virtual Selectable FindSelectableOnDown() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnDown : null;
     }
 
     /// <summary>A click (pointer or submit) invokes onClick while the button is active and interactable.</summary>

@@ -16,13 +16,10 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
         public int fontSize { get; set; } = 16;
         public bool dynamic => true;
-        public int lineHeight => fontSize;
         public string[] fontNames { get; set; } = new string[0];
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) =>
             new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "") { fontSize = size, fontNames = fontnames };
-        public static string[] GetOSInstalledFontNames() => new string[0];
-        public bool HasCharacter(char c) => true;
         public void RequestCharactersInTexture(string characters) { }
         public void RequestCharactersInTexture(string characters, int size) { }
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
@@ -67,15 +64,7 @@ namespace UnityEngine.UI
         public Font font { get => m_Font; set => m_Font = value; }
         public virtual string text { get => m_Text; set => m_Text = value ?? string.Empty; }
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
-        public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
-        public bool resizeTextForBestFit { get => m_BestFit; set => m_BestFit = value; }
-        public int resizeTextMinSize { get => m_MinSize; set => m_MinSize = value; }
-        public int resizeTextMaxSize { get => m_MaxSize; set => m_MaxSize = value; }
         public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
-        public bool alignByGeometry { get => m_AlignByGeometry; set => m_AlignByGeometry = value; }
-        public bool supportRichText { get => m_RichText; set => m_RichText = value; }
-        public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set => m_HorizontalOverflow = value; }
-        public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set => m_VerticalOverflow = value; }
         public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
         public float pixelsPerUnit => 1f;
         public override Texture mainTexture => null;
@@ -135,7 +124,5 @@ namespace UnityEngine.UI
         }
         public virtual float flexibleHeight => -1;
         public virtual int layoutPriority => 0;
-
-        public void FontTextureChanged() { }
     }
 }
