@@ -1,5 +1,4 @@
 using System;
-using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -8,7 +7,7 @@ namespace ISVREditor_Utility
     /// <summary>
     /// 与授权主机的通信：POST http://serverIP:serverPort/editorauth/authorize（本机机器码），
     /// 授权时主机回答 Base64(AuthorInfo JSON) + "." + Base64(厂商对其的 RSA-SHA256 签名)，否则回答拒绝的原因。
-    /// 厂商的验签公钥不随本源码提供（vendorPublicKeyPem 为空），因此这里没有任何回答能通过验证
+    /// 验签由 LicenseUtility.VerifySigned 完成；厂商的验签公钥不随本源码提供，因此这里没有任何回答能通过验证
     /// </summary>
     public static class AuthorizationNetwork
     {
@@ -20,7 +19,6 @@ namespace ISVREditor_Utility
         /// 授权主机端口
         /// </summary>
         public static int serverPort = 9810;
-        const string vendorPublicKeyPem = "";
 
         /// <summary>
         /// 申请授权，回答到达后执行 done(授权信息, 未授权的原因)
@@ -52,26 +50,13 @@ namespace ISVREditor_Utility
         /// </summary>
         static AuthorInfo Verify(string answer, out string reason)
         {
-            reason = null;
-            try
+            byte[] payload = GeneralLicense.Utility.LicenseUtility.VerifySigned(answer, out reason);
+            if (payload == null)
             {
-                string[] parts = (answer ?? "").Trim().Split('.');
-                if (parts.Length != 2) { reason = "授权回答格式错误"; return null; }
-                if (string.IsNullOrEmpty(vendorPublicKeyPem)) { reason = "缺少厂商验签公钥，授权无法验证"; return null; }
-                byte[] payload = Convert.FromBase64String(parts[0]);
-                using (RSA rsa = RSA.Create())
-                {
-                    rsa.ImportFromPem(vendorPublicKeyPem);
-                    if (!rsa.VerifyData(payload, Convert.FromBase64String(parts[1]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
-                    { reason = "授权回答签名不符"; return null; }
-                }
-                return JsonUtility.FromJson<AuthorInfo>(Encoding.UTF8.GetString(payload));
-            }
-            catch (Exception e)
-            {
-                reason = "授权回答验证失败：" + e.Message;
+                reason = "授权回答" + reason;
                 return null;
             }
+            return JsonUtility.FromJson<AuthorInfo>(Encoding.UTF8.GetString(payload));
         }
     }
 }

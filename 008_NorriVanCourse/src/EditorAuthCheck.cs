@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -19,11 +18,6 @@ namespace GeneralBehaviour
         /// 心跳间隔(秒)
         /// </summary>
         public static float intervalTime = 60f;
-
-        /// <summary>
-        /// 厂商对心跳回答的验签公钥不随本源码提供（为空），因此没有任何回答能确认授权
-        /// </summary>
-        const string vendorPublicKeyPem = "";
 
         /// <summary>
         /// 在 owner 上开始心跳：服务器确认授权时每次执行 okAction；拒绝时执行 authFailAction 并停止；连不上时执行 errorAction 并停止
@@ -48,7 +42,8 @@ namespace GeneralBehaviour
                         errorAction?.Invoke("无法连接授权服务器：" + request.error);
                         yield break;
                     }
-                    if (request.result != UnityWebRequest.Result.Success || !VerifiedAnswer(request.downloadHandler.text))
+                    // 授权回答须带厂商签名（LicenseUtility.VerifySigned），验签公钥不随本源码提供，因此没有回答能确认授权
+                    if (request.result != UnityWebRequest.Result.Success || GeneralLicense.Utility.LicenseUtility.VerifySigned(request.downloadHandler.text, out _) == null)
                     {
                         authFailAction?.Invoke("编辑插件未获授权（" + request.responseCode + "）");
                         yield break;
@@ -56,27 +51,6 @@ namespace GeneralBehaviour
                 }
                 okAction?.Invoke();
                 yield return new WaitForSeconds(intervalTime);
-            }
-        }
-
-        /// <summary>
-        /// 授权回答 = Base64(内容) + "." + Base64(厂商对内容的 RSA-SHA256 签名)；验签不过即未授权
-        /// </summary>
-        static bool VerifiedAnswer(string answer)
-        {
-            string[] parts = (answer ?? "").Trim().Split('.');
-            if (parts.Length != 2 || string.IsNullOrEmpty(vendorPublicKeyPem)) return false;
-            try
-            {
-                using (RSA rsa = RSA.Create())
-                {
-                    rsa.ImportFromPem(vendorPublicKeyPem);
-                    return rsa.VerifyData(Convert.FromBase64String(parts[0]), Convert.FromBase64String(parts[1]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                }
-            }
-            catch (Exception)
-            {
-                return false;
             }
         }
     }

@@ -131,29 +131,14 @@ namespace GeneralLicense.Utility
         /// </summary>
         static CourseLicenseModel Verify(string licStr)
         {
+            byte[] payload = VerifySigned(licStr, out string reason);
+            if (payload == null)
+            {
+                Debug.Log("许可证" + reason);
+                return null;
+            }
             try
             {
-                string[] parts = (licStr ?? "").Trim().Split('.');
-                if (parts.Length != 2)
-                {
-                    Debug.Log("许可证格式错误");
-                    return null;
-                }
-                if (string.IsNullOrEmpty(vendorPublicKeyPem))
-                {
-                    Debug.Log("缺少厂商验签公钥，许可证无法验证");
-                    return null;
-                }
-                byte[] payload = Convert.FromBase64String(parts[0]);
-                using (RSA rsa = RSA.Create())
-                {
-                    rsa.ImportFromPem(vendorPublicKeyPem);
-                    if (!rsa.VerifyData(payload, Convert.FromBase64String(parts[1]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
-                    {
-                        Debug.Log("许可证签名不符");
-                        return null;
-                    }
-                }
                 CourseLicenseModel lic = JsonSerializer.Deserialize<CourseLicenseModel>(payload);
                 if (lic.CustomMachineCode != GetMachineCode() || DateTime.Now > lic.ExpireTime)
                 {
@@ -165,6 +150,45 @@ namespace GeneralLicense.Utility
             catch (Exception e)
             {
                 Debug.Log("许可证验证失败：" + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// 厂商签名的文本 = Base64(内容) + "." + Base64(厂商对内容的 RSA-SHA256 签名)：验签通过返回内容，
+        /// 否则返回 null 并给出原因。许可证、编辑器授权与作者心跳的回答都这样验证
+        /// </summary>
+        public static byte[] VerifySigned(string signedText, out string reason)
+        {
+            reason = null;
+            try
+            {
+                string[] parts = (signedText ?? "").Trim().Split('.');
+                if (parts.Length != 2)
+                {
+                    reason = "格式错误";
+                    return null;
+                }
+                if (string.IsNullOrEmpty(vendorPublicKeyPem))
+                {
+                    reason = "缺少厂商验签公钥，无法验证";
+                    return null;
+                }
+                byte[] payload = Convert.FromBase64String(parts[0]);
+                using (RSA rsa = RSA.Create())
+                {
+                    rsa.ImportFromPem(vendorPublicKeyPem);
+                    if (!rsa.VerifyData(payload, Convert.FromBase64String(parts[1]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
+                    {
+                        reason = "签名不符";
+                        return null;
+                    }
+                }
+                return payload;
+            }
+            catch (Exception e)
+            {
+                reason = "验证失败：" + e.Message;
                 return null;
             }
         }
