@@ -32,6 +32,13 @@ namespace NorriVan.Tests
 
         protected static GameObject Find(string path) => PlayerCommands.FindByPath(path);
 
+        /// <summary>Clicks a UI object as the player's click command does, then runs a frame.</summary>
+        protected static void Press(GameObject go)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.ExecuteHierarchy(go, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Engine.Step();
+        }
+
         /// <summary>Runs frames (requests run on other threads) until the condition holds, at most 20 s.</summary>
         protected static void Until(Func<bool> done)
         {

@@ -28,12 +28,6 @@ namespace NorriVan.Tests.Bundle
 
         protected static void Open(string url) => CourseSrcUtility.instance.GeneralLoad(url);
 
-        protected static void Press(GameObject go)
-        {
-            ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-            Engine.Step();
-        }
-
         /// <summary>The labels of the active children under a viewer's list.</summary>
         protected static List<string> Labels(string list) =>
             Find(list).GetComponentsInChildren<Text>().Where(t => t.transform.parent.parent == Find(list).transform).Select(t => t.text).ToList();

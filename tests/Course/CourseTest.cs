@@ -30,8 +30,7 @@ namespace NorriVan.Tests.Course
         {
             GameObject go = Find(path);
             Assert.NotNull(go);
-            ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-            Engine.Step();
+            Press(go);
         }
 
         protected static bool Shown(string path) => Find(path).activeInHierarchy;

@@ -62,12 +62,6 @@ namespace NorriVan.Tests.Mission
         protected string ViewerText(string path) => viewer.Find(path).GetComponent<Text>().text;
         protected void Press(string viewerPath) => Press(viewer.Find(viewerPath).gameObject);
 
-        protected static void Press(GameObject go)
-        {
-            ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-            Engine.Step();
-        }
-
         /// <summary>Starts the mission with the window's start button (after the fade-in).</summary>
         protected void StartMission()
         {
