@@ -166,6 +166,8 @@ namespace NorriVan.Tests.TaskFlow
             Open();
             ClickObject("Switch");
             Start();
+            // 提交按钮只对需手动切换的步骤开放；本流程的步骤都由触发器自行完成
+            Assert.False(Find(Viewer + "/FunctionBtns/SubmitBtn").GetComponent<Button>().interactable);
             Click(Viewer + "/FunctionBtns/TipsBtn");
             Assert.True(GameObject.Find("Switch").GetComponent<EPOOutline.Outlinable>().enabled);
             ClickObject("Switch");
