@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using StandIn;
 using UnityEngine;
@@ -44,7 +45,8 @@ namespace NorriVanPlayer
                 Console.WriteLine("data server " + DataServer.Start(args[serve + 1], int.Parse(args[serve + 2])).url + " serving " + args[serve + 1]);
                 args = args[..serve];
             }
-            StartScene.Build(persistent, args.Length > 0 ? args[0] : null);
+            // 形如 key=value 的参数（ext=ilabx&src=S5）只是启动参数 SystemSetting.Args，不是 bindingSrcPath 要打开的资源
+            StartScene.Build(persistent, args.Length > 0 && !Regex.IsMatch(args[0], @"^\??\w+=") ? args[0] : null);
 
             BlockingCollection<string> lines = new BlockingCollection<string>();
             Thread reader = new Thread(() =>

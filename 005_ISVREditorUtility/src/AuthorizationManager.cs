@@ -21,9 +21,9 @@ namespace ISVREditor_Utility
     public static class AuthorizationManager
     {
         /// <summary>
-        /// 授权主机的最近一次回答；回答到达前为 null
+        /// 授权主机的最近一次回答；回答到达前为未授权
         /// </summary>
-        public static AuthorInfo authorInfo;
+        public static AuthorInfo authorInfo = new AuthorInfo();
 
         static AuthorizationManager()
         {

@@ -21,7 +21,9 @@ namespace NorriVan
 
 		public override void GetSrcInfoForExtDataServer(GameObject _srcObj, XmlNodeList _srcInfosListForExtDataServer) {
 			if (!ReadSrcInfo(_srcObj, _srcInfosListForExtDataServer)) {
-				RecordSrcInfo(new RegSourceInfo { serverID = ConfigID, id = _srcObj.name, name = _srcObj.name });
+				// 资源物体是包中根物体的实例，去掉实例名的 (Clone) 才是资源自身的名称
+				string srcName = _srcObj.name.Replace("(Clone)", "");
+				RecordSrcInfo(new RegSourceInfo { serverID = ConfigID, id = srcName, name = srcName });
 			}
 		}
 

@@ -40,8 +40,7 @@ namespace NorriVan.Course
             transform.Find("ExitBtn").GetComponent<Button>().onClick.RemoveAllListeners();
             srcBtn.onClick.AddListener(() =>
             {
-                // 各卡片的 HideSrc 不调用基类，隐藏的状态在这里记下
-                if (srcShowing) { HideSrc(); srcShowing = false; }
+                if (srcShowing) HideSrcAndRecord();
                 else ShowSrc();
             });
             transform.Find("ExitBtn").GetComponent<Button>().onClick.AddListener(ExitSrc);
@@ -62,6 +61,15 @@ namespace NorriVan.Course
             GeneralSourceViewAPI.Instance.SetFocusTFSrcCell(mySrcCell);
             if (mySrcCell.MyMainBody != null) mySrcCell.MyMainBody.SetActive(true);
             srcShowing = true;
+        }
+
+        /// <summary>
+        /// 隐藏资源并记下隐藏的状态（各卡片的 HideSrc 不调用基类）：卡片按钮与别的资源获得焦点时用
+        /// </summary>
+        internal void HideSrcAndRecord()
+        {
+            HideSrc();
+            srcShowing = false;
         }
 
         public virtual void HideSrc()

@@ -188,14 +188,20 @@ namespace NorriVan.Course
         }
 
         /// <summary>
-        /// 在 ActiveSrcList 中生成资源卡片并加载；已打开的资源只显示其卡片
+        /// 在 ActiveSrcList 中生成资源卡片并加载；已打开的资源只显示其卡片，
+        /// 其主体已被销毁时（如另一 .cuss 成为主场景后原场景随之卸载）去掉原卡片，重新加载
         /// </summary>
         private void OpenSrcCell(BaseSourceUICell template, TFSrcCell src, Action onExit)
         {
             if (src.MySrcUICell != null)
             {
-                src.MySrcUICell.ShowSrc();
-                return;
+                // 没有主体或主体还在时只显示卡片（已销毁的主体：引用还在，而 Unity 的 == null 成立）
+                if (ReferenceEquals(src.MyMainBody, null) || src.MyMainBody != null)
+                {
+                    src.MySrcUICell.ShowSrc();
+                    return;
+                }
+                src.MySrcUICell.DestroyMyself();
             }
             BaseSourceUICell cell = Instantiate(template, activeSrcList);
             cell.name = template.name;
@@ -210,7 +216,7 @@ namespace NorriVan.Course
         {
             if (curFocusTFSrcCell != null && curFocusTFSrcCell != src && curFocusTFSrcCell.MySrcUICell != null)
             {
-                curFocusTFSrcCell.MySrcUICell.HideSrc();
+                curFocusTFSrcCell.MySrcUICell.HideSrcAndRecord();
             }
             curFocusTFSrcCell = src;
         }
@@ -258,16 +264,18 @@ namespace NorriVan.Course
                 }
                 try
                 {
+                    // 连同名称等信息一起载入：按 url 打开时名称原是文件名
                     if (src is TFCourse)
                     {
+                        src.SetName("");
                         (src as TFCourse).LoadCourseXML(text);
                     }
                     else
                     {
                         XmlDocument xDoc = new XmlDocument();
                         xDoc.LoadXml(text);
-                        if (src is TFSubject) (src as TFSubject).LoadContent(xDoc);
-                        else (src as TFCourseLine).LoadContent(xDoc);
+                        if (src is TFSubject) (src as TFSubject).LoadContent(xDoc, true);
+                        else (src as TFCourseLine).LoadContent(xDoc, true);
                         CourseSrcUtility.VerifiedSource(src);
                         src.Loaded = true;
                     }
@@ -449,27 +457,27 @@ namespace NorriVan.Course
 
         #region 媒体窗口
         /// <summary>
-        /// 控制器中附加媒体的打开：交给媒体窗口，窗口关闭时执行 closeAction
+        /// 控制器中附加媒体的打开：交给媒体窗口（标题为资源配置给的媒体名称），窗口关闭时执行 closeAction
         /// </summary>
         private void OpenExtMedia(ExtMedia media, Action closeAction)
         {
-            if (media is ExtPicture) OpenImage((media as ExtPicture).picture, closeAction);
-            else if (media is ExtPictures) OpenImages((media as ExtPictures).pictures, closeAction);
-            else if (media is ExtText) OpenText((media as ExtText).textAsset, closeAction);
-            else if (media is ExtAudio) OpenAudio((media as ExtAudio).audio, closeAction);
-            else if (media is ExtVideo) OpenVideo((media as ExtVideo).absoluteUrl, closeAction);
+            if (media is ExtPicture) OpenImage((media as ExtPicture).picture, closeAction, media.mediaName);
+            else if (media is ExtPictures) OpenImages((media as ExtPictures).pictures, closeAction, media.mediaName);
+            else if (media is ExtText) OpenText((media as ExtText).textAsset, closeAction, media.mediaName);
+            else if (media is ExtAudio) OpenAudio((media as ExtAudio).audio, closeAction, media.mediaName);
+            else if (media is ExtVideo) OpenVideo((media as ExtVideo).absoluteUrl, closeAction, media.mediaName);
             else if (media is ExtUrlMedia) OpenTFSrcCell(CourseSrcUtility.instance.MakeSrcCell((media as ExtUrlMedia).absoluteUrl), null, closeAction);
         }
 
-        public void OpenImage(Texture2D picture, Action closeAction = null)
+        public void OpenImage(Texture2D picture, Action closeAction = null, string mediaName = null)
         {
-            ShowMediaWin(imageWin, picture.name, closeAction);
+            ShowMediaWin(imageWin, picture.name, closeAction, mediaName);
             imageRawImage.texture = picture;
         }
 
-        public void OpenImages(Texture2D[] pictures, Action closeAction = null)
+        public void OpenImages(Texture2D[] pictures, Action closeAction = null, string mediaName = null)
         {
-            ShowMediaWin(imagesWin, pictures.Length > 0 ? pictures[0].name : "", closeAction);
+            ShowMediaWin(imagesWin, pictures.Length > 0 ? pictures[0].name : "", closeAction, mediaName);
             curImages = pictures;
             ShowImageOfImages(0);
         }
@@ -482,35 +490,35 @@ namespace NorriVan.Course
             imagesPageText.text = (curImageNum + 1) + "/" + curImages.Length;
         }
 
-        public void OpenText(TextAsset textAsset, Action closeAction = null)
+        public void OpenText(TextAsset textAsset, Action closeAction = null, string mediaName = null)
         {
-            ShowMediaWin(textWin, textAsset.name, closeAction);
+            ShowMediaWin(textWin, textAsset.name, closeAction, mediaName);
             textContentText.text = textAsset.text;
         }
 
-        public void OpenAudio(AudioClip audioClip, Action closeAction = null)
+        public void OpenAudio(AudioClip audioClip, Action closeAction = null, string mediaName = null)
         {
-            ShowMediaWin(audioWin, audioClip.name, closeAction);
+            ShowMediaWin(audioWin, audioClip.name, closeAction, mediaName);
             audioSource.clip = audioClip;
             audioSource.Play();
         }
 
-        public void OpenVideo(string url, Action closeAction = null)
+        public void OpenVideo(string url, Action closeAction = null, string mediaName = null)
         {
-            ShowMediaWin(videoWin, Path.GetFileNameWithoutExtension(url), closeAction);
+            ShowMediaWin(videoWin, Path.GetFileNameWithoutExtension(url), closeAction, mediaName);
             videoPlayer.source = VideoSource.Url;
             videoPlayer.url = GeneralUtility.GetTotalUrl(url);
             videoPlayer.Play();
         }
 
         /// <summary>
-        /// 同时只开一个媒体窗口：先关闭已开的
+        /// 同时只开一个媒体窗口：先关闭已开的；有媒体名称时以它为标题
         /// </summary>
-        private void ShowMediaWin(GameObject win, string title, Action closeAction)
+        private void ShowMediaWin(GameObject win, string title, Action closeAction, string mediaName)
         {
             CloseMediaWin();
             mediaCloseAction = closeAction;
-            win.transform.Find("TitleText").GetComponent<Text>().text = title;
+            win.transform.Find("TitleText").GetComponent<Text>().text = string.IsNullOrEmpty(mediaName) ? title : mediaName;
             win.SetActive(true);
         }
 
@@ -525,12 +533,12 @@ namespace NorriVan.Course
         }
 
         /// <summary>
-        /// 图片集文件：每行一张图片的 url，相对路径相对于图片集文件所在目录
+        /// 图片集文件：每行一张图片的 url，相对路径相对于图片集文件所在目录（url 到最后一个 / 为止，http 地址也如此）
         /// </summary>
         IEnumerator LoadPics(TFSrcCell src, string text, Action onExit)
         {
             List<Texture2D> pictures = new List<Texture2D>();
-            string folder = Path.GetDirectoryName(src.Url);
+            string folder = src.Url.Substring(0, src.Url.LastIndexOf('/') + 1);
             foreach (string line in text.Split('\n'))
             {
                 string url = line.Trim();

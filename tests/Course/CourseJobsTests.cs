@@ -53,7 +53,7 @@ namespace NorriVan.Tests.Course
         {
             CourseSrcUtility.instance.GeneralLoad(WriteCourse());
             Until(() => Shown(View + "/CourseWin"));
-            Assert.Equal("demo", TextOf(View + "/CourseWin/TitleText"));
+            Assert.Equal("演示课程", TextOf(View + "/CourseWin/TitleText"));
             foreach (string row in new[] { "第一章", "主题一", "图片一", "说明文本", "路线一", "路线文本" }) Assert.NotNull(Find(Rows + "/" + row));
 
             Click(Rows + "/说明文本");
