@@ -264,10 +264,10 @@ namespace NorriVan.Course
                 }
                 try
                 {
-                    // 连同名称等信息一起载入：按 url 打开时名称原是文件名
+                    // 连同名称等信息一起载入：按 url 打开时名称原是文件名，由 XML 的名称补上（目录中的名称不变）
                     if (src is TFCourse)
                     {
-                        src.SetName("");
+                        if (src.Name == Path.GetFileNameWithoutExtension(src.Url)) src.SetName("");
                         (src as TFCourse).LoadCourseXML(text);
                     }
                     else
