@@ -7,8 +7,9 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>
-    /// Options and a chosen value shown in the caption. Show/Hide only record whether the list is open
-    /// (no list objects are built from the template); choose an option by setting value.
+    /// Options and a chosen value shown in the caption. Show opens the list as Unity does, plainly: a copy of the
+    /// template beside it with one toggle item per option (no fade, no blocker); clicking an item sets value and hides
+    /// the list.
     /// </summary>
     public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
@@ -34,6 +35,19 @@ namespace UnityEngine.UI
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
+        /// <summary>One item of the list; set up on the template's item toggle so that copies keep their own parts.</summary>
+        protected internal class DropdownItem : MonoBehaviour
+        {
+            [SerializeField] private Text m_Text;
+            [SerializeField] private Image m_Image;
+            [SerializeField] private RectTransform m_RectTransform;
+            [SerializeField] private Toggle m_Toggle;
+            public Text text { get => m_Text; set => m_Text = value; }
+            public Image image { get => m_Image; set => m_Image = value; }
+            public RectTransform rectTransform { get => m_RectTransform; set => m_RectTransform = value; }
+            public Toggle toggle { get => m_Toggle; set => m_Toggle = value; }
+        }
+
         [SerializeField] private RectTransform m_Template;
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
@@ -43,7 +57,8 @@ namespace UnityEngine.UI
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
         [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
-        [NonSerialized] private bool m_Expanded;
+        [NonSerialized] private GameObject m_Dropdown;
+        [NonSerialized] private bool validTemplate;
 
         static readonly OptionData s_NoOptionData = new OptionData();
 
@@ -101,13 +116,113 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public void Show()
+        /// <summary>Readies the template once: its item toggle gets a DropdownItem, the template its own canvas on top.</summary>
+        void SetupTemplate()
         {
-            if (!IsActive() || !IsInteractable() || m_Expanded) return;
-            m_Expanded = true;
+            validTemplate = false;
+            if (!m_Template)
+            {
+                Debug.LogError("The dropdown template is not assigned. The template needs to be assigned and must have a child GameObject with a Toggle component serving as the item.", this);
+                return;
+            }
+            GameObject templateGo = m_Template.gameObject;
+            templateGo.SetActive(true);
+            Toggle itemToggle = m_Template.GetComponentInChildren<Toggle>();
+            if (!itemToggle || itemToggle.transform == m_Template || !(itemToggle.transform.parent is RectTransform))
+            {
+                Debug.LogError("The dropdown template is not valid. The template must have a child GameObject with a Toggle component serving as the item.", m_Template);
+                templateGo.SetActive(false);
+                return;
+            }
+            DropdownItem item = itemToggle.gameObject.AddComponent<DropdownItem>();
+            item.text = m_ItemText;
+            item.image = m_ItemImage;
+            item.toggle = itemToggle;
+            item.rectTransform = (RectTransform)itemToggle.transform;
+            Canvas popupCanvas = templateGo.GetComponent<Canvas>();
+            if (popupCanvas == null) popupCanvas = templateGo.AddComponent<Canvas>();
+            popupCanvas.overrideSorting = true;
+            popupCanvas.sortingOrder = 30000;
+            if (templateGo.GetComponent<GraphicRaycaster>() == null) templateGo.AddComponent<GraphicRaycaster>();
+            templateGo.SetActive(false);
+            validTemplate = true;
         }
 
-        public void Hide() { m_Expanded = false; }
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_Dropdown != null) return;
+            if (!validTemplate)
+            {
+                SetupTemplate();
+                if (!validTemplate) return;
+            }
+            m_Template.gameObject.SetActive(true);
+            m_Dropdown = Instantiate(m_Template.gameObject, m_Template.parent, false);
+            m_Dropdown.name = "Dropdown List";
+            m_Dropdown.SetActive(true);
+            RectTransform dropdownRectTransform = (RectTransform)m_Dropdown.transform;
+
+            DropdownItem itemTemplate = m_Dropdown.GetComponentInChildren<DropdownItem>();
+            RectTransform contentRectTransform = (RectTransform)itemTemplate.rectTransform.parent;
+            itemTemplate.rectTransform.gameObject.SetActive(true);
+            Rect dropdownContentRect = contentRectTransform.rect;
+            Rect itemTemplateRect = itemTemplate.rectTransform.rect;
+            Vector2 offsetMin = itemTemplateRect.min - dropdownContentRect.min + (Vector2)itemTemplate.rectTransform.localPosition;
+            Vector2 offsetMax = itemTemplateRect.max - dropdownContentRect.max + (Vector2)itemTemplate.rectTransform.localPosition;
+            Vector2 itemSize = itemTemplateRect.size;
+
+            var items = new List<DropdownItem>();
+            for (int i = 0; i < options.Count; ++i)
+            {
+                DropdownItem item = Instantiate(itemTemplate, contentRectTransform, false);
+                item.gameObject.SetActive(true);
+                item.gameObject.name = "Item " + items.Count + (options[i].text != null ? ": " + options[i].text : "");
+                if (item.text) item.text.text = options[i].text;
+                if (item.image)
+                {
+                    item.image.sprite = options[i].image;
+                    item.image.enabled = item.image.sprite != null;
+                }
+                items.Add(item);
+                item.toggle.isOn = value == i;
+                item.toggle.onValueChanged.AddListener(x => OnSelectItem(item.toggle));
+            }
+
+            // the content holds the items; a list taller than them shrinks to fit
+            Vector2 sizeDelta = contentRectTransform.sizeDelta;
+            sizeDelta.y = itemSize.y * items.Count + offsetMin.y - offsetMax.y;
+            contentRectTransform.sizeDelta = sizeDelta;
+            float extraSpace = dropdownRectTransform.rect.height - contentRectTransform.rect.height;
+            if (extraSpace > 0)
+                dropdownRectTransform.sizeDelta = new Vector2(dropdownRectTransform.sizeDelta.x, dropdownRectTransform.sizeDelta.y - extraSpace);
+            for (int i = 0; i < items.Count; i++)
+            {
+                RectTransform itemRect = items[i].rectTransform;
+                itemRect.anchorMin = new Vector2(itemRect.anchorMin.x, 0);
+                itemRect.anchorMax = new Vector2(itemRect.anchorMax.x, 0);
+                itemRect.anchoredPosition = new Vector2(itemRect.anchoredPosition.x, offsetMin.y + itemSize.y * (items.Count - 1 - i) + itemSize.y * itemRect.pivot.y);
+                itemRect.sizeDelta = new Vector2(itemRect.sizeDelta.x, itemSize.y);
+            }
+            m_Template.gameObject.SetActive(false);
+            itemTemplate.gameObject.SetActive(false);
+        }
+
+        /// <summary>An item was clicked: its place under the content (after the hidden item template) is the value.</summary>
+        void OnSelectItem(Toggle toggle)
+        {
+            if (!toggle.isOn) toggle.isOn = true;
+            int selectedIndex = toggle.transform.GetSiblingIndex() - 1;
+            if (selectedIndex < 0) return;
+            value = selectedIndex;
+            Hide();
+        }
+
+        public void Hide()
+        {
+            if (m_Dropdown != null) Destroy(m_Dropdown);
+            m_Dropdown = null;
+            Select();
+        }
 
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
         public virtual void OnSubmit(BaseEventData eventData) => Show();
