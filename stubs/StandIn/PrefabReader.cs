@@ -226,7 +226,9 @@ namespace StandIn
                         ParameterInfo[] ps = mi.GetParameters();
                         if (mi.Name != method || ps.Length != 1) continue;
                         Type pt = ps[0].ParameterType;
-                        argument = typeof(Object).IsAssignableFrom(pt) ? ObjectFor(Resolve(arg, ctx), pt) : ParseValue(pt, arg);
+                        // the overload whose parameter type the text reads as (SetActiveParamItem "ref": string, not int)
+                        try { argument = typeof(Object).IsAssignableFrom(pt) ? ObjectFor(Resolve(arg, ctx), pt) : ParseValue(pt, arg); }
+                        catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException) { continue; }
                         break;
                     }
             }
