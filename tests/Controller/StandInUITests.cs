@@ -53,7 +53,7 @@ namespace NorriVan.Tests.Controller
             Engine.StepSeconds(0.4f);
 
             Transform win = Object.FindObjectOfType<CommonChoosable2DTrigger>().transform, options = win.Find("TextOptions");
-            Assert.Equal(options.GetChild(0).position.y - 100, options.GetChild(1).position.y);   // 300 高的列表三项平分
+            Assert.Equal(options.GetChild(0).position.y - 36, options.GetChild(1).position.y);   // 每项保持自己 36 的高，依次排下
             ClickAt(options.GetChild(1).position);
             Assert.Equal(new[] { false, true, false }, new[] { 0, 1, 2 }.Select(i => options.GetChild(i).GetComponent<Toggle>().isOn).ToArray());
             ClickAt(win.Find("ConfirmBtn").position);

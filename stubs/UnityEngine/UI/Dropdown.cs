@@ -1,4 +1,4 @@
-// 替身：Unity 的 Dropdown（stand-in for UnityEngine.UI.Dropdown: options, value, caption）
+// 替身：Unity 的 Dropdown（stand-in for UnityEngine.UI.Dropdown: options, value, caption, the list of options）
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -7,9 +7,8 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>
-    /// Options and a chosen value shown in the caption. Show opens the list as Unity does, plainly: a copy of the
-    /// template beside it with one toggle item per option (no fade, no blocker); clicking an item sets value and hides
-    /// the list.
+    /// Options and a chosen value shown in the caption. Show opens a list copied from the template with one item
+    /// (a copy of the template's toggle) per option; clicking an item sets value and Hide removes the list.
     /// </summary>
     public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
@@ -35,19 +34,6 @@ namespace UnityEngine.UI
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        /// <summary>One item of the list; set up on the template's item toggle so that copies keep their own parts.</summary>
-        protected internal class DropdownItem : MonoBehaviour
-        {
-            [SerializeField] private Text m_Text;
-            [SerializeField] private Image m_Image;
-            [SerializeField] private RectTransform m_RectTransform;
-            [SerializeField] private Toggle m_Toggle;
-            public Text text { get => m_Text; set => m_Text = value; }
-            public Image image { get => m_Image; set => m_Image = value; }
-            public RectTransform rectTransform { get => m_RectTransform; set => m_RectTransform = value; }
-            public Toggle toggle { get => m_Toggle; set => m_Toggle = value; }
-        }
-
         [SerializeField] private RectTransform m_Template;
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
@@ -57,8 +43,7 @@ namespace UnityEngine.UI
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
         [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
-        [NonSerialized] private GameObject m_Dropdown;
-        [NonSerialized] private bool validTemplate;
+        [NonSerialized] private GameObject m_List;
 
         static readonly OptionData s_NoOptionData = new OptionData();
 
@@ -116,112 +101,47 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        /// <summary>Readies the template once: its item toggle gets a DropdownItem, the template its own canvas on top.</summary>
-        void SetupTemplate()
-        {
-            validTemplate = false;
-            if (!m_Template)
-            {
-                Debug.LogError("The dropdown template is not assigned. The template needs to be assigned and must have a child GameObject with a Toggle component serving as the item.", this);
-                return;
-            }
-            GameObject templateGo = m_Template.gameObject;
-            templateGo.SetActive(true);
-            Toggle itemToggle = m_Template.GetComponentInChildren<Toggle>();
-            if (!itemToggle || itemToggle.transform == m_Template || !(itemToggle.transform.parent is RectTransform))
-            {
-                Debug.LogError("The dropdown template is not valid. The template must have a child GameObject with a Toggle component serving as the item.", m_Template);
-                templateGo.SetActive(false);
-                return;
-            }
-            DropdownItem item = itemToggle.gameObject.AddComponent<DropdownItem>();
-            item.text = m_ItemText;
-            item.image = m_ItemImage;
-            item.toggle = itemToggle;
-            item.rectTransform = (RectTransform)itemToggle.transform;
-            Canvas popupCanvas = templateGo.GetComponent<Canvas>();
-            if (popupCanvas == null) popupCanvas = templateGo.AddComponent<Canvas>();
-            popupCanvas.overrideSorting = true;
-            popupCanvas.sortingOrder = 30000;
-            if (templateGo.GetComponent<GraphicRaycaster>() == null) templateGo.AddComponent<GraphicRaycaster>();
-            templateGo.SetActive(false);
-            validTemplate = true;
-        }
-
         public void Show()
         {
-            if (!IsActive() || !IsInteractable() || m_Dropdown != null) return;
-            if (!validTemplate)
-            {
-                SetupTemplate();
-                if (!validTemplate) return;
-            }
-            m_Template.gameObject.SetActive(true);
-            m_Dropdown = Instantiate(m_Template.gameObject, m_Template.parent, false);
-            m_Dropdown.name = "Dropdown List";
-            m_Dropdown.SetActive(true);
-            RectTransform dropdownRectTransform = (RectTransform)m_Dropdown.transform;
+            if (!IsActive() || !IsInteractable() || m_Template == null || m_List != null) return;
+            Toggle model = m_Template.GetComponentInChildren<Toggle>(true);
+            if (model == null) return;
+            // 选项文字在每个项里的相对路径，与 m_ItemText 在模板项里的一样
+            string textPath = null;
+            if (m_ItemText) for (Transform t = m_ItemText.transform; t != null && t != model.transform; t = t.parent) textPath = textPath == null ? t.name : t.name + "/" + textPath;
 
-            DropdownItem itemTemplate = m_Dropdown.GetComponentInChildren<DropdownItem>();
-            RectTransform contentRectTransform = (RectTransform)itemTemplate.rectTransform.parent;
-            itemTemplate.rectTransform.gameObject.SetActive(true);
-            Rect dropdownContentRect = contentRectTransform.rect;
-            Rect itemTemplateRect = itemTemplate.rectTransform.rect;
-            Vector2 offsetMin = itemTemplateRect.min - dropdownContentRect.min + (Vector2)itemTemplate.rectTransform.localPosition;
-            Vector2 offsetMax = itemTemplateRect.max - dropdownContentRect.max + (Vector2)itemTemplate.rectTransform.localPosition;
-            Vector2 itemSize = itemTemplateRect.size;
-
-            var items = new List<DropdownItem>();
-            for (int i = 0; i < options.Count; ++i)
+            m_List = Instantiate(m_Template.gameObject, m_Template.parent, false);
+            m_List.name = "Dropdown List";
+            Canvas onTop = m_List.AddComponent<Canvas>();   // 列表画在最上面，射线先打到它
+            onTop.overrideSorting = true;
+            onTop.sortingOrder = 30000;
+            m_List.AddComponent<GraphicRaycaster>();
+            Toggle itemModel = m_List.GetComponentInChildren<Toggle>(true);
+            float height = ((RectTransform)itemModel.transform).rect.height;
+            for (int i = 0; i < options.Count; i++)
             {
-                DropdownItem item = Instantiate(itemTemplate, contentRectTransform, false);
+                int index = i;
+                Toggle item = Instantiate(itemModel, itemModel.transform.parent, false);
+                item.name = "Item " + i + ": " + options[i].text;
+                Text text = textPath != null ? item.transform.Find(textPath)?.GetComponent<Text>() : null;
+                if (text != null) text.text = options[i].text;
+                item.isOn = i == m_Value;
+                item.onValueChanged.AddListener(_ => { value = index; Hide(); });
+                RectTransform rt = (RectTransform)item.transform;
+                rt.anchorMin = new Vector2(rt.anchorMin.x, 1);
+                rt.anchorMax = new Vector2(rt.anchorMax.x, 1);
+                rt.sizeDelta = new Vector2(rt.sizeDelta.x, height);
+                rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, -height * (i + 1 - rt.pivot.y));
                 item.gameObject.SetActive(true);
-                item.gameObject.name = "Item " + items.Count + (options[i].text != null ? ": " + options[i].text : "");
-                if (item.text) item.text.text = options[i].text;
-                if (item.image)
-                {
-                    item.image.sprite = options[i].image;
-                    item.image.enabled = item.image.sprite != null;
-                }
-                items.Add(item);
-                item.toggle.isOn = value == i;
-                item.toggle.onValueChanged.AddListener(x => OnSelectItem(item.toggle));
             }
-
-            // the content holds the items; a list taller than them shrinks to fit
-            Vector2 sizeDelta = contentRectTransform.sizeDelta;
-            sizeDelta.y = itemSize.y * items.Count + offsetMin.y - offsetMax.y;
-            contentRectTransform.sizeDelta = sizeDelta;
-            float extraSpace = dropdownRectTransform.rect.height - contentRectTransform.rect.height;
-            if (extraSpace > 0)
-                dropdownRectTransform.sizeDelta = new Vector2(dropdownRectTransform.sizeDelta.x, dropdownRectTransform.sizeDelta.y - extraSpace);
-            for (int i = 0; i < items.Count; i++)
-            {
-                RectTransform itemRect = items[i].rectTransform;
-                itemRect.anchorMin = new Vector2(itemRect.anchorMin.x, 0);
-                itemRect.anchorMax = new Vector2(itemRect.anchorMax.x, 0);
-                itemRect.anchoredPosition = new Vector2(itemRect.anchoredPosition.x, offsetMin.y + itemSize.y * (items.Count - 1 - i) + itemSize.y * itemRect.pivot.y);
-                itemRect.sizeDelta = new Vector2(itemRect.sizeDelta.x, itemSize.y);
-            }
-            m_Template.gameObject.SetActive(false);
-            itemTemplate.gameObject.SetActive(false);
-        }
-
-        /// <summary>An item was clicked: its place under the content (after the hidden item template) is the value.</summary>
-        void OnSelectItem(Toggle toggle)
-        {
-            if (!toggle.isOn) toggle.isOn = true;
-            int selectedIndex = toggle.transform.GetSiblingIndex() - 1;
-            if (selectedIndex < 0) return;
-            value = selectedIndex;
-            Hide();
+            itemModel.gameObject.SetActive(false);
+            m_List.SetActive(true);
         }
 
         public void Hide()
         {
-            if (m_Dropdown != null) Destroy(m_Dropdown);
-            m_Dropdown = null;
-            Select();
+            if (m_List != null) Destroy(m_List);
+            m_List = null;
         }
 
         public virtual void OnPointerClick(PointerEventData eventData) => Show();

@@ -31,10 +31,10 @@ namespace UnityEngine.UI
     public interface ILayoutIgnorer { bool ignoreLayout { get; } }
 
     /// <summary>
-    /// Places its active children (not ignoring layout) within its rect less padding, as Unity does: children are
-    /// anchored top-left and given anchoredPosition (and sizeDelta where the group controls their size). Layout
-    /// inputs (min/preferred/flexible) are worked out when asked. Rebuilt from the layout root at the end of each
-    /// frame (Unity rebuilds dirty layouts before rendering) and by LayoutRebuilder.ForceRebuildLayoutImmediate.
+    /// Places its active children that don't ignore layout inside its rect less padding, each anchored at the
+    /// group's top-left corner with its own position and size (see Arrange of each kind); a ContentSizeFitter on the
+    /// same object first fits the rect to what they need. Each group lays out its own children at the end of every
+    /// frame; LayoutRebuilder lays out a whole sub-tree at once.
     /// </summary>
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
@@ -46,64 +46,58 @@ namespace UnityEngine.UI
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
         protected RectTransform rectTransform => transform as RectTransform;
 
-        /// <summary>The children laid out: active, and no enabled ILayoutIgnorer with ignoreLayout.</summary>
-        protected List<RectTransform> rectChildren
-        {
-            get
-            {
-                var list = new List<RectTransform>();
-                for (int i = 0; i < transform.childCount; i++)
-                {
-                    if (!(transform.GetChild(i) is RectTransform rect) || !rect.gameObject.activeInHierarchy) continue;
-                    bool ignore = false;
-                    foreach (Component c in rect.GetComponents<Component>())
-                        if (c is ILayoutIgnorer ig && (!(c is Behaviour b) || b.enabled) && ig.ignoreLayout) ignore = true;
-                    if (!ignore) list.Add(rect);
-                }
-                return list;
-            }
-        }
-
-        /// <summary>Layout input along an axis (0 horizontal, 1 vertical): x min, y preferred, z flexible.</summary>
-        protected abstract Vector3 LayoutInput(int axis);
-
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth => LayoutInput(0).x;
-        public virtual float preferredWidth => LayoutInput(0).y;
-        public virtual float flexibleWidth => LayoutInput(0).z;
-        public virtual float minHeight => LayoutInput(1).x;
-        public virtual float preferredHeight => LayoutInput(1).y;
-        public virtual float flexibleHeight => LayoutInput(1).z;
+        public virtual float minWidth => m_Padding.horizontal;
+        public virtual float preferredWidth => m_Padding.horizontal;
+        public virtual float flexibleWidth => -1;
+        public virtual float minHeight => m_Padding.vertical;
+        public virtual float preferredHeight => m_Padding.vertical;
+        public virtual float flexibleHeight => -1;
         public virtual int layoutPriority => 0;
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
         protected void SetDirty() { }
 
-        protected virtual void LateUpdate() => LayoutRebuilder.RebuildFromRoot(rectTransform);
+        /// <summary>Room the children take, padding left out.</summary>
+        internal abstract Vector2 Block(List<RectTransform> children);
+        /// <summary>Gives each child its place and size.</summary>
+        internal abstract void Arrange(List<RectTransform> children);
 
-        protected float GetAlignmentOnAxis(int axis) => axis == 0 ? ((int)m_ChildAlignment % 3) * 0.5f : ((int)m_ChildAlignment / 3) * 0.5f;
-
-        /// <summary>Where children needing requiredSpaceWithoutPadding start along the axis, by the child alignment.</summary>
-        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
+        internal void Lay()
         {
-            float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
-            float surplusSpace = rectTransform.rect.size[axis] - requiredSpace;
-            return (axis == 0 ? padding.left : padding.top) + surplusSpace * GetAlignmentOnAxis(axis);
+            var children = new List<RectTransform>();
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                RectTransform child = transform.GetChild(i) as RectTransform;
+                LayoutElement e = child != null ? child.GetComponent<LayoutElement>() : null;
+                if (child != null && child.gameObject.activeInHierarchy && !(e != null && e.enabled && e.ignoreLayout)) children.Add(child);
+            }
+            ContentSizeFitter fitter = GetComponent<ContentSizeFitter>();
+            if (fitter != null && fitter.enabled) fitter.Fit(Block(children) + new Vector2(m_Padding.horizontal, m_Padding.vertical));
+            Arrange(children);
         }
 
-        /// <summary>Anchors the child top-left and places it pos from the left/top edge; size &lt; 0 keeps its size.
-        /// Values already right are not written again.</summary>
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size = -1, float scaleFactor = 1f)
+        protected virtual void LateUpdate() => Lay();
+
+        /// <summary>Share of the spare room left of (axis 0) or above (axis 1) the children: 0, 0.5 or 1 by childAlignment.</summary>
+        protected float Align(int axis) => axis == 0 ? (int)m_ChildAlignment % 3 / 2f : (int)m_ChildAlignment / 3 / 2f;
+
+        /// <summary>Top-left corner (x right, y down from the rect's top-left) of a block aligned inside the rect less padding.</summary>
+        protected Vector2 BlockStart(Vector2 block)
         {
-            if (rect.anchorMin != Vector2.up) rect.anchorMin = Vector2.up;
-            if (rect.anchorMax != Vector2.up) rect.anchorMax = Vector2.up;
-            Vector2 sizeDelta = rect.sizeDelta;
-            if (size < 0) size = sizeDelta[axis];
-            else if (sizeDelta[axis] != size) { sizeDelta[axis] = size; rect.sizeDelta = sizeDelta; }
-            Vector2 anchoredPosition = rect.anchoredPosition;
-            float p = axis == 0 ? pos + size * rect.pivot[axis] * scaleFactor : -pos - size * (1f - rect.pivot[axis]) * scaleFactor;
-            if (anchoredPosition[axis] != p) { anchoredPosition[axis] = p; rect.anchoredPosition = anchoredPosition; }
+            Vector2 room = rectTransform.rect.size - new Vector2(m_Padding.horizontal, m_Padding.vertical) - block;
+            return new Vector2(m_Padding.left + room.x * Align(0), m_Padding.top + room.y * Align(1));
+        }
+
+        /// <summary>Anchors the child at the group's top-left corner with its own top-left at 'at' and the given size, writing only what changes.</summary>
+        protected static void Place(RectTransform child, Vector2 at, Vector2 size)
+        {
+            if (child.anchorMin != Vector2.up) child.anchorMin = Vector2.up;
+            if (child.anchorMax != Vector2.up) child.anchorMax = Vector2.up;
+            if (child.sizeDelta != size) child.sizeDelta = size;
+            Vector2 pivot = child.pivot, pos = new Vector2(at.x + size.x * pivot.x, -at.y - size.y * (1 - pivot.y));
+            if (child.anchoredPosition != pos) child.anchoredPosition = pos;
         }
     }
 
@@ -120,101 +114,54 @@ namespace UnityEngine.UI
 
         public float spacing { get => m_Spacing; set => m_Spacing = value; }
 
-        void GetChildSizes(RectTransform child, int axis, bool controlSize, bool childForceExpand, out float min, out float preferred, out float flexible)
+        // 0: children one after another left to right; 1: top to bottom
+        int Along => this is VerticalLayoutGroup ? 1 : 0;
+
+        /// <summary>A child keeps its own size, unless a LayoutElement gives a preferred size (≥ 0); not below its min size.</summary>
+        static Vector2 SizeOf(RectTransform child)
         {
-            if (!controlSize) { min = child.sizeDelta[axis]; preferred = min; flexible = 0; }
-            else if (axis == 0) { min = LayoutUtility.GetMinWidth(child); preferred = LayoutUtility.GetPreferredWidth(child); flexible = LayoutUtility.GetFlexibleWidth(child); }
-            else { min = LayoutUtility.GetMinHeight(child); preferred = LayoutUtility.GetPreferredHeight(child); flexible = LayoutUtility.GetFlexibleHeight(child); }
-            if (childForceExpand) flexible = Mathf.Max(flexible, 1);
+            Vector2 size = child.rect.size;
+            LayoutElement e = child.GetComponent<LayoutElement>();
+            if (e == null || !e.enabled) return size;
+            if (e.preferredWidth >= 0) size.x = e.preferredWidth;
+            if (e.preferredHeight >= 0) size.y = e.preferredHeight;
+            return new Vector2(Mathf.Max(size.x, e.minWidth), Mathf.Max(size.y, e.minHeight));
         }
 
-        /// <summary>Totals over the children along the axis: summed along the group's direction, the largest across it.</summary>
-        protected Vector3 CalcAlongAxis(int axis, bool isVertical)
+        internal override Vector2 Block(List<RectTransform> children)
         {
-            float combinedPadding = axis == 0 ? padding.horizontal : padding.vertical;
-            bool controlSize = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
-            bool useScale = axis == 0 ? m_ChildScaleWidth : m_ChildScaleHeight;
-            bool childForceExpandSize = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-            float totalMin = combinedPadding, totalPreferred = combinedPadding, totalFlexible = 0;
-            bool alongOtherAxis = isVertical ^ (axis == 1);
-            List<RectTransform> children = rectChildren;
+            int a = Along;
+            Vector2 block = Vector2.zero;
             foreach (RectTransform child in children)
             {
-                GetChildSizes(child, axis, controlSize, childForceExpandSize, out float min, out float preferred, out float flexible);
-                if (useScale) { float scaleFactor = child.localScale[axis]; min *= scaleFactor; preferred *= scaleFactor; flexible *= scaleFactor; }
-                if (alongOtherAxis)
-                {
-                    totalMin = Mathf.Max(min + combinedPadding, totalMin);
-                    totalPreferred = Mathf.Max(preferred + combinedPadding, totalPreferred);
-                    totalFlexible = Mathf.Max(flexible, totalFlexible);
-                }
-                else { totalMin += min + spacing; totalPreferred += preferred + spacing; totalFlexible += flexible; }
+                Vector2 size = SizeOf(child);
+                block[a] += size[a] + m_Spacing;
+                block[1 - a] = Mathf.Max(block[1 - a], size[1 - a]);
             }
-            if (!alongOtherAxis && children.Count > 0) { totalMin -= spacing; totalPreferred -= spacing; }
-            return new Vector3(totalMin, Mathf.Max(totalMin, totalPreferred), totalFlexible);
+            if (children.Count > 0) block[a] -= m_Spacing;
+            return block;
         }
 
-        /// <summary>Places the children along the axis: one after another along the group's direction, each aligned across it.</summary>
-        protected void SetChildrenAlongAxis(int axis, bool isVertical)
+        /// <summary>One after another along the axis, spacing apart; across it, each aligned inside the block.</summary>
+        internal override void Arrange(List<RectTransform> children)
         {
-            float size = rectTransform.rect.size[axis];
-            bool controlSize = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
-            bool useScale = axis == 0 ? m_ChildScaleWidth : m_ChildScaleHeight;
-            bool childForceExpandSize = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-            float alignmentOnAxis = GetAlignmentOnAxis(axis);
-            List<RectTransform> children = rectChildren;
             if (m_ReverseArrangement) children.Reverse();
-            if (isVertical ^ (axis == 1))
-            {
-                float innerSize = size - (axis == 0 ? padding.horizontal : padding.vertical);
-                foreach (RectTransform child in children)
-                {
-                    GetChildSizes(child, axis, controlSize, childForceExpandSize, out float min, out float preferred, out float flexible);
-                    float scaleFactor = useScale ? child.localScale[axis] : 1f;
-                    float requiredSpace = Mathf.Clamp(innerSize, min, flexible > 0 ? size : preferred);
-                    float startOffset = GetStartOffset(axis, requiredSpace * scaleFactor);
-                    if (controlSize) SetChildAlongAxis(child, axis, startOffset, requiredSpace, scaleFactor);
-                    else SetChildAlongAxis(child, axis, startOffset + (requiredSpace - child.sizeDelta[axis]) * alignmentOnAxis, -1, scaleFactor);
-                }
-                return;
-            }
-            float pos = axis == 0 ? padding.left : padding.top;
-            float itemFlexibleMultiplier = 0;
-            Vector3 total = CalcAlongAxis(axis, isVertical);
-            float surplusSpace = size - total.y;
-            if (surplusSpace > 0)
-            {
-                if (total.z == 0) pos = GetStartOffset(axis, total.y - (axis == 0 ? padding.horizontal : padding.vertical));
-                else if (total.z > 0) itemFlexibleMultiplier = surplusSpace / total.z;
-            }
-            float minMaxLerp = total.x != total.y ? Mathf.Clamp01((size - total.x) / (total.y - total.x)) : 0;
+            int a = Along;
+            Vector2 block = Block(children), at = BlockStart(block);
+            float across = at[1 - a];
             foreach (RectTransform child in children)
             {
-                GetChildSizes(child, axis, controlSize, childForceExpandSize, out float min, out float preferred, out float flexible);
-                float scaleFactor = useScale ? child.localScale[axis] : 1f;
-                float childSize = Mathf.Lerp(min, preferred, minMaxLerp) + flexible * itemFlexibleMultiplier;
-                if (controlSize) SetChildAlongAxis(child, axis, pos, childSize, scaleFactor);
-                else SetChildAlongAxis(child, axis, pos + (childSize - child.sizeDelta[axis]) * alignmentOnAxis, -1, scaleFactor);
-                pos += childSize * scaleFactor + spacing;
+                Vector2 size = SizeOf(child);
+                at[1 - a] = across + (block[1 - a] - size[1 - a]) * Align(1 - a);
+                Place(child, at, size);
+                at[a] += size[a] + m_Spacing;
             }
         }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        protected override Vector3 LayoutInput(int axis) => CalcAlongAxis(axis, false);
-        public override void SetLayoutHorizontal() => SetChildrenAlongAxis(0, false);
-        public override void SetLayoutVertical() => SetChildrenAlongAxis(1, false);
-    }
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        protected override Vector3 LayoutInput(int axis) => CalcAlongAxis(axis, true);
-        public override void SetLayoutHorizontal() => SetChildrenAlongAxis(0, true);
-        public override void SetLayoutVertical() => SetChildrenAlongAxis(1, true);
-    }
-
-    /// <summary>Cells of cellSize in rows or columns from the start corner; the constraint fixes the column or row count.</summary>
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
@@ -231,81 +178,32 @@ namespace UnityEngine.UI
         public Vector2 spacing { get => m_Spacing; set => m_Spacing = value; }
         public Constraint constraint { get => m_Constraint; set => m_Constraint = value; }
 
-        /// <summary>Cells that fit along the axis in the group's rect (at least one).</summary>
-        int FitCount(int axis) => m_CellSize[axis] + m_Spacing[axis] <= 0 ? int.MaxValue
-            : Mathf.Max(1, Mathf.FloorToInt((rectTransform.rect.size[axis] - (axis == 0 ? padding.horizontal : padding.vertical) + m_Spacing[axis] + 0.001f) / (m_CellSize[axis] + m_Spacing[axis])));
-
-        protected override Vector3 LayoutInput(int axis)
+        /// <summary>Columns: the constraint's count, or as many cells as fit in the width less padding (at least one).</summary>
+        int Columns(int count)
         {
-            int count = rectChildren.Count, min, preferred;
-            if (axis == 0)
-            {
-                if (m_Constraint == Constraint.FixedColumnCount) min = preferred = m_ConstraintCount;
-                else if (m_Constraint == Constraint.FixedRowCount) min = preferred = Mathf.CeilToInt(count / (float)m_ConstraintCount - 0.001f);
-                else { min = 1; preferred = Mathf.CeilToInt(Mathf.Sqrt(count)); }
-            }
-            else if (m_Constraint == Constraint.FixedColumnCount) min = preferred = Mathf.CeilToInt(count / (float)m_ConstraintCount - 0.001f);
-            else if (m_Constraint == Constraint.FixedRowCount) min = preferred = m_ConstraintCount;
-            else min = preferred = Mathf.CeilToInt(count / (float)FitCount(0));
-            float pad = axis == 0 ? padding.horizontal : padding.vertical, step = m_CellSize[axis] + m_Spacing[axis];
-            return new Vector3(pad + step * min - m_Spacing[axis], pad + step * preferred - m_Spacing[axis], -1);
+            if (m_Constraint == Constraint.FixedColumnCount) return Mathf.Max(1, m_ConstraintCount);
+            if (m_Constraint == Constraint.FixedRowCount) return Mathf.Max(1, (count + m_ConstraintCount - 1) / Mathf.Max(1, m_ConstraintCount));
+            return Mathf.Max(1, Mathf.FloorToInt((rectTransform.rect.width - m_Padding.horizontal + m_Spacing.x) / (m_CellSize.x + m_Spacing.x)));
         }
 
-        public override void SetLayoutHorizontal()
+        internal override Vector2 Block(List<RectTransform> children)
         {
-            foreach (RectTransform rect in rectChildren)
-            {
-                if (rect.anchorMin != Vector2.up) rect.anchorMin = Vector2.up;
-                if (rect.anchorMax != Vector2.up) rect.anchorMax = Vector2.up;
-                if (rect.sizeDelta != m_CellSize) rect.sizeDelta = m_CellSize;
-            }
+            int count = children.Count, columns = Mathf.Min(Columns(count), count);
+            if (count == 0) return Vector2.zero;
+            int rows = (count + columns - 1) / columns;
+            return new Vector2(columns * m_CellSize.x + (columns - 1) * m_Spacing.x, rows * m_CellSize.y + (rows - 1) * m_Spacing.y);
         }
 
-        public override void SetLayoutVertical()
+        /// <summary>Cells of cellSize row by row from the upper left, spacing apart.</summary>
+        internal override void Arrange(List<RectTransform> children)
         {
-            List<RectTransform> children = rectChildren;
-            int count = children.Count, cellCountX = 1, cellCountY = 1;
-            if (m_Constraint == Constraint.FixedColumnCount)
-            {
-                cellCountX = m_ConstraintCount;
-                if (count > cellCountX) cellCountY = count / cellCountX + (count % cellCountX > 0 ? 1 : 0);
-            }
-            else if (m_Constraint == Constraint.FixedRowCount)
-            {
-                cellCountY = m_ConstraintCount;
-                if (count > cellCountY) cellCountX = count / cellCountY + (count % cellCountY > 0 ? 1 : 0);
-            }
-            else { cellCountX = FitCount(0); cellCountY = FitCount(1); }
-            int cornerX = (int)m_StartCorner % 2, cornerY = (int)m_StartCorner / 2;
-            int cellsPerMainAxis, actualCellCountX, actualCellCountY;
-            if (m_StartAxis == Axis.Horizontal)
-            {
-                cellsPerMainAxis = cellCountX;
-                actualCellCountX = Mathf.Clamp(cellCountX, 1, count);
-                actualCellCountY = Mathf.Clamp(cellCountY, 1, Mathf.CeilToInt(count / (float)cellsPerMainAxis));
-            }
-            else
-            {
-                cellsPerMainAxis = cellCountY;
-                actualCellCountY = Mathf.Clamp(cellCountY, 1, count);
-                actualCellCountX = Mathf.Clamp(cellCountX, 1, Mathf.CeilToInt(count / (float)cellsPerMainAxis));
-            }
-            Vector2 requiredSpace = new Vector2(actualCellCountX * m_CellSize.x + (actualCellCountX - 1) * m_Spacing.x,
-                                                actualCellCountY * m_CellSize.y + (actualCellCountY - 1) * m_Spacing.y);
-            Vector2 startOffset = new Vector2(GetStartOffset(0, requiredSpace.x), GetStartOffset(1, requiredSpace.y));
-            for (int i = 0; i < count; i++)
-            {
-                int positionX = m_StartAxis == Axis.Horizontal ? i % cellsPerMainAxis : i / cellsPerMainAxis;
-                int positionY = m_StartAxis == Axis.Horizontal ? i / cellsPerMainAxis : i % cellsPerMainAxis;
-                if (cornerX == 1) positionX = actualCellCountX - 1 - positionX;
-                if (cornerY == 1) positionY = actualCellCountY - 1 - positionY;
-                SetChildAlongAxis(children[i], 0, startOffset.x + (m_CellSize[0] + m_Spacing[0]) * positionX, m_CellSize[0]);
-                SetChildAlongAxis(children[i], 1, startOffset.y + (m_CellSize[1] + m_Spacing[1]) * positionY, m_CellSize[1]);
-            }
+            int columns = Columns(children.Count);
+            Vector2 start = BlockStart(Block(children));
+            for (int i = 0; i < children.Count; i++)
+                Place(children[i], start + new Vector2(i % columns * (m_CellSize.x + m_Spacing.x), i / columns * (m_CellSize.y + m_Spacing.y)), m_CellSize);
         }
     }
 
-    /// <summary>Sizes its own rect to its layout's min or preferred size, per axis.</summary>
     [ExecuteInEditMode]
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
@@ -315,23 +213,15 @@ namespace UnityEngine.UI
         [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
         [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
 
-        public virtual void SetLayoutHorizontal() => HandleSelfFittingAlongAxis(0);
-        public virtual void SetLayoutVertical() => HandleSelfFittingAlongAxis(1);
+        public virtual void SetLayoutHorizontal() { }
+        public virtual void SetLayoutVertical() { }
 
-        void HandleSelfFittingAlongAxis(int axis)
+        /// <summary>Sets the rect's size on each axis fitted to PreferredSize to what its layout group needs (called by the group).</summary>
+        internal void Fit(Vector2 needed)
         {
-            FitMode fitting = axis == 0 ? m_HorizontalFit : m_VerticalFit;
-            if (fitting == FitMode.Unconstrained) return;
-            RectTransform rt = transform as RectTransform;
-            float size = fitting == FitMode.MinSize ? (axis == 0 ? LayoutUtility.GetMinWidth(rt) : LayoutUtility.GetMinHeight(rt))
-                : (axis == 0 ? LayoutUtility.GetPreferredWidth(rt) : LayoutUtility.GetPreferredHeight(rt));
-            if (rt.rect.size[axis] != size) rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, size);
-        }
-
-        // With a layout group on the same object, the group's rebuild covers this one
-        protected virtual void LateUpdate()
-        {
-            if (GetComponent<LayoutGroup>() == null) LayoutRebuilder.RebuildFromRoot(transform as RectTransform);
+            RectTransform rt = (RectTransform)transform;
+            if (m_HorizontalFit == FitMode.PreferredSize && !Mathf.Approximately(rt.rect.width, needed.x)) rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, needed.x);
+            if (m_VerticalFit == FitMode.PreferredSize && !Mathf.Approximately(rt.rect.height, needed.y)) rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, needed.y);
         }
     }
 
@@ -355,54 +245,24 @@ namespace UnityEngine.UI
         public virtual int layoutPriority { get => m_LayoutPriority; set => m_LayoutPriority = value; }
     }
 
-    /// <summary>
-    /// Rebuilds a layout as Unity does: every horizontal pass, then every vertical pass, each top-down (self-fitters
-    /// before groups on one object), going into children only through objects that have layout controllers.
-    /// Marked layouts are rebuilt by their groups at the end of the frame.
-    /// </summary>
+    /// <summary>Rebuilding lays out at once the layout groups of the sub-tree, the deepest first so each group sees its children's fitted sizes.</summary>
     public class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null) return;
             layoutRoot.ForceUpdateRectTransforms();
-            Rebuild(layoutRoot);
+            LayOut(layoutRoot);
         }
 
-        static void Rebuild(RectTransform layoutRoot)
-        {
-            PerformLayoutControl(layoutRoot, c => c.SetLayoutHorizontal());
-            PerformLayoutControl(layoutRoot, c => c.SetLayoutVertical());
-        }
+        public static void MarkLayoutForRebuild(RectTransform rect) => ForceRebuildLayoutImmediate(rect);
 
-        public static void MarkLayoutForRebuild(RectTransform rect)
+        static void LayOut(Transform t)
         {
-            if (rect != null) rect.ForceUpdateRectTransforms();
-        }
-
-        /// <summary>Rebuilds from rect unless its parent's layout group lays it out (then that rebuild reaches it).</summary>
-        internal static void RebuildFromRoot(RectTransform rect)
-        {
-            if (!(rect.parent is RectTransform parent) || Controllers(parent).Find(c => c is ILayoutGroup) == null)
-                Rebuild(rect);
-        }
-
-        static List<ILayoutController> Controllers(RectTransform rect)
-        {
-            var list = new List<ILayoutController>();
-            foreach (Component c in rect.GetComponents<Component>())
-                if (c is ILayoutController lc && (!(c is Behaviour b) || (b.enabled && b.gameObject.activeInHierarchy))) list.Add(lc);
-            return list;
-        }
-
-        static void PerformLayoutControl(RectTransform rect, Action<ILayoutController> action)
-        {
-            if (rect == null) return;
-            List<ILayoutController> controllers = Controllers(rect);
-            if (controllers.Count == 0) return;
-            foreach (ILayoutController c in controllers) if (c is ILayoutSelfController) action(c);
-            foreach (ILayoutController c in controllers) if (!(c is ILayoutSelfController)) action(c);
-            for (int i = 0; i < rect.childCount; i++) PerformLayoutControl(rect.GetChild(i) as RectTransform, action);
+            if (!t.gameObject.activeInHierarchy) return;
+            for (int i = 0; i < t.childCount; i++) LayOut(t.GetChild(i));
+            LayoutGroup group = t.GetComponent<LayoutGroup>();
+            if (group != null && group.enabled) group.Lay();
         }
     }
 
