@@ -1,4 +1,4 @@
-// 替身：Unity 的 Dropdown（stand-in for UnityEngine.UI.Dropdown: options, value, caption）
+// 替身：Unity 的 Dropdown（stand-in for UnityEngine.UI.Dropdown: options, value, caption, the list of options）
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -7,8 +7,8 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>
-    /// Options and a chosen value shown in the caption. Show/Hide only record whether the list is open
-    /// (no list objects are built from the template); choose an option by setting value.
+    /// Options and a chosen value shown in the caption. Show opens a list copied from the template with one item
+    /// (a copy of the template's toggle) per option; clicking an item sets value and Hide removes the list.
     /// </summary>
     public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
@@ -43,7 +43,7 @@ namespace UnityEngine.UI
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
         [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
-        [NonSerialized] private bool m_Expanded;
+        [NonSerialized] private GameObject m_List;
 
         static readonly OptionData s_NoOptionData = new OptionData();
 
@@ -103,11 +103,46 @@ namespace UnityEngine.UI
 
         public void Show()
         {
-            if (!IsActive() || !IsInteractable() || m_Expanded) return;
-            m_Expanded = true;
+            if (!IsActive() || !IsInteractable() || m_Template == null || m_List != null) return;
+            Toggle model = m_Template.GetComponentInChildren<Toggle>(true);
+            if (model == null) return;
+            // 选项文字在每个项里的相对路径，与 m_ItemText 在模板项里的一样
+            string textPath = null;
+            if (m_ItemText) for (Transform t = m_ItemText.transform; t != null && t != model.transform; t = t.parent) textPath = textPath == null ? t.name : t.name + "/" + textPath;
+
+            m_List = Instantiate(m_Template.gameObject, m_Template.parent, false);
+            m_List.name = "Dropdown List";
+            Canvas onTop = m_List.AddComponent<Canvas>();   // 列表画在最上面，射线先打到它
+            onTop.overrideSorting = true;
+            onTop.sortingOrder = 30000;
+            m_List.AddComponent<GraphicRaycaster>();
+            Toggle itemModel = m_List.GetComponentInChildren<Toggle>(true);
+            float height = ((RectTransform)itemModel.transform).rect.height;
+            for (int i = 0; i < options.Count; i++)
+            {
+                int index = i;
+                Toggle item = Instantiate(itemModel, itemModel.transform.parent, false);
+                item.name = "Item " + i + ": " + options[i].text;
+                Text text = textPath != null ? item.transform.Find(textPath)?.GetComponent<Text>() : null;
+                if (text != null) text.text = options[i].text;
+                item.isOn = i == m_Value;
+                item.onValueChanged.AddListener(_ => { value = index; Hide(); });
+                RectTransform rt = (RectTransform)item.transform;
+                rt.anchorMin = new Vector2(rt.anchorMin.x, 1);
+                rt.anchorMax = new Vector2(rt.anchorMax.x, 1);
+                rt.sizeDelta = new Vector2(rt.sizeDelta.x, height);
+                rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, -height * (i + 1 - rt.pivot.y));
+                item.gameObject.SetActive(true);
+            }
+            itemModel.gameObject.SetActive(false);
+            m_List.SetActive(true);
         }
 
-        public void Hide() { m_Expanded = false; }
+        public void Hide()
+        {
+            if (m_List != null) Destroy(m_List);
+            m_List = null;
+        }
 
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
         public virtual void OnSubmit(BaseEventData eventData) => Show();

@@ -1,5 +1,6 @@
 // 替身：Unity 的 UI 布局组件（stand-in for UnityEngine.RectOffset and UnityEngine.UI layout groups, ContentSizeFitter, LayoutElement, LayoutRebuilder, LayoutUtility）
 using System;
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -29,7 +30,12 @@ namespace UnityEngine.UI
     public interface ILayoutSelfController : ILayoutController { }
     public interface ILayoutIgnorer { bool ignoreLayout { get; } }
 
-    /// <summary>Layout settings are held; children are not re-arranged (no layout pass runs).</summary>
+    /// <summary>
+    /// Places its active children that don't ignore layout inside its rect less padding, each anchored at the
+    /// group's top-left corner with its own position and size (see Arrange of each kind); a ContentSizeFitter on the
+    /// same object first fits the rect to what they need. Each group lays out its own children at the end of every
+    /// frame; LayoutRebuilder lays out a whole sub-tree at once.
+    /// </summary>
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
@@ -52,6 +58,47 @@ namespace UnityEngine.UI
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
         protected void SetDirty() { }
+
+        /// <summary>Room the children take, padding left out.</summary>
+        internal abstract Vector2 Block(List<RectTransform> children);
+        /// <summary>Gives each child its place and size.</summary>
+        internal abstract void Arrange(List<RectTransform> children);
+
+        internal void Lay()
+        {
+            var children = new List<RectTransform>();
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                RectTransform child = transform.GetChild(i) as RectTransform;
+                LayoutElement e = child != null ? child.GetComponent<LayoutElement>() : null;
+                if (child != null && child.gameObject.activeInHierarchy && !(e != null && e.enabled && e.ignoreLayout)) children.Add(child);
+            }
+            ContentSizeFitter fitter = GetComponent<ContentSizeFitter>();
+            if (fitter != null && fitter.enabled) fitter.Fit(Block(children) + new Vector2(m_Padding.horizontal, m_Padding.vertical));
+            Arrange(children);
+        }
+
+        protected virtual void LateUpdate() => Lay();
+
+        /// <summary>Share of the spare room left of (axis 0) or above (axis 1) the children: 0, 0.5 or 1 by childAlignment.</summary>
+        protected float Align(int axis) => axis == 0 ? (int)m_ChildAlignment % 3 / 2f : (int)m_ChildAlignment / 3 / 2f;
+
+        /// <summary>Top-left corner (x right, y down from the rect's top-left) of a block aligned inside the rect less padding.</summary>
+        protected Vector2 BlockStart(Vector2 block)
+        {
+            Vector2 room = rectTransform.rect.size - new Vector2(m_Padding.horizontal, m_Padding.vertical) - block;
+            return new Vector2(m_Padding.left + room.x * Align(0), m_Padding.top + room.y * Align(1));
+        }
+
+        /// <summary>Anchors the child at the group's top-left corner with its own top-left at 'at' and the given size, writing only what changes.</summary>
+        protected static void Place(RectTransform child, Vector2 at, Vector2 size)
+        {
+            if (child.anchorMin != Vector2.up) child.anchorMin = Vector2.up;
+            if (child.anchorMax != Vector2.up) child.anchorMax = Vector2.up;
+            if (child.sizeDelta != size) child.sizeDelta = size;
+            Vector2 pivot = child.pivot, pos = new Vector2(at.x + size.x * pivot.x, -at.y - size.y * (1 - pivot.y));
+            if (child.anchoredPosition != pos) child.anchoredPosition = pos;
+        }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -66,6 +113,50 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ReverseArrangement;
 
         public float spacing { get => m_Spacing; set => m_Spacing = value; }
+
+        // 0: children one after another left to right; 1: top to bottom
+        int Along => this is VerticalLayoutGroup ? 1 : 0;
+
+        /// <summary>A child keeps its own size, unless a LayoutElement gives a preferred size (≥ 0); not below its min size.</summary>
+        static Vector2 SizeOf(RectTransform child)
+        {
+            Vector2 size = child.rect.size;
+            LayoutElement e = child.GetComponent<LayoutElement>();
+            if (e == null || !e.enabled) return size;
+            if (e.preferredWidth >= 0) size.x = e.preferredWidth;
+            if (e.preferredHeight >= 0) size.y = e.preferredHeight;
+            return new Vector2(Mathf.Max(size.x, e.minWidth), Mathf.Max(size.y, e.minHeight));
+        }
+
+        internal override Vector2 Block(List<RectTransform> children)
+        {
+            int a = Along;
+            Vector2 block = Vector2.zero;
+            foreach (RectTransform child in children)
+            {
+                Vector2 size = SizeOf(child);
+                block[a] += size[a] + m_Spacing;
+                block[1 - a] = Mathf.Max(block[1 - a], size[1 - a]);
+            }
+            if (children.Count > 0) block[a] -= m_Spacing;
+            return block;
+        }
+
+        /// <summary>One after another along the axis, spacing apart; across it, each aligned inside the block.</summary>
+        internal override void Arrange(List<RectTransform> children)
+        {
+            if (m_ReverseArrangement) children.Reverse();
+            int a = Along;
+            Vector2 block = Block(children), at = BlockStart(block);
+            float across = at[1 - a];
+            foreach (RectTransform child in children)
+            {
+                Vector2 size = SizeOf(child);
+                at[1 - a] = across + (block[1 - a] - size[1 - a]) * Align(1 - a);
+                Place(child, at, size);
+                at[a] += size[a] + m_Spacing;
+            }
+        }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -86,6 +177,31 @@ namespace UnityEngine.UI
 
         public Vector2 spacing { get => m_Spacing; set => m_Spacing = value; }
         public Constraint constraint { get => m_Constraint; set => m_Constraint = value; }
+
+        /// <summary>Columns: the constraint's count, or as many cells as fit in the width less padding (at least one).</summary>
+        int Columns(int count)
+        {
+            if (m_Constraint == Constraint.FixedColumnCount) return Mathf.Max(1, m_ConstraintCount);
+            if (m_Constraint == Constraint.FixedRowCount) return Mathf.Max(1, (count + m_ConstraintCount - 1) / Mathf.Max(1, m_ConstraintCount));
+            return Mathf.Max(1, Mathf.FloorToInt((rectTransform.rect.width - m_Padding.horizontal + m_Spacing.x) / (m_CellSize.x + m_Spacing.x)));
+        }
+
+        internal override Vector2 Block(List<RectTransform> children)
+        {
+            int count = children.Count, columns = Mathf.Min(Columns(count), count);
+            if (count == 0) return Vector2.zero;
+            int rows = (count + columns - 1) / columns;
+            return new Vector2(columns * m_CellSize.x + (columns - 1) * m_Spacing.x, rows * m_CellSize.y + (rows - 1) * m_Spacing.y);
+        }
+
+        /// <summary>Cells of cellSize row by row from the upper left, spacing apart.</summary>
+        internal override void Arrange(List<RectTransform> children)
+        {
+            int columns = Columns(children.Count);
+            Vector2 start = BlockStart(Block(children));
+            for (int i = 0; i < children.Count; i++)
+                Place(children[i], start + new Vector2(i % columns * (m_CellSize.x + m_Spacing.x), i / columns * (m_CellSize.y + m_Spacing.y)), m_CellSize);
+        }
     }
 
     [ExecuteInEditMode]
@@ -99,6 +215,14 @@ namespace UnityEngine.UI
 
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
+
+        /// <summary>Sets the rect's size on each axis fitted to PreferredSize to what its layout group needs (called by the group).</summary>
+        internal void Fit(Vector2 needed)
+        {
+            RectTransform rt = (RectTransform)transform;
+            if (m_HorizontalFit == FitMode.PreferredSize && !Mathf.Approximately(rt.rect.width, needed.x)) rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, needed.x);
+            if (m_VerticalFit == FitMode.PreferredSize && !Mathf.Approximately(rt.rect.height, needed.y)) rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, needed.y);
+        }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -121,17 +245,24 @@ namespace UnityEngine.UI
         public virtual int layoutPriority { get => m_LayoutPriority; set => m_LayoutPriority = value; }
     }
 
-    /// <summary>No layout pass exists; rebuilding brings the rects of the sub-tree up to date.</summary>
+    /// <summary>Rebuilding lays out at once the layout groups of the sub-tree, the deepest first so each group sees its children's fitted sizes.</summary>
     public class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
-            if (layoutRoot != null) layoutRoot.ForceUpdateRectTransforms();
+            if (layoutRoot == null) return;
+            layoutRoot.ForceUpdateRectTransforms();
+            LayOut(layoutRoot);
         }
 
-        public static void MarkLayoutForRebuild(RectTransform rect)
+        public static void MarkLayoutForRebuild(RectTransform rect) => ForceRebuildLayoutImmediate(rect);
+
+        static void LayOut(Transform t)
         {
-            if (rect != null) rect.ForceUpdateRectTransforms();
+            if (!t.gameObject.activeInHierarchy) return;
+            for (int i = 0; i < t.childCount; i++) LayOut(t.GetChild(i));
+            LayoutGroup group = t.GetComponent<LayoutGroup>();
+            if (group != null && group.enabled) group.Lay();
         }
     }
 
