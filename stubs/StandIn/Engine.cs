@@ -108,6 +108,7 @@ namespace StandIn
             PrefabReader.ClearCache();
             PlayerPrefs.Forget();
             UnityEngine.SceneManagement.SceneManager.Reset();
+            AssetBundle.Reset();
         }
 
         /// <summary>The root GameObjects of the scene, in hierarchy order.</summary>

@@ -60,6 +60,9 @@ namespace UnityEngine
 
         public void Unload(bool unloadAllLoadedObjects) => s_loaded.Remove(this);
 
+        /// <summary>No bundle loaded (StandIn.Engine.Reset, as at a new start).</summary>
+        internal static void Reset() => s_loaded.Clear();
+
         internal static string FindSceneFile(string sceneNameOrPath)
         {
             foreach (AssetBundle ab in s_loaded)
