@@ -20,14 +20,14 @@ namespace NorriVan.Tests.Controller
 
         private static string SourceDir([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
-        /// <summary>Opens a custom object bundle NAME[cuso]/Linux/NAME.cuso as a course would.</summary>
-        private void OpenBundle(string name, string bundle)
+        /// <summary>Opens a custom object bundle NAME[cuso]/Linux/NAME.cuso as a course would, until its viewer has built the UI object at ready.</summary>
+        private void OpenBundle(string name, string bundle, string ready)
         {
             string dir = Path.Combine(persistentDir, "data", name + "[cuso]");
             Directory.CreateDirectory(Path.Combine(dir, "Linux"));
             File.WriteAllText(Path.Combine(dir, "Linux", name + ".cuso"), bundle);
             CourseSrcUtility.instance.GeneralLoad(dir);
-            Until(() => GameObject.Find(name + "(Clone)") != null);
+            Until(() => Find(ready) != null);
             Engine.Step(2);
         }
 
@@ -46,7 +46,7 @@ namespace NorriVan.Tests.Controller
                 + "<GameObject name=\"StepGroupContent\"><GameObject name=\"Check\"><Component type=\"NorriVan.CommonStep.CommonStepGroup\"/><GameObject name=\"Quiz\"><Component type=\"NorriVan.CommonStep.Common2DChoosingStep\"><Field name=\"titleStr\" value=\"溶液呈什么颜色？\"/>"
                 + "<Field name=\"choosable2DTriggerOptionInfos\"><Item><Field name=\"optionText\" value=\"红色\"/></Item><Item><Field name=\"optionText\" value=\"蓝色\"/><Field name=\"isAnswer\" value=\"true\"/></Item><Item><Field name=\"optionText\" value=\"绿色\"/></Item></Field>"
                 + "<Field name=\"actorForShowingTrigger\" ref=\"Quiz/Card\"/><Field name=\"responseBehaviourWhenTrigger\" ref=\"Quiz/Card\"/></Component></GameObject></GameObject></GameObject>"
-                + "<GameObject name=\"Card\"><Transform position=\"0,0.5,0\" scale=\"0.4,0.4,0.4\"/><Component type=\"UnityEngine.BoxCollider\"/><Component type=\"NorriVan.CommonStep.CommonChoosable2DTriggerShowingActor\"/><Component type=\"NorriVan.CommonStep.CommonResponseBehaviour\"/></GameObject></GameObject></Prefab>");
+                + "<GameObject name=\"Card\"><Transform position=\"0,0.5,0\" scale=\"0.4,0.4,0.4\"/><Component type=\"UnityEngine.BoxCollider\"/><Component type=\"NorriVan.CommonStep.CommonChoosable2DTriggerShowingActor\"/><Component type=\"NorriVan.CommonStep.CommonResponseBehaviour\"/></GameObject></GameObject></Prefab>", Cell + "TFCustomObjUICell/CommonStepsViewer(Clone)/MissionView/StartBtn");
             Press(Find(Cell + "TFCustomObjUICell/CommonStepsViewer(Clone)/MissionView/StartBtn"));
             Engine.StepSeconds(0.4f);
             ClickAt(GeneralCtrller.CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(GameObject.Find("Quiz(Clone)/Card").transform.position));
@@ -97,7 +97,7 @@ namespace NorriVan.Tests.Controller
                 + "<GameObject name=\"Shown\"><Component type=\"UnityEngine.UI.Text\"/></GameObject>"
                 + "<GameObject name=\"Fill\"><Component type=\"GeneralCtrller.GeneralEventActor\"><Field name=\"actorName\" value=\"填参考答案\"/><Field name=\"clickEvent\">"
                 + "<Call target=\"Prompt/Builder\" type=\"Wormhole.WmhParamListToString\" method=\"SetActiveParamItem\" arg=\"ref\"/>"
-                + "<Call target=\"Prompt/Builder\" type=\"Wormhole.WmhParamListToString\" method=\"StartTransStringData\" arg=\"光合作用需要阳光\"/></Field></Component></GameObject></GameObject></Prefab>");
+                + "<Call target=\"Prompt/Builder\" type=\"Wormhole.WmhParamListToString\" method=\"StartTransStringData\" arg=\"光合作用需要阳光\"/></Field></Component></GameObject></GameObject></Prefab>", Cell + "TFCustomObjUICell/CustomObjViewer/Content/EventActorBtn(Clone)");
             Press(Find(Cell + "TFCustomObjUICell/CustomObjViewer/Content/EventActorBtn(Clone)"));
             Assert.Equal("参考答案「光合作用需要阳光」，学生回答「」", GameObject.Find("Prompt(Clone)/Shown").GetComponent<Text>().text);
         }
