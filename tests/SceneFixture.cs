@@ -39,6 +39,14 @@ namespace NorriVan.Tests
             Engine.Step();
         }
 
+        /// <summary>Mouse to the screen point, press and release the left button, a frame each.</summary>
+        protected static void ClickScreen(Vector3 screen)
+        {
+            Input.SetMousePosition(screen); Engine.Step();
+            Input.PressMouse(0); Engine.Step();
+            Input.ReleaseMouse(0); Engine.Step();
+        }
+
         /// <summary>Runs frames (requests run on other threads) until the condition holds, at most 20 s.</summary>
         protected static void Until(Func<bool> done)
         {

@@ -42,9 +42,7 @@ namespace NorriVan.Tests.Bundle
             // 在场景中点击部件：选中高亮
             Engine.StepSeconds(1.5f);
             Camera cam = CtrllerManager.instance.myCtrller.head.myMainCam;
-            Input.SetMousePosition(cam.WorldToScreenPoint(piston.position)); Engine.Step();
-            Input.PressMouse(0); Engine.Step();
-            Input.ReleaseMouse(0); Engine.Step();
+            ClickScreen(cam.WorldToScreenPoint(piston.position));
             Assert.True(piston.GetComponent<EPOOutline.Outlinable>().enabled);
             Assert.Equal(Actor.selectedColor, Find(Tree + "/Core/Children/Piston/Info/NameText").GetComponent<Text>().color);
 

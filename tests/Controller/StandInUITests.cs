@@ -31,14 +31,6 @@ namespace NorriVan.Tests.Controller
             Engine.Step(2);
         }
 
-        /// <summary>Mouse to the screen point, press and release the left button.</summary>
-        private static void ClickAt(Vector3 screen)
-        {
-            Input.SetMousePosition(screen); Engine.Step();
-            Input.PressMouse(0); Engine.Step();
-            Input.ReleaseMouse(0); Engine.Step();
-        }
-
         [Fact]
         public void LayoutGivesEachChoiceItsPlaceSoTheMiddleOneIsChosenAndGraded()
         {
@@ -49,16 +41,16 @@ namespace NorriVan.Tests.Controller
                 + "<GameObject name=\"Card\"><Transform position=\"0,0.5,0\" scale=\"0.4,0.4,0.4\"/><Component type=\"UnityEngine.BoxCollider\"/><Component type=\"NorriVan.CommonStep.CommonChoosable2DTriggerShowingActor\"/><Component type=\"NorriVan.CommonStep.CommonResponseBehaviour\"/></GameObject></GameObject></Prefab>", Cell + "TFCustomObjUICell/CommonStepsViewer(Clone)/MissionView/StartBtn");
             Press(Find(Cell + "TFCustomObjUICell/CommonStepsViewer(Clone)/MissionView/StartBtn"));
             Engine.StepSeconds(0.4f);
-            ClickAt(GeneralCtrller.CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(GameObject.Find("Quiz(Clone)/Card").transform.position));
+            ClickScreen(GeneralCtrller.CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(GameObject.Find("Quiz(Clone)/Card").transform.position));
             Engine.StepSeconds(0.4f);
 
             Transform win = Object.FindObjectOfType<CommonChoosable2DTrigger>().transform, options = win.Find("TextOptions");
             Assert.Equal(options.GetChild(0).position.y - 36, options.GetChild(1).position.y);   // 每项保持自己 36 的高，依次排下
-            ClickAt(options.GetChild(1).position);
+            ClickScreen(options.GetChild(1).position);
             Assert.Equal(new[] { false, true, false }, new[] { 0, 1, 2 }.Select(i => options.GetChild(i).GetComponent<Toggle>().isOn).ToArray());
-            ClickAt(win.Find("ConfirmBtn").position);
+            ClickScreen(win.Find("ConfirmBtn").position);
             Assert.Equal(Color.green, options.GetChild(1).Find("Background").GetComponent<Image>().color);
-            ClickAt(win.Find("ConfirmBtn").position);
+            ClickScreen(win.Find("ConfirmBtn").position);
             Engine.StepSeconds(0.7f);
             Assert.Equal(100f, GameObject.Find("Quiz(Clone)").GetComponent<CommonMissionSrc>().Score);
         }
@@ -75,14 +67,14 @@ namespace NorriVan.Tests.Controller
             Engine.Step(2);
 
             Transform dropdown = Find("Kinds/Canvas/DropTrigger/Dropdown").transform;
-            ClickAt(dropdown.position);
+            ClickScreen(dropdown.position);
             Transform items = dropdown.Find("Dropdown List/Viewport/Content");
             Assert.Equal(4, items.childCount);   // 模板项（隐藏）与三个选项
-            ClickAt(items.Find("Item 2: 2").position);
+            ClickScreen(items.Find("Item 2: 2").position);
             Engine.Step();
             Assert.Null(dropdown.Find("Dropdown List"));
             Assert.Equal("2", dropdown.Find("Label").GetComponent<Text>().text);
-            ClickAt(Find("Kinds/Canvas/DropTrigger/Btn").transform.position);
+            ClickScreen(Find("Kinds/Canvas/DropTrigger/Btn").transform.position);
             Assert.Equal(2, GameObject.Find("Kinds/Datums/Mode").GetComponent<TaskIntDatum>().value);
             Assert.Equal(1f, GameObject.Find("Kinds/TaskGroupContent").GetComponentsInChildren<TFStep>().First(s => s.name == "Dropdown").percentScoreOfStepPercent);
         }

@@ -71,12 +71,7 @@ namespace NorriVan.Tests.Mission
         }
 
         /// <summary>Mouse to the object, press and release the left button.</summary>
-        protected static void ClickAt(Transform t)
-        {
-            Input.SetMousePosition(CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(t.position)); Engine.Step();
-            Input.PressMouse(0); Engine.Step();
-            Input.ReleaseMouse(0); Engine.Step();
-        }
+        protected static void ClickAt(Transform t) => ClickScreen(CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(t.position));
 
         /// <summary>Confirms the message window.</summary>
         protected static void Ok() => Press(Find(Msg + "/OkBtn"));
