@@ -283,6 +283,7 @@ namespace NorriVan.Course
                 catch (Exception e)
                 {
                     Debug.LogError("资源解析失败：" + src.Url + " " + e.Message);
+                    if (string.IsNullOrEmpty(src.Name)) src.SetName(Path.GetFileNameWithoutExtension(src.Url));
                     LoadFailed(src);
                     yield break;
                 }

@@ -1,4 +1,4 @@
-// 008 打开资源的几处小错：http 图片集的相对行、主体已卸载的场景再打开、媒体窗口标题、按 url 打开的主题课名称、
+// 008 打开资源的几处小错：http 图片集的相对行、主体已卸载的场景再打开、媒体窗口标题、按 url 打开的主题课名称（解析失败的课程提示文件名）、
 // 焦点移走后卡片按钮一次即显示、ISVR 适配器记下的资源编号、命令行上的启动参数不当作资源
 using System;
 using System.Diagnostics;
@@ -70,11 +70,15 @@ namespace NorriVan.Tests.Course
         }
 
         [Fact]
-        public void SubjectOpenedByUrlIsTitledWithItsOwnName()
+        public void SubjectOpenedByUrlIsTitledWithItsOwnNameAndABrokenCourseTipsItsFileName()
         {
             CourseSrcUtility.instance.GeneralLoad(Write("botany.subject", "<subject id=\"b\" name=\"植物学\"><intro>i</intro></subject>"));
             Until(() => Shown(View + "/CourseWin"));
             Assert.Equal("植物学", TextOf(View + "/CourseWin/TitleText"));
+
+            CourseSrcUtility.instance.GeneralLoad(Write("broken.course", "<course id=\"x\" name=\"坏\"><intro>i</intro><content><chapter name=\"c\">"));
+            Until(() => Tips.StartsWith("资源加载失败"));
+            Assert.Equal("资源加载失败：broken", Tips);
         }
 
         [Fact]
