@@ -36,6 +36,17 @@ namespace NorriVan.Tests.TaskFlow
 
         private static void Confirm(string trigger, int frames = 3) => Click("Kinds/Canvas/" + trigger + "/Btn", frames);
 
+        /// <summary>Runs flow F1's button trigger, then submits its report from the mission window and waits until the data server holds its operation data under ext.</summary>
+        private void SubmitReportOfF1(string ext)
+        {
+            OpenKinds("F1");
+            Confirm("BtnTrigger");
+            Click(Viewer + "/TitleBar/MissionBtn", 30);
+            Click(Viewer + "/MissionStatusWin/Result/ReportBtn", 30);
+            Click(Viewer + "/ReportWin/SubmitDataBtn");
+            Until(() => server.Submitted(ext, "opdata").Any());
+        }
+
         [Fact]
         public void UITriggersWriteTheirDatumAndCorrectAWrongValue()
         {
@@ -97,12 +108,7 @@ namespace NorriVan.Tests.TaskFlow
             Restart(Settings("<ServerStaticUrlRoot>" + server.url + "</ServerStaticUrlRoot><ExtServerRequestUrlRoot id=\"isvr\">" + server.url + "isvr</ExtServerRequestUrlRoot>"));
             SystemSetting.Instance.SendMessage("InitializeDataServerAdapter", "isvr");
             Until(() => SystemSetting.Instance.GetComponent<ISVRAdapter>().haveLogined);
-            OpenKinds("F1");
-            Confirm("BtnTrigger");
-            Click(Viewer + "/TitleBar/MissionBtn", 30);
-            Click(Viewer + "/MissionStatusWin/Result/ReportBtn", 30);
-            Click(Viewer + "/ReportWin/SubmitDataBtn");
-            Until(() => server.Submitted("isvr", "opdata").Any());
+            SubmitReportOfF1("isvr");
             string opData = server.Submitted("isvr", "opdata").Single().Text;
             Assert.Contains("\"title\":\"触发器\"", opData);
             Assert.Contains("Button", opData);
@@ -124,12 +130,7 @@ namespace NorriVan.Tests.TaskFlow
             }
             finally { File.Delete(config); }
             Until(() => SystemSetting.Instance.GetComponent<DataServerAdapterBase>().haveLogined);
-            OpenKinds("F1");
-            Confirm("BtnTrigger");
-            Click(Viewer + "/TitleBar/MissionBtn", 30);
-            Click(Viewer + "/MissionStatusWin/Result/ReportBtn", 30);
-            Click(Viewer + "/ReportWin/SubmitDataBtn");
-            Until(() => server.Submitted(ext, "opdata").Any());
+            SubmitReportOfF1(ext);
             Assert.StartsWith(sent, server.Submitted(ext, "opdata").Single().Text);
             Assert.Empty(server.Submitted("isvr", "opdata"));
         }
