@@ -218,8 +218,8 @@ namespace GeneralCtrller
 
         public void GoToAndSetOriPose(Transform refTran)
         {
-            GoTo(refTran);
-            SetCurPoseToOriPose();
+            transform.DOMove(refTran.position, 0.5f);
+            transform.DORotate(refTran.eulerAngles, 0.5f).onComplete = SetCurPoseToOriPose;
         }
 
         /// <summary>

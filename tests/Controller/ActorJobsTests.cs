@@ -100,7 +100,7 @@ namespace NorriVan.Tests.Controller
             Seconds(0.6f);
             cube.transform.position = Vector3.zero;
             actor.BackToOri();
-            AssertNear(origin, cube.transform.position);
+            AssertNear(place.position, cube.transform.position);
         }
 
         [Fact]
