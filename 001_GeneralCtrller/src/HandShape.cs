@@ -26,6 +26,10 @@ namespace GeneralCtrller
         #region Unity回调
         void Start()
         {
+            if (hitPointGObj == null && myHand != null)
+            {
+                SetPointPara();
+            }
         }
         // Update is called once per frame
         void Update()
@@ -33,6 +37,12 @@ namespace GeneralCtrller
 
         }
         #endregion
+        /// <summary>
+        /// 无参构造函数，供Unity创建组件
+        /// </summary>
+        public HandShape()
+        {
+        }
         /// <summary>
         /// 构造函数
         /// </summary>
