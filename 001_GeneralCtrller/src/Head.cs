@@ -408,11 +408,11 @@ namespace GeneralCtrller
                 // infinite.
                 float scaleFactor = distance * inteTypeScaleFactor / Mathf.Max(new float[] { _myBound.size.x, _myBound.size.y, _myBound.size.z });
                 Vector3 gScale = gObj.transform.localScale * scaleFactor;
-                // Offset between the pivot and the bounds centre, multiplied component-wise by the
-                // new scale, so the centre rather than the pivot lands in front of the view.
-                Vector3 moveV3 = new Vector3((gObj.transform.position.x - _myBound.center.x) * gScale.x,
-                    (gObj.transform.position.y - _myBound.center.y) * gScale.y,
-                    (gObj.transform.position.z - _myBound.center.z) * gScale.z);
+                // Offset between the pivot and the bounds centre, multiplied by the scale factor,
+                // so the centre rather than the pivot lands in front of the view.
+                Vector3 moveV3 = new Vector3((gObj.transform.position.x - _myBound.center.x) * scaleFactor,
+                    (gObj.transform.position.y - _myBound.center.y) * scaleFactor,
+                    (gObj.transform.position.z - _myBound.center.z) * scaleFactor);
                 Vector3 toFront = Vector3.zero;
                 if (headRootTran != null)
                 {

@@ -119,6 +119,14 @@ namespace NorriVan.Tests.Controller
 
             Input.SetMousePosition(new Vector3(960, 540, 0)); Frame();
             AssertNear(Cam.position + Cam.forward * 1.5f, head.GetScreenToWorldPoint(1.5f));
+
+            // 轴心不在包围盒中心且缩放不为 1 的物体：包围盒中心落在轨道中心（眼前）
+            GameObject holder = new GameObject("Holder");
+            holder.transform.localScale = new Vector3(2, 2, 2);
+            Cube("Offset", new Vector3(3, 0, 0), new Vector3(2, 2, 2)).transform.SetParent(holder.transform, true);
+            head.AlignGameObjectAheadOfView(holder);
+            Seconds(0.6f);
+            AssertNear(Pivot.position, CtrllerUtility.GetBounds(holder).center);
         }
 
         [Fact]
