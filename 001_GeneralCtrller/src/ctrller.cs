@@ -471,6 +471,7 @@ namespace GeneralCtrller
                             Debug.Log("控制器前往目标传送点——该功能在当前平台上不支持");
                         }
                         break;
+                    case InteractiveType.RhinoXEdge:
                     case InteractiveType.PicoVR:
                     case InteractiveType.ViveVR:
                     // Headset setups switch to first person before moving, since only the body is
