@@ -85,6 +85,7 @@ namespace NorriVan
 			// scene stays the old one.
 			ResManager.Instance.LoadBundleSceneFromStreamingAssetsPath(_sceneUnit.url, _sceneUnit.thumbnail, loadedAction, _progress, loadedFail);
 			mainSceneUnit = _sceneUnit;
+			curSceneUnit = _sceneUnit;
 		}
 
 		//返回主场景

@@ -60,6 +60,12 @@ namespace NorriVan.Tests.Server
             Until(() => SceneManager.GetActiveScene().name == "Hall" && newScene == 5);
             for (int i = 0; i < 10; i++) StandIn.Engine.Step();
             Assert.Equal(5, newScene);
+            // 回到主场景后再按路径打开一个场景，返回上一个回到主场景
+            CussesManager.Instance.LoadCussSrc(Cuss("Lab", "2,1,2"));
+            Until(() => SceneManager.GetActiveScene().name == "Lab");
+            CussesManager.Instance.BackPreSceneUnit();
+            Until(() => newScene == 7);
+            Assert.Equal("Hall", SceneManager.GetActiveScene().name);
         }
 
         [Fact]
