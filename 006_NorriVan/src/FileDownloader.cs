@@ -122,12 +122,12 @@ namespace NorriVan
                     {
 
                         this.StopCoroutine("BreakpointResume");//终止下载                 
-                        Request.Abort();                      
                         if (string.IsNullOrEmpty(Request.error) == false)
                         {
                             Debug.LogError("下载失败" + Request.error);
                             loadedFail?.Invoke("资源下载失败");
                         }
+                        Request.Abort();                      
            
                         yield return StartCoroutine(DownLoadRemotePackage(loadPath, savePath, loadedAction, _progress,loadedFail));
                         // 续传已由嵌套的下载报告结果，这个被中止的请求不再报告
