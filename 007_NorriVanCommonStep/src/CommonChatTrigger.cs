@@ -247,13 +247,17 @@ namespace NorriVan.CommonStep
             }
 
             // The window closes before the response runs; the step finishes and this panel is
-            // destroyed only when the response calls back, so with no response behaviour neither
-            // happens.
+            // destroyed when the response calls back, or at once when there is no response
+            // behaviour.
             this.myMissionSrc.trigger2DViewer.CloseWindow();
 
             if (responseBehaviourWhenTrigger != null)
             {
                 responseBehaviourWhenTrigger.Execute(ActionAfterResponsing);
+            }
+            else
+            {
+                this.ActionAfterResponsing();
             }
 
         }

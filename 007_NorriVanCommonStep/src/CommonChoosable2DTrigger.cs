@@ -287,9 +287,13 @@ namespace NorriVan.CommonStep
             //联动响应搞完
             if (responseBehaviourWhenTrigger != null)
             {
-                // FinishSelf and Destroy happen only through this callback, so with no response
-                // behaviour the step never finishes and the window is never destroyed.
+                // FinishSelf and Destroy happen through this callback; with no response behaviour
+                // they follow on the next frame, after the datum below is set.
                 responseBehaviourWhenTrigger.Execute(ActionAfterResponsing);
+            }
+            else
+            {
+                Invoke(nameof(ActionAfterResponsing), 0);
             }
 
             //修改数据

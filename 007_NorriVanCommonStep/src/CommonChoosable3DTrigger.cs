@@ -238,8 +238,8 @@ namespace NorriVan.CommonStep
         /// </summary>
         private void ExecuteTrigger()
         {
-            // The trigger starts shrinking, but it is only destroyed when the response behaviour
-            // calls back.
+            // The trigger starts shrinking, but it is only destroyed later, in
+            // ActionAfterResponsing.
             transform.DOScale(Vector3.zero, 0.3f);
             //回答结束时没有任何
             for (int i = 0, length = choosable3DTriggerOptionsList.Count; i < length; i++)
@@ -254,6 +254,10 @@ namespace NorriVan.CommonStep
             if (responseBehaviourWhenTrigger != null)
             {
                 responseBehaviourWhenTrigger.Execute(ActionAfterResponsing);
+            }
+            else
+            {
+                Invoke(nameof(ActionAfterResponsing), 0);
             }
 
             //修改数据

@@ -272,11 +272,15 @@ namespace NorriVan.CommonStep
                     }
                 }
             }
-            // The step only finishes through the response behaviour's callback. If there is no
-            // response behaviour, FinishSelf is never called and this object is not destroyed.
+            // The step finishes through the response behaviour's callback, or at once when there
+            // is no response behaviour.
             if (targetStep.responseBehaviourWhenTrigger != null)
             {
                 targetStep.responseBehaviourWhenTrigger.Execute(ActionAfterResponsing);
+            }
+            else
+            {
+                ActionAfterResponsing();
             }
 
         }

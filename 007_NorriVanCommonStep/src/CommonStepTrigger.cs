@@ -168,6 +168,11 @@ namespace NorriVan.CommonStep
             {
                 this.triggered = true;
             }
+
+            if (responseBehaviourWhenTrigger == null)
+            {
+                ActionAfterResponsing();
+            }
         }
 
         //增加特殊条件的判断：1, 步骤的特殊性（为前置步骤时也能操作，而不是必须等到活跃步骤才能操作）2, 工具的特殊性（如泵为了操作必须工具在手中才能操作）
@@ -207,8 +212,8 @@ namespace NorriVan.CommonStep
         }
 
         /// <summary>
-        /// Runs only through the response behaviour's callback; without a response behaviour the
-        /// step is never finished and triggerIsExecuting stays true.
+        /// Runs through the response behaviour's callback, or at once when there is no response
+        /// behaviour.
         /// </summary>
         private void ActionAfterResponsing()
         {
@@ -324,6 +329,11 @@ namespace NorriVan.CommonStep
             if (!allwaysActive)
             {
                 this.triggered = true;
+            }
+
+            if (responseBehaviourWhenTrigger == null)
+            {
+                ActionAfterResponsing();
             }
         }
         public void ShowTips() //展示工具应该要生效的地方来提示学员

@@ -600,9 +600,12 @@ namespace NorriVan.CommonStep
         {
             if (responseBehaviourWhenTrigger != null)
             {
-                // Nothing finishes unless a response behaviour is set, because FinishSelf is
-                // reached only through its callback.
+                // FinishSelf is reached through the response's callback, or at once without one.
                 responseBehaviourWhenTrigger.Execute(FinishSelf);//响应行为要指向回调方法FinishSelf
+            }
+            else
+            {
+                FinishSelf();
             }
         }
         /// <summary>

@@ -236,8 +236,8 @@ namespace NorriVan.CommonStep
         //获得正确的结果后执行的行为，产生的目标数据的赋值等。
         void ExecuteTrigger()
         {           
-            // Shrinks the panel over 0.5 s while the response runs. The object is destroyed only
-            // after the response completes.
+            // Shrinks the panel over 0.5 s while the response runs. The object is destroyed in
+            // ActionAfterResponsing.
             canvasGroup.GetComponent<RectTransform>().DOScale(Vector3.zero, 0.5f);
             myMissionSrc.trigger2DViewer.CloseWindow();
 
@@ -248,12 +248,15 @@ namespace NorriVan.CommonStep
             {
                 targetStep.targetDatum.SetValue(targetStep.resultStr, true);
             }
-            // Without a response behaviour, ActionAfterResponsing is never called, so the step is
-            // not finished from here.
+            // Without a response behaviour, ActionAfterResponsing is called at once.
             if(null!=targetStep.responseBehaviourWhenTrigger)
             {
                 targetStep.responseBehaviourWhenTrigger.Execute(ActionAfterResponsing);
             }     
+            else
+            {
+                ActionAfterResponsing();
+            }
         }
 
         /// <summary>

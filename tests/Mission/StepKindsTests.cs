@@ -69,6 +69,30 @@ namespace NorriVan.Tests.Mission
         }
 
         [Fact]
+        public void StepsWithoutAResponseBehaviourStillFinish()
+        {
+            OpenMission("Kinds");
+            StartMission();
+            Part("Scene/Valve").GetComponent<CommonStepTrigger>().responseBehaviourWhenTrigger = null;
+            Step<CommonChatStep>("Ops/Chat").responseBehaviourWhenTrigger = null;
+
+            // 场景触发器：点阀门即完成
+            ClickAt(Part("Scene/Valve"));
+            Assert.True(Kind("Switch").IsFinished);
+
+            // 对话：答完两问，步骤完成，窗口销毁
+            ClickAt(Part("Scene/Teacher"));
+            Engine.StepSeconds(0.4f);
+            Transform chat = Object.FindObjectOfType<CommonChatTrigger>().transform;
+            Press(chat.Find("Buttons").Cast<Transform>().First(b => b.GetComponentInChildren<Text>().text == "蓝色").gameObject);
+            Engine.Step();
+            Press(chat.Find("Buttons").Cast<Transform>().First(b => b.GetComponentInChildren<Text>().text == "含铜离子").gameObject);
+            Engine.Step();
+            Assert.True(Kind("Chat").IsFinished);
+            Assert.True(Object.FindObjectOfType<CommonChatTrigger>() == null);
+        }
+
+        [Fact]
         public void WindowStepsGradeDialogueTextInputSpokenAnswerAnd3DChoice()
         {
             OpenMission("Kinds");
