@@ -114,12 +114,12 @@ namespace NorriVan.CommonStep
             base.OnExecuteTrigger();
             if (triggerDatum != null&&!triggered)
             {
-                // Recomputed from the press start at execution time, so a confirm clicked after
-                // release still yields at most targetHoldingDuration.
-                pressingDuration = Mathf.Clamp(Time.time - startPressTime, 0, targetHoldingDuration);
+                // Taken from the hold measured while pressing, so time spent at the confirm
+                // dialog after release is not counted; still at most targetHoldingDuration.
+                pressingDuration = Mathf.Clamp(pressingDuration, 0, targetHoldingDuration);
                 if (triggerDatum is CommonBoolDatum) 
                 {
-                    ((CommonBoolDatum)triggerDatum).SetRightValue();
+                    ((CommonBoolDatum)triggerDatum).SetValue(pressingDuration >= targetHoldingDuration ? "true" : "false");
                 }
                 else if (triggerDatum is CommonIntDatum)
                 {

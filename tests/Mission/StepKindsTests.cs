@@ -93,6 +93,25 @@ namespace NorriVan.Tests.Mission
         }
 
         [Fact]
+        public void HoldConfirmedLateIsJudgedOnTheHoldAlone()
+        {
+            OpenMission("Kinds");
+            StartMission();
+            CommonBoolDatum pressed = new GameObject("Pressed").AddComponent<CommonBoolDatum>();
+            Part("Scene/Button").GetComponent<CommonHoldableTriggerForDuration>().triggerDatum = pressed;
+
+            // 只按住 0.5 秒（要求 1.5 秒），松开 2 秒后才在确认框点确定：等待确认的时间不算按住，数据为假，扣本步全分
+            Input.SetMousePosition(CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(Part("Scene/Button").position)); Engine.Step();
+            Input.PressMouse(0); Engine.StepSeconds(0.5f);
+            Input.ReleaseMouse(0); Engine.Step();
+            Engine.StepSeconds(2f);
+            Ok();
+            Respond();
+            Assert.True(Kind("Hold").IsFinished);
+            Assert.Equal(0f, Kind("Hold").GetScore);
+        }
+
+        [Fact]
         public void WindowStepsGradeDialogueTextInputSpokenAnswerAnd3DChoice()
         {
             OpenMission("Kinds");
