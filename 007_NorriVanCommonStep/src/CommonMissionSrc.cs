@@ -17,6 +17,8 @@ namespace NorriVan.CommonStep
 
         internal List<CommonStepGroup> StepGroupList { get; private set; } = new List<CommonStepGroup>();
         internal List<CommonStepBase> stepsList = new List<CommonStepBase>();
+        // Score each step held before InitializeStepScore gave it a share.
+        private Dictionary<CommonStepBase, float> autoScoreBackup = new Dictionary<CommonStepBase, float>();
         /// <summary>
         /// 任务显示控制器
         /// </summary>
@@ -190,6 +192,8 @@ namespace NorriVan.CommonStep
                 averageScore = Mathf.RoundToInt(100f / stepsList.Count * 1000) / 1000f;
                 for (int i = 0; i < stepsList.Count; i++)
                 {
+                    if (!autoScoreBackup.ContainsKey(stepsList[i]))
+                        autoScoreBackup.Add(stepsList[i], stepsList[i].fullScoreOfStep);
                     stepsList[i].SetFullScoreOfStep(averageScore);
                 }
             }
@@ -204,6 +208,8 @@ namespace NorriVan.CommonStep
                     // value.
                     if(stepsList[i].fullScoreOfStep == 0)
                     {
+                        if (!autoScoreBackup.ContainsKey(stepsList[i]))
+                            autoScoreBackup.Add(stepsList[i], 0);
                         stepsList[i].SetFullScoreOfStep(averageScore);
                     }
                 }
@@ -321,6 +327,7 @@ namespace NorriVan.CommonStep
                             if (xle.HasAttribute("fullScoreOfStep"))
                             {
                                 float _fullScoreOfStep = float.Parse(xle.GetAttribute("fullScoreOfStep"));
+                                autoScoreBackup.Remove(step);
                                 step.SetFullScoreOfStep(_fullScoreOfStep);
                             }
 
@@ -512,7 +519,12 @@ namespace NorriVan.CommonStep
             }
 
             // Scores are recomputed because the XML may have set new fullScoreOfStep values on
-            // some steps.
+            // some steps. Shares given earlier are undone first.
+            foreach (KeyValuePair<CommonStepBase, float> kv in autoScoreBackup)
+            {
+                kv.Key.SetFullScoreOfStep(kv.Value);
+            }
+            autoScoreBackup.Clear();
             InitializeStepScore();
 
         }
@@ -596,7 +608,7 @@ namespace NorriVan.CommonStep
                     trigger2DViewerRT.localEulerAngles = Vector3.zero;
                     trigger2DViewerRT.localPosition = new Vector3(0, 0, trigger2DViewerRT.localPosition.z);
                 }
-                else
+                else if (uiParent != null)
                 {
                     Canvas uiParentCanvas = uiParent.GetComponentInParent<Canvas>();
 

@@ -221,7 +221,7 @@ namespace NorriVan.CommonStep
                 rect.localEulerAngles = Vector3.zero;
                 rect.localPosition = new Vector3(0, 0, rect.localPosition.z);
             }
-            else
+            else if (uiParent != null)
             {
                 rect.position = rect.GetComponentInParent<Canvas>().transform.position;
                 rect.localScale = Vector3.one;

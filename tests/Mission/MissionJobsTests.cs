@@ -69,5 +69,16 @@ namespace NorriVan.Tests.Mission
                 "【阶段2】检验", "【2.1】判断颜色——【33.3(优)】本步操作合理。", "【电源开关】True（参考：True）；被系统自动设置为：True ；）；", "【颜色】蓝色（参考：蓝色）；颜色被操作为：蓝色 ；）；" }, ReportLines());
             Assert.Equal("100%", ViewerText("ReportScrollView/Viewport/Content/SummaryInfo/CompletionRate"));
         }
+
+        [Fact]
+        public void OverriddenStepScoreIsKeptAndTheOtherStepsShareTheRest()
+        {
+            // 配置给“接通电源”50 分：其余两步平分剩下的 50 分
+            OpenMission("Lab", "<customObjSrc><commonMissionSrc><stepGroup tranPath=\"StepGroupContent/Prepare\" groupName=\"准备\">"
+                + "<step tranPath=\"StepGroupContent/Prepare/Power\" fullScoreOfStep=\"50\"/></stepGroup></commonMissionSrc></customObjSrc>");
+            Assert.Equal(50f, Step<CommonStepBase>("Prepare/Power").GetFullScoreOfStep);
+            Assert.Equal(25f, Step<CommonStepBase>("Prepare/Beaker").GetFullScoreOfStep);
+            Assert.Equal(25f, Step<CommonStepBase>("Check/Quiz").GetFullScoreOfStep);
+        }
     }
 }
