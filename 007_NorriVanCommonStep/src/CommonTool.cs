@@ -20,7 +20,7 @@ namespace NorriVan.CommonStep
         {
             base.Awake();
 
-            if (!toolGrabWandLoaded)
+            if (!toolGrabWandLoaded || toolGrabWand == null)
             {
                 toolGrabWandLoaded = true;
                 // Resources.Load returns null when no "CommonToolWand" asset exists under a
@@ -111,7 +111,7 @@ namespace NorriVan.CommonStep
             {
                 if (curHand.IsMenuButtonUp())
                 {
-                    UnattachHand(curHand);
+                    UngrabTool();
                     // attachingTran is always null after UnattachHand, so the shared wand is
                     // always hidden on release.
                     if (attachingTran == null)
@@ -173,6 +173,11 @@ namespace NorriVan.CommonStep
             {
                 TipsWinManager.Instance?.ShowTips("工具已在手上，不必重复拾取。");
                 return;
+            }
+
+            if (curHand != null)
+            {
+                UngrabTool();
             }
 
             curHand = _hand;

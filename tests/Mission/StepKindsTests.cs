@@ -69,6 +69,49 @@ namespace NorriVan.Tests.Mission
         }
 
         [Fact]
+        public void ToolDisplayBodyReturnsOnRightClickAndTheWandOutlivesARestart()
+        {
+            string bundle = "<Prefab><GameObject name=\"Bench\"><Transform position=\"0,1.5,4\"/><Component type=\"NorriVan.CustomObj.CustomObjSrc\"/><Component type=\"NorriVan.CommonStep.CommonMissionSrc\"/>"
+                + "<GameObject name=\"Tongs\"><Transform position=\"0,1,0\" scale=\"0.3,0.3,0.3\"/><Component type=\"UnityEngine.BoxCollider\"/><Component type=\"NorriVan.CommonStep.CommonTool\"><Field name=\"attachingBodyGameObject\" ref=\"Bench/Body\"/></Component></GameObject>"
+                + "<GameObject name=\"Body\"><Transform position=\"1,1,0\"/></GameObject></GameObject></Prefab>";
+            OpenMission("Bench", bundle: bundle);
+            StartMission();
+
+            // 抓取时隐藏显示体，右键释放后显示体回来
+            ClickAt(Part("Tongs"));
+            Assert.False(Part("Body").gameObject.activeSelf);
+            Input.PressMouse(1); Engine.Step();
+            Input.ReleaseMouse(1); Engine.Step();
+            Assert.True(Part("Body").gameObject.activeSelf);
+
+            // 场景重建后再抓取：抓具重新生成并显示
+            Restart(Settings(""));
+            OpenMission("Bench", bundle: bundle);
+            StartMission();
+            ClickAt(Part("Tongs"));
+            Assert.True(GameObject.Find("CommonToolWand(Clone)") != null);
+        }
+
+        [Fact]
+        public void HoldConfirmedLateIsJudgedOnTheHoldAlone()
+        {
+            OpenMission("Kinds");
+            StartMission();
+            CommonBoolDatum pressed = new GameObject("Pressed").AddComponent<CommonBoolDatum>();
+            Part("Scene/Button").GetComponent<CommonHoldableTriggerForDuration>().triggerDatum = pressed;
+
+            // 只按住 0.5 秒（要求 1.5 秒），松开 2 秒后才在确认框点确定：等待确认的时间不算按住，数据为假，扣本步全分
+            Input.SetMousePosition(CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(Part("Scene/Button").position)); Engine.Step();
+            Input.PressMouse(0); Engine.StepSeconds(0.5f);
+            Input.ReleaseMouse(0); Engine.Step();
+            Engine.StepSeconds(2f);
+            Ok();
+            Respond();
+            Assert.True(Kind("Hold").IsFinished);
+            Assert.Equal(0f, Kind("Hold").GetScore);
+        }
+
+        [Fact]
         public void StepsWithoutAResponseBehaviourStillFinish()
         {
             OpenMission("Kinds");
@@ -90,25 +133,6 @@ namespace NorriVan.Tests.Mission
             Engine.Step();
             Assert.True(Kind("Chat").IsFinished);
             Assert.True(Object.FindObjectOfType<CommonChatTrigger>() == null);
-        }
-
-        [Fact]
-        public void HoldConfirmedLateIsJudgedOnTheHoldAlone()
-        {
-            OpenMission("Kinds");
-            StartMission();
-            CommonBoolDatum pressed = new GameObject("Pressed").AddComponent<CommonBoolDatum>();
-            Part("Scene/Button").GetComponent<CommonHoldableTriggerForDuration>().triggerDatum = pressed;
-
-            // 只按住 0.5 秒（要求 1.5 秒），松开 2 秒后才在确认框点确定：等待确认的时间不算按住，数据为假，扣本步全分
-            Input.SetMousePosition(CtrllerManager.instance.myCtrller.head.myMainCam.WorldToScreenPoint(Part("Scene/Button").position)); Engine.Step();
-            Input.PressMouse(0); Engine.StepSeconds(0.5f);
-            Input.ReleaseMouse(0); Engine.Step();
-            Engine.StepSeconds(2f);
-            Ok();
-            Respond();
-            Assert.True(Kind("Hold").IsFinished);
-            Assert.Equal(0f, Kind("Hold").GetScore);
         }
 
         [Fact]
