@@ -13,7 +13,7 @@ namespace NorriVan.CommonStep
         private RectTransform myRectTran;
         private CanvasGroup myCanvasGroup;
 
-        private void Start()
+        private void Awake()
         {
             myCanvasGroup = GetComponent<CanvasGroup>();
             myRectTran = transform.GetComponent<RectTransform>();
