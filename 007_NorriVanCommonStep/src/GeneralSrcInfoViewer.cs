@@ -161,6 +161,11 @@ namespace NorriVan.CommonStep
 
             if (haveTrackedObject)
             {
+                for (int i = 1; i < titleToggles.Length; i++)
+                {
+                    titleToggles[i].gameObject.SetActive(true);
+                }
+
                 InitializeTrackedInfo();
                 InitializeReportWin(canSubmitReport);
             }
@@ -239,9 +244,11 @@ namespace NorriVan.CommonStep
 
             UpdateMissionStatusUI();
 
-            // AddListener runs on every call, so loading this panel again adds the same listeners
+            // The same listeners are removed first, so loading this panel again does not add them
             // a second time.
+            startBtn.onClick.RemoveListener(StartOrContinueMission);
             startBtn.onClick.AddListener(StartOrContinueMission);
+            exitBtn.onClick.RemoveListener(GeneralSourceViewAPI.Instance.ExitCurFocusTFSrcCell);
             exitBtn.onClick.AddListener(GeneralSourceViewAPI.Instance.ExitCurFocusTFSrcCell);
         }
 
@@ -255,6 +262,7 @@ namespace NorriVan.CommonStep
         {
             if (haveTrackedObject)
             {
+                progressSlider.transform.parent.gameObject.SetActive(true);
                 progressSlider.value = srcInfo.ProgressValue;
                 progressText.text = srcInfo.HaveFinishedStepsCount.ToString() + "/" +
                                     srcInfo.TrackedObjectsCount.ToString();
@@ -381,6 +389,10 @@ namespace NorriVan.CommonStep
             IReport iReport = GetComponentInParent<IReport>();
             if (iReport != null)
             {
+                downloadReportBtn?.onClick.RemoveAllListeners();
+                submitDataBtn?.onClick.RemoveAllListeners();
+                submitToSmartBtn?.onClick.RemoveAllListeners();
+                submitToILabxBtn?.onClick.RemoveAllListeners();
                 downloadReportBtn?.onClick.AddListener(() =>
                 {
                     // Buttons are disabled while a download runs and re-enabled by the completion
