@@ -469,7 +469,7 @@ namespace NorriVan.CommonStep
             // Overtime ratio is seconds beyond the expected time divided by the expected time,
             // clamped to 0..1 and halved; expecting 10 s and taking 15 s gives 0.25, deducting a
             // quarter of the full score, and at most half is ever lost.
-            float tempT = Mathf.Clamp((float)((GeneralUtility.GetLongTimeStamp() - MyCommonMissionSrc.startStampNextStep) / 1000 - expectTime) / expectTime, 0, 1f) * 0.5f;
+            float tempT = MyCommonMissionSrc.startStampNextStep > 0 ? Mathf.Clamp((float)((GeneralUtility.GetLongTimeStamp() - MyCommonMissionSrc.startStampNextStep) / 1000 - expectTime) / expectTime, 0, 1f) * 0.5f : 0;
             if (tempT > 0)
             {
                 scoreOfStep = scoreOfStep - fullScoreOfStep * tempT;

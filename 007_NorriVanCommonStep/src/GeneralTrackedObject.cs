@@ -167,7 +167,7 @@ namespace NorriVan.CommonStep
         {
             // Overrun ratio: e.g. expectTime 20 s and 30 s taken gives (30-20)/20 = 0.5; it is
             // clamped to 0..1 and halved to 0.25, so at most half the full score is lost.
-            float rate = (float)((GeneralUtility.GetLongTimeStamp() - MyGeneralSrcInfo.startStampNextStep) / 1000 - expectTime) / expectTime;
+            float rate = MyGeneralSrcInfo.startStampNextStep > 0 ? (float)((GeneralUtility.GetLongTimeStamp() - MyGeneralSrcInfo.startStampNextStep) / 1000 - expectTime) / expectTime : 0;
             rate = Mathf.Clamp(rate, 0, 1);
             rate = rate * 0.5f;
             if (rate > 0)

@@ -54,6 +54,21 @@ namespace NorriVan.Tests.Mission
         }
 
         [Fact]
+        public void TimedStepDoneBeforeStartLosesNoTimeScore()
+        {
+            OpenFootprint("<Prefab><GameObject name=\"Tour\"><Transform position=\"0,1.5,4\"/><Component type=\"NorriVan.CustomObj.CustomObjSrc\"/><Component type=\"" + T + "GeneralSrcInfo\"/>"
+                + "<GameObject name=\"Pump\"><Transform position=\"-1,1,0\" scale=\"0.3,0.3,0.3\"/><Component type=\"UnityEngine.BoxCollider\"/><Component type=\"GeneralCtrller.GeneralEventActor\"/>"
+                + "<Component type=\"" + T + "GeneralTrackedActor\"><Field name=\"targetActor\" ref=\"Tour/Pump\"/><Field name=\"expectTime\" value=\"20\"/></Component></GameObject></GameObject></Prefab>", "<customObjSrc/>");
+            GeneralTrackedObject pump = GameObject.Find("Tour(Clone)/Pump").GetComponent<GeneralTrackedObject>();
+
+            // 还没有计时起点（未点开始）就完成限时步骤：不按超时扣分
+            ClickAt(pump.transform);
+            Engine.StepSeconds(0.4f);
+            Assert.True(pump.IsFinished);
+            Assert.Equal(pump.GetFullScoreOfStep, pump.GetScore);
+        }
+
+        [Fact]
         public void PartClassesMoveTheirObjectsAndScoreFromTheMissionData()
         {
             string Go(string name, string inner = "") => "<GameObject name=\"" + name + "\">" + inner + "</GameObject>";
