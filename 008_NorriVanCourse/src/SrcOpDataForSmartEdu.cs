@@ -168,14 +168,15 @@
                 }
                 else //整个资源的数据
                 {
-                    // maxScore is always 100 here, and description carries title unchanged.
-                    rtnString = "&trainingId=" + opData.originId
+                    // maxScore is always 100 here, and description carries the title; text values are
+                    // URL-encoded, as the receiver decodes the parameters as a form.
+                    rtnString = "&trainingId=" + Uri.EscapeDataString(opData.originId ?? "")
                         + "&timeStamp=" + (opData.endTime).ToString()
-                        + "&startTime=" + ConvertTimestampToISO8601(opData.startTime)
-                        + "&endTime=" + ConvertTimestampToISO8601(opData.endTime)
+                        + "&startTime=" + Uri.EscapeDataString(ConvertTimestampToISO8601(opData.startTime))
+                        + "&endTime=" + Uri.EscapeDataString(ConvertTimestampToISO8601(opData.endTime))
                         + "&isEnd=" + (opData.status == 1 ? 1 : 0).ToString()
                         + "&isSuccess=" + (opData.status == 1 ? 1 : 0).ToString()
-                        + "&description=" + opData.title
+                        + "&description=" + Uri.EscapeDataString(opData.title ?? "")
                         + "&maxScore=" + (100).ToString()
                         + "&score=" + (opData.score).ToString()
                     ;

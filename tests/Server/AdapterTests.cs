@@ -70,6 +70,19 @@ namespace NorriVan.Tests.Server
         }
 
         [Fact]
+        public void SmartEduParametersKeepTheirValuesWhenTheReceiverDecodesThem()
+        {
+            NorriVan.Course.SrcOpData opData = new NorriVan.Course.SrcOpData { originId = "S+1", title = "酸&碱 pH=7", startTime = 0, endTime = 1000, status = 1, score = 80 };
+            string data = new GameObject("Src").AddComponent<NorriVan.Course.SrcOpDataTransferForSmartEdu>().TransformDataToHTTPPostPara(opData, 0);
+            // 平台替身按表单参数解码（HttpUtility.ParseQueryString）
+            var sent = System.Web.HttpUtility.ParseQueryString(data.TrimStart('&'));
+            Assert.Equal("S+1", sent["trainingId"]);
+            Assert.Equal("酸&碱 pH=7", sent["description"]);
+            Assert.Equal("1970-01-01T08:00:00+08:00", sent["startTime"]);
+            Assert.Equal("80", sent["score"]);
+        }
+
+        [Fact]
         public void FailureCodesTakeTheAdaptersText()
         {
             Restart(Settings("<ExtServerRequestUrlRoot id=\"ilabx\">" + server.url + "ilabx</ExtServerRequestUrlRoot>"));
