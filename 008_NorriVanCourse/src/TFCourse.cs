@@ -119,7 +119,9 @@ namespace NorriVan.Course{
 			XmlNodeList tagsNodeList = courseXe.SelectNodes ("tags/tag");
 			// Tags are added only when none exist yet, so reloading the same XML does not
 			// duplicate them.
-			if (tags == null || tags.Count == 0) {
+			if (tags == null)
+				tags = new List<string> ();
+			if (tags.Count == 0) {
 				if (tagsNodeList != null && tagsNodeList.Count != 0) {
 					for(int i=0,count = tagsNodeList.Count ; i<count ; i++){
 						tags.Add (tagsNodeList [i].InnerText);
