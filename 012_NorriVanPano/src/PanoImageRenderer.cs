@@ -10,6 +10,7 @@ namespace NorriVan.Pano
     public class PanoImageRenderer : MonoBehaviour
     {
         public Renderer targetRenderer;
+        private Texture2D loadedTexture;
 
         /// <summary>
         /// Coroutine: loads a panorama texture and applies it to the renderer. Exactly one of
@@ -21,7 +22,14 @@ namespace NorriVan.Pano
             Debug.Log("RenderImage:" + fullPath);
             // The screen is shown before the download, so it stays visible even if the request
             // fails.
-            targetRenderer.gameObject.SetActive(true);
+            if (targetRenderer == null)
+            {
+                targetRenderer = GetComponent<Renderer>();
+            }
+            if (targetRenderer != null)
+            {
+                targetRenderer.gameObject.SetActive(true);
+            }
             using (UnityWebRequest www = UnityWebRequestTexture.GetTexture(fullPath))
             {
                 yield return www.SendWebRequest();
@@ -35,6 +43,11 @@ namespace NorriVan.Pano
                     }
                     if (targetRenderer != null)
                     {
+                        if (loadedTexture != null)
+                        {
+                            Destroy(loadedTexture);
+                        }
+                        loadedTexture = wwwTexture;
                         targetRenderer.material.mainTexture = wwwTexture;
                     }
                     doneAction?.Invoke();
