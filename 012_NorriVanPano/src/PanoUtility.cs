@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -333,9 +334,8 @@ namespace NorriVan.Pano
             string[] strs = str.Split(',');
             if (strs.Length == 3)
             {
-                // float.Parse uses the current culture, so "1.5" may fail where the decimal
-                // separator is a comma.
-                return new Vector3(float.Parse(strs[0]), float.Parse(strs[1]), float.Parse(strs[2]));
+                // float.Parse uses the invariant culture, so "1.5" parses the same on every device.
+                return new Vector3(float.Parse(strs[0], CultureInfo.InvariantCulture), float.Parse(strs[1], CultureInfo.InvariantCulture), float.Parse(strs[2], CultureInfo.InvariantCulture));
             }
             return Vector3.zero;
         }
@@ -347,7 +347,7 @@ namespace NorriVan.Pano
             string[] strs = str.Split(',');
             if (strs.Length == 3)
             {
-                return new Vector3(float.Parse(strs[0]), float.Parse(strs[1]), float.Parse(strs[2]));
+                return new Vector3(float.Parse(strs[0], CultureInfo.InvariantCulture), float.Parse(strs[1], CultureInfo.InvariantCulture), float.Parse(strs[2], CultureInfo.InvariantCulture));
             }
             return defaultValue;
         }
