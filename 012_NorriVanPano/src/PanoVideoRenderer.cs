@@ -60,6 +60,11 @@ namespace NorriVan.Pano
             {
                 targetRenderer.gameObject.SetActive(true);
                 mediaPlayer.OpenMedia(MediaPathType.AbsolutePathOrURL, url, true); // 加载并自动开始播放直播
+                if (fadeCoroutineOut != null)
+                {
+                    StopCoroutine(fadeCoroutineOut);
+                }
+                StartFadeIn();
                 // The texture is taken right after opening, before ReadyToPlay fires, so it may
                 // not yet be the final stream texture.
                 targetRenderer.material.mainTexture = mediaPlayer.TextureProducer.GetTexture();
@@ -80,6 +85,11 @@ namespace NorriVan.Pano
             {
                 targetRenderer.gameObject.SetActive(true);
                 mediaPlayer.OpenMedia(MediaPathType.AbsolutePathOrURL, fullPath, true); // 加载并自动开始播放
+                if (fadeCoroutineOut != null)
+                {
+                    StopCoroutine(fadeCoroutineOut);
+                }
+                StartFadeIn();
                 playController.ShowController(); // 显示播放控制按钮
                 doneAction?.Invoke();
             }

@@ -66,6 +66,7 @@ namespace NorriVan.Tests.InterAniPano
         static GameObject Model => Engine.SceneRoots().FirstOrDefault(r => r.name == "Pump(Clone)");
         static Transform NodeRow(string name) => Find(Main + "/NodesViewer/Groups").GetComponentsInChildren<Button>(true).First(b => b.transform.Find("NamePanel/Text") != null && b.transform.Find("NamePanel/Text").GetComponent<Text>().text == name).transform;
         static void ClickObj(Component c) { UnityEngine.EventSystems.ExecuteEvents.Execute(c.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler); Engine.Step(); }
+        static float VideoAlpha => Find("[BaseManager]/PanoSourcePlayer/ScreenPivot/VideoScreen").GetComponent<Renderer>().material.color.a;
         static string IntroTexts => string.Join("|", Find(Intro + "/Content").GetComponentsInChildren<Text>().Select(t => t.text));
 
         /// <summary>The press of the controller's hand on a hotspot (Hand.cs gives its func-button press to the hovered actor).</summary>
@@ -176,6 +177,11 @@ namespace NorriVan.Tests.InterAniPano
             Until(() => Find("[BaseManager]/PanoSourcePlayer/ScreenPivot/ImageScreen").GetComponent<Renderer>().material.mainTexture != null);
             Assert.Equal(3, ((Texture2D)Find("[BaseManager]/PanoSourcePlayer/ScreenPivot/ImageScreen").GetComponent<Renderer>().material.mainTexture).width);
             Click(Cell + "/ExitBtn");
+            Texture first = Find("[BaseManager]/PanoSourcePlayer/ScreenPivot/ImageScreen").GetComponent<Renderer>().material.mainTexture;
+            Open(WritePng("other.png"));
+            Until(() => Find("[BaseManager]/PanoSourcePlayer/ScreenPivot/ImageScreen").GetComponent<Renderer>().material.mainTexture != first);
+            Engine.Step(); Assert.True(first == null);                        // 换图后上一张下载的贴图已销毁
+            Click(Cell + "/ExitBtn");
 
             string video = Write("v.mp4", "");
             Open(video);
@@ -187,10 +193,18 @@ namespace NorriVan.Tests.InterAniPano
             Click(Bar + "/PlayBtn"); Assert.True(mp.Control.IsPlaying());
             Click(Bar + "/MuteBtn"); Assert.True(mp.Control.IsMuted());
             Click(Bar + "/StopBtn"); Assert.False(mp.Control.IsPlaying());
+            Engine.StepSeconds(1); Assert.Equal(0f, VideoAlpha);                 // 停止后画面淡出
+            Click(Cell + "/ExitBtn");
+
+            Open(video);                                                       // 停止后再打开的视频淡入可见
+            Until(() => mp.Control.IsPlaying());
+            Assert.Equal(1f, VideoAlpha);
+            Click(Bar + "/StopBtn"); Engine.StepSeconds(1);
             Click(Cell + "/ExitBtn");
 
             Open("rtmp://127.0.0.1/live/demo");
             Until(() => mp.Control.IsPlaying());
+            Assert.Equal(1f, VideoAlpha);                                      // 直播流同样淡入
             Click(Cell + "/ExitBtn");
 
             Open(WriteTour("a"));
