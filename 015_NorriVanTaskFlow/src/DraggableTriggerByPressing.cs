@@ -80,7 +80,7 @@ public class DraggableTriggerByPressing : DraggableTrigger {
         base.OnExecuteTrigger();
         if ((triggerDatum != null)&&!triggered) {
             if ((triggerDatum) is TaskBoolDatum) {
-                ((TaskBoolDatum) triggerDatum).SetRightValue();
+                ((TaskBoolDatum) triggerDatum).SetValue(pressingDuration >= targetPressingDuration ? "true" : "false");
             } else if ((triggerDatum) is TaskIntDatum) {
                 ((TaskIntDatum) triggerDatum).SetValue(((int)pressingDuration).ToString(),false);
             } else if ((triggerDatum) is TaskFloatDatum) {
