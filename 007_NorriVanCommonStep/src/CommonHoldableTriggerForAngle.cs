@@ -120,8 +120,8 @@ namespace NorriVan.CommonStep
                     {
                         // The angle is rounded to whole steps. For example, with step 5 and 12
                         // degrees built up, the dial turns 10 and keeps 2. A step that would leave
-                        // the angle limits is cut off at the limit, and the cut part stays in the
-                        // leftover.
+                        // the angle limits is cut off at the limit, and the cut part is dropped
+                        // from the leftover.
                         var snapingAngle = Mathf.RoundToInt(offsetAngleTemp / snapingAngleValue) * snapingAngleValue;
                         var usefullAngleSum = totalOffsetAngle + snapingAngle;
                         if (usefullAngleSum < limitAngleMinMaxAroundNormal.x)
@@ -133,7 +133,7 @@ namespace NorriVan.CommonStep
                             snapingAngle = limitAngleMinMaxAroundNormal.y - totalOffsetAngle;
                         }
 
-                        offsetAngleTemp -= snapingAngle;
+                        offsetAngleTemp -= usefullAngleSum - totalOffsetAngle;
                         this.transform.Rotate(this.transform.InverseTransformDirection(-constraintQuadTransform.forward), snapingAngle);
 
                         totalOffsetAngle += snapingAngle;

@@ -148,8 +148,8 @@ namespace NorriVan.TaskFlow
                     }
 
 
-                    offsetAngleTemp -= totalRotatedAngle;
-                    transform.Rotate(-constraintQuadTransform.forward, totalRotatedAngle);
+                    offsetAngleTemp -= tempTotalOffsetAngle - totalOffsetAngle;
+                    transform.Rotate(-constraintQuadTransform.forward, totalRotatedAngle, Space.World);
 
                     totalOffsetAngle += totalRotatedAngle;
 
@@ -295,7 +295,7 @@ namespace NorriVan.TaskFlow
             // Turns by half the angle span relative to the current angle, not to an absolute
             // target. It reaches the midpoint only if the part starts at the lower limit, and it
             // uses constraintQuadTransform without a null check.
-            transform.Rotate(-constraintQuadTransform.forward, totalRotatedAngle);
+            transform.Rotate(-constraintQuadTransform.forward, totalRotatedAngle, Space.World);
 
             totalOffsetAngle += totalRotatedAngle;
 
