@@ -200,8 +200,8 @@ namespace NorriVan.CommonStep
             {
                 if(triggerDatumX!=null||triggerDatumY!=null)
                 {
-                    // Either axis being right is enough to take the right-value branch.
-                    if((triggerDatumX != null && triggerDatumX.IsRight())|| (triggerDatumY != null && triggerDatumY.IsRight()))
+                    // Every assigned axis must be right to take the right-value branch.
+                    if((triggerDatumX == null || triggerDatumX.IsRight())&& (triggerDatumY == null || triggerDatumY.IsRight()))
                     {
                         if (autoFinishWhenDatumGetRight)
                         {

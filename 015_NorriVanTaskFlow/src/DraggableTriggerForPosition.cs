@@ -122,12 +122,13 @@ namespace NorriVan.TaskFlow
                 float maxY = Mathf.Max(limitYMinMaxOnConstraintPlane.x, limitYMinMaxOnConstraintPlane.y) / constraintQuadTransform.localScale.y;
                 if (worldOffsetPos.y < minY) worldOffsetPos = new Vector3(worldOffsetPos.x, minY, 0);
                 if (worldOffsetPos.y > maxY) worldOffsetPos = new Vector3(worldOffsetPos.x, maxY, 0);
+                worldOffsetPos = new Vector3(worldOffsetPos.x * constraintQuadTransform.localScale.x, worldOffsetPos.y * constraintQuadTransform.localScale.y, 0);
 
                 if (snapingValue > 0)
                 {
                     // Snapping is anchored at the start value, not at zero. Example: start 0.05
-                    // and step 0.1 turn 0.23 into 0.25. The snapped value is used unscaled, but
-                    // the clamps above were divided by scale, so both agree only at scale 1.
+                    // and step 0.1 turn 0.23 into 0.25. The snapped value is in the same units as
+                    // the limits and is divided by scale again when written back.
                     offsetXTempFromPivot = limitXMinMaxOnConstraintPlane.x + Mathf.RoundToInt((worldOffsetPos.x - limitXMinMaxOnConstraintPlane.x) / snapingValue) * snapingValue;
                     offsetYTempFromPivot = limitYMinMaxOnConstraintPlane.x + Mathf.RoundToInt((worldOffsetPos.y - limitYMinMaxOnConstraintPlane.x) / snapingValue) * snapingValue; ;
                 }
@@ -139,7 +140,7 @@ namespace NorriVan.TaskFlow
 
                 // The local Z offset is dropped, which puts the part on the quad's own plane and
                 // not on the grab-depth pivot plane.
-                worldOffsetPos = new Vector3(offsetXTempFromPivot, offsetYTempFromPivot, 0);
+                worldOffsetPos = new Vector3(offsetXTempFromPivot / constraintQuadTransform.localScale.x, offsetYTempFromPivot / constraintQuadTransform.localScale.y, 0);
                 transform.position = constraintQuadTransform.TransformPoint(worldOffsetPos);
                 if (distributionType == DistributionType.Exponential10)
                 {
@@ -200,7 +201,7 @@ namespace NorriVan.TaskFlow
                 if (triggerDatumX != null || triggerDatumY != null)
                 {
                     // 如果自动结束开关打开并且数据正确，则直接执行下一步
-                    if ((triggerDatumX != null && triggerDatumX.IsRight()) || (triggerDatumY != null && triggerDatumY.IsRight()))
+                    if ((triggerDatumX == null || triggerDatumX.IsRight()) && (triggerDatumY == null || triggerDatumY.IsRight()))
                     {
                         if (autoFinishWhenDatumGetRight)
                         {
