@@ -26,7 +26,7 @@ namespace NorriVan.TaskFlow
             get
             {
                 // The index comes from the last IsInTargetStep call; out of its steps (-1) the
-                // trigger's first target step is meant, so an out-of-step use is charged there.
+                // trigger's first target step is meant.
                 return targetSteps[Mathf.Max(curStepNumInList, 0)];
             }
         }
@@ -276,7 +276,11 @@ namespace NorriVan.TaskFlow
                 SoundManager.Instance?.PlaySimpleErrorAudioClip();
                 // Deducts a quarter of the step score. The message shows that quarter to one
                 // decimal, for example 3 for a full score of 12.
-                targetStep.MinusOperateScoreOfStepByRatio(0.25f, "当前步骤不应该做此操作，扣除该步骤内" + (Mathf.RoundToInt((targetStep.fullScoreOfStep / 4) * 10) / 10f) + "分，该步骤共" + targetStep.GetFullScoreOfStep+ "分");
+                var curStep = (myTaskFlowSrc != null && myTaskFlowSrc.CurTask != null) ? myTaskFlowSrc.CurTask.CurStep : null;
+                if (curStep != null)
+                {
+                    curStep.MinusOperateScoreOfStepByRatio(0.25f, "当前步骤不应该做此操作，扣除该步骤内" + (Mathf.RoundToInt((curStep.fullScoreOfStep / 4) * 10) / 10f) + "分，该步骤共" + curStep.GetFullScoreOfStep+ "分");
+                }
                 return false;
             }
 

@@ -164,7 +164,6 @@ namespace NorriVan.Tests.TaskFlow
         public void TipsCostAQuarterAutoExecuteAllAndAnOutOfStepUseAQuarter()
         {
             Open();
-            ClickObject("Switch");
             Start();
             // 提交按钮只对需手动切换的步骤开放；本流程的步骤都由触发器自行完成
             Assert.False(Find(Viewer + "/FunctionBtns/SubmitBtn").GetComponent<Button>().interactable);
@@ -173,13 +172,16 @@ namespace NorriVan.Tests.TaskFlow
             ClickObject("Switch");
             Engine.StepSeconds(0.7f);
             TFStep step1 = Step("Task1", "Step1");
-            Assert.Equal(0.5f, step1.percentScoreOfStepPercent, 2);
-            Assert.Contains("(差)", step1.srcOpStep.evaluation);
-            Assert.Contains("当前步骤不应该做此操作", step1.srcOpStep.scoringModel);
+            Assert.Equal(0.75f, step1.percentScoreOfStepPercent, 2);
+            // 开关只属第一步：到第二步再点，扣的是当前的第二步
+            ClickObject("Switch");
+            TFStep step2 = Step("Task1", "Step2");
+            Assert.Contains("当前步骤不应该做此操作", step2.srcOpStep.scoringModel);
+            Assert.DoesNotContain("当前步骤不应该做此操作", step1.srcOpStep.scoringModel);
 
             Click(Viewer + "/FunctionBtns/AutoExecuteBtn", 5);
-            TFStep step2 = Step("Task1", "Step2");
             Assert.Equal(0f, step2.percentScoreOfStepPercent);
+            Assert.Contains("(差)", step2.srcOpStep.evaluation);
             Assert.True(Find(Viewer + "/2DChoosingWinPrefab(Clone)") != null);
         }
 
