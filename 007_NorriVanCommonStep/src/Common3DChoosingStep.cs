@@ -85,7 +85,7 @@ namespace NorriVan.CommonStep
                 {
                     if (!viewerWillBeInRefTranAllways)
                     {
-                        if (CtrllerManager.instance != null &&
+                        if (CtrllerManager.instance == null ||
                             (CtrllerManager.instance.screenType == ScreenType.System3DHMD ||
                         CtrllerManager.instance.screenType == ScreenType.PC3DKeyboard0 ||
                         CtrllerManager.instance.screenType == ScreenType.PC3DKeyboard1))
@@ -99,8 +99,8 @@ namespace NorriVan.CommonStep
                             tran.position = CtrllerManager.instance.myCtrller.head.transform.TransformPoint(new Vector3(0, -0.15f, 0.5f));
                             return;
                         }
-                        // Assumes CtrllerManager.instance exists when no reference transform is
-                        // used in the other modes.
+                        // CtrllerManager.instance is not null here: without it the options stay
+                        // at the reference transform.
                         tran.eulerAngles = CtrllerManager.instance.myCtrller.head.transform.eulerAngles;
                         tran.position = CtrllerManager.instance.myCtrller.head.transform.TransformPoint(new Vector3(0, 0f, 0.5f));
                         return;
@@ -180,7 +180,7 @@ namespace NorriVan.CommonStep
                 {
                   
 
-                    if (CtrllerManager.instance != null &&
+                    if (CtrllerManager.instance == null ||
                         (CtrllerManager.instance.screenType == ScreenType.System3DHMD ||
                         CtrllerManager.instance.screenType == ScreenType.PC3DKeyboard0 ||
                         CtrllerManager.instance.screenType == ScreenType.PC3DKeyboard1))

@@ -90,13 +90,12 @@ namespace NorriVan.TaskFlow
                 if (choosing3DStepViewerRefTran != null)
                 {
                     if (!viewerWillBeInRefTranAllways
-                      && (CtrllerManager.instance == null
-                   || (CtrllerManager.instance.screenType != ScreenType.键鼠
+                      && (CtrllerManager.instance != null
+                   && (CtrllerManager.instance.screenType != ScreenType.键鼠
                    && CtrllerManager.instance.screenType != ScreenType.混合
                    && CtrllerManager.instance.screenType != ScreenType.手柄)))
                     {
-                        // This branch is also reached when CtrllerManager.instance is null, so the
-                        // instance is dereferenced here without a check.
+                        // This branch is reached only when CtrllerManager.instance is not null.
                         tran.eulerAngles = CtrllerManager.instance.myCtrller.head.transform.eulerAngles;
 
                         if (CtrllerManager.instance.screenType == ScreenType.立体)
@@ -141,8 +140,8 @@ namespace NorriVan.TaskFlow
                     tran.eulerAngles = choosing3DStepViewerRefTran.eulerAngles;
                     tran.position = choosing3DStepViewerRefTran.position;
                 }
-                else if (CtrllerManager.instance != null
-                    && (CtrllerManager.instance.screenType == ScreenType.键鼠
+                else if (CtrllerManager.instance == null
+                    || (CtrllerManager.instance.screenType == ScreenType.键鼠
                 || CtrllerManager.instance.screenType == ScreenType.混合
                 || CtrllerManager.instance.screenType == ScreenType.手柄))
                 {
