@@ -24,8 +24,10 @@ namespace NorriVan.CommonStep
         bool minMaxIsEffect = false;
         [Header("原始数据与目标坐标值变化的对应关系，支持线性和对数分布")]
         public DistributionType distributionType;
+        Vector3 initialLocalEuler;          //初始本地欧拉角，X轴驱动时保持其余两轴不变
         void Awake()
         {
+            initialLocalEuler = transform.localEulerAngles;
             AreaIsEffective();
             if (minMaxIsEffect)//总区间有效
             {
@@ -103,9 +105,9 @@ namespace NorriVan.CommonStep
             switch (refAxis)
             {
                 case AxisType.X:
-                    // Reading back localEulerAngles can return different but equivalent angles, so
-                    // the other two axes may jump in value while keeping the same rotation.
-                    transform.localEulerAngles = new Vector3(angle, transform.localEulerAngles.y, transform.localEulerAngles.z);
+                    // The other two axes keep the values captured in Awake, since reading back
+                    // localEulerAngles can return different but equivalent angles.
+                    transform.localEulerAngles = new Vector3(angle, initialLocalEuler.y, initialLocalEuler.z);
                     break;
                 case AxisType.Y:
                     transform.localEulerAngles = new Vector3(transform.localEulerAngles.x, angle, transform.localEulerAngles.z);

@@ -29,8 +29,10 @@ namespace NorriVan.TaskFlow
 
         [Header("原始数据与目标坐标值变化的对应关系，支持线性和对数分布")]
         public DistributionType distributionType;
+        Vector3 initialLocalEuler;          //初始本地欧拉角，X轴驱动时保持其余两轴不变
         void Awake()
         {
+            initialLocalEuler = transform.localEulerAngles;
             // Validation must run before distributeK is computed so the division below never uses
             // an equal-ended range.
             AreaIsEffective();
@@ -128,9 +130,9 @@ namespace NorriVan.TaskFlow
             switch (refAxis)
             {
                 case AxisType.X:
-                    // Only the chosen axis changes; the other two are read back from
-                    // localEulerAngles, which Unity may report in a normalized form.
-                    transform.localEulerAngles = new Vector3(degree, transform.localEulerAngles.y, transform.localEulerAngles.z);
+                    // Only the chosen axis changes; the other two keep the values captured in
+                    // Awake, since localEulerAngles may be reported in a normalized form.
+                    transform.localEulerAngles = new Vector3(degree, initialLocalEuler.y, initialLocalEuler.z);
                     break;
 
                 case AxisType.Y:

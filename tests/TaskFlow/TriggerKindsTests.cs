@@ -36,6 +36,24 @@ namespace NorriVan.Tests.TaskFlow
 
         private static void Confirm(string trigger, int frames = 3) => Click("Kinds/Canvas/" + trigger + "/Btn", frames);
 
+        /// <summary>逐个确认五个界面触发器，再用自动完成跳过前 n 个三维步骤</summary>
+        private void SkipTo(int autoSteps)
+        {
+            OpenKinds();
+            foreach (string ui in new[] { "BtnTrigger", "SliderTrigger", "ToggleTrigger", "DropTrigger", "InputTrigger" }) Confirm(ui);
+            for (int i = 0; i < autoSteps; i++)
+            {
+                Click(Viewer + "/FunctionBtns/AutoExecuteBtn", 5);
+                Until(() => Src.HaveFinishedStepsCount == 6 + i);
+            }
+        }
+
+        /// <summary>在表盘（中心 (1,0,0)、半径 0.3）上按角度 a（自上方顺时针）逐个移动</summary>
+        private static void TurnDial(params int[] angles)
+        {
+            foreach (int a in angles) Move(new Vector3(1 + 0.3f * Mathf.Sin(a * Mathf.Deg2Rad), 0.3f * Mathf.Cos(a * Mathf.Deg2Rad), 0));
+        }
+
         /// <summary>Runs flow F1's button trigger, then submits its report from the mission window and waits until the data server holds its operation data under ext.</summary>
         private void SubmitReportOfF1(string ext)
         {
@@ -225,6 +243,67 @@ namespace NorriVan.Tests.TaskFlow
             Assert.Equal(new[] { true, true, true, true, true }, new[] { "Picked", "KnobOn", "Pressed", "Plugged", "Held" }.Select(d => Datum<TaskBoolDatum>(d).value).ToArray());
             Assert.InRange(Datum<TaskFloatDatum>("Angle").value, 9f, 10f);
             Assert.InRange(Datum<TaskFloatDatum>("Position").value, 4f, 6f);
+        }
+
+        [Fact]
+        public void AShortPressConfirmedInTheDialogCostsTheStepAndIsCorrected()
+        {
+            SkipTo(3);
+            Move(Obj("Press").position); Press(true);
+            Engine.StepSeconds(0.3f);
+            Press(false);
+            Assert.False(Datum<TaskBoolDatum>("Pressed").value);
+            Click("[BaseManager]/CanvasesManager/DesktopCanvas/MsgWin/MsgPanel/OkBtn");
+            Engine.StepSeconds(0.7f);
+            Assert.Equal(0f, Step("Press").percentScoreOfStepPercent, 1);
+            Assert.True(Datum<TaskBoolDatum>("Pressed").value);
+        }
+
+        [Fact]
+        public void TurningPastTheAngleLimitThenBackTurnsBackAtOnce()
+        {
+            SkipTo(4);
+            // 顺时针转过 90° 的上限直到 180°，再往回转 45°：表盘立即回到 45° → 5
+            Move(new Vector3(1, 0.3f, 0)); Press(true);
+            TurnDial(15, 30, 45, 60, 75, 90, 105, 120, 135, 150, 165, 180);
+            Assert.Equal(10f, Datum<TaskFloatDatum>("Angle").value, 1);
+            TurnDial(165, 150, 135);
+            Assert.InRange(Datum<TaskFloatDatum>("Angle").value, 4.5f, 5.5f);
+            Press(false);
+        }
+
+        [Fact]
+        public void ASlideOnAScaledConstraintPlaneKeepsItsLimitsAndDatum()
+        {
+            string gtf = Path.Combine(flowDir, "Kinds.gtf");
+            File.WriteAllText(gtf, File.ReadAllText(gtf).Replace("<GameObject name=\"SlideQuad\"><Transform position=\"2.5,0,0\"/>", "<GameObject name=\"SlideQuad\"><Transform position=\"2.5,0,0\" scale=\"2,2,1\"/>"));
+            SkipTo(5);
+            // 限位 0–1 按平面的世界长度计：向右滑 0.5 → 5，物体停在 x=3；再向右拖远也停在 1 → 10
+            Move(Obj("Slide").position); Press(true);
+            Move(new Vector3(2.75f, 0, 0)); Move(new Vector3(3f, 0, 0));
+            Assert.Equal(5f, Datum<TaskFloatDatum>("Position").value, 1);
+            Assert.Equal(3f, Obj("Slide").position.x, 2);
+            Move(new Vector3(4.5f, 0, 0));
+            Assert.Equal(10f, Datum<TaskFloatDatum>("Position").value, 1);
+            Assert.Equal(3.5f, Obj("Slide").position.x, 2);
+            Move(new Vector3(3f, 0, 0));
+            Press(false);
+            Engine.StepSeconds(0.7f);
+            Assert.Equal(1f, Step("Position").percentScoreOfStepPercent);
+        }
+
+        [Fact]
+        public void AnXAxisAngleDrivePastNinetyDegreesHoldsItsPose()
+        {
+            string gtf = Path.Combine(flowDir, "Kinds.gtf");
+            File.WriteAllText(gtf, File.ReadAllText(gtf).Replace("<Field name=\"refAxis\" value=\"Z\"/><Field name=\"datumMinMax\" value=\"0,10\"/><Field name=\"targetMinMax\" value=\"0,90\"/>", "<Field name=\"refAxis\" value=\"X\"/><Field name=\"datumMinMax\" value=\"0,10\"/><Field name=\"targetMinMax\" value=\"0,180\"/>"));
+            Open("Kinds.gtf");
+            Datum<TaskFloatDatum>("Angle").SetValue("7");
+            for (int i = 0; i < 2; i++)
+            {
+                Engine.Step();
+                Assert.True(Quaternion.Angle(Quaternion.Euler(126, 0, 0), Obj("Needle").localRotation) < 0.1f, Obj("Needle").localEulerAngles.ToString());
+            }
         }
     }
 }
