@@ -1,74 +1,119 @@
+using System;
+using System.Collections.Generic;
+using DG.DOTweenComponent;
+using UIFrame;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
-using NorriVan.Course;
-using GeneralCtrller;
 
 namespace NorriVan.CustomScene
 {
-    /// <summary>
-    /// 直角教程界面呈现使用，挂接在UICell上的脚本，
-    /// 获取课程数据，显示标题，准备体验效果
-    /// </summary>
-    public class TFCustomSceneUICell : MonoBehaviour ,ITFCrsUICell
+    public class TFCustomSceneUICell : NorriVan.Course.BaseSourceUICell
     {
-        /// <summary>
-        /// 课程名字获取控件
-        /// </summary>
-        public Text sceneNameText;
+        NorriVan.Course.TFCustomScene myCustomScene;//当前的CustomSceneSrc对应的Src
 
-        /// <summary>
-        /// TF课程的预留资源地址
-        /// </summary>
-        private string cusSrcUrl;
+        RectTransform customSceneViewerRectTran;
+        internal CustomSceneViewer myCustomSceneViewer;
+        [Tooltip("StreamingAssets及之前的路径省略，如-XFolder/YYYYName.cussinfo")]
+        public string curCustomSceneXMLUrl;
 
-        /// <summary>
-        /// TF课程的名字
-        /// </summary>
-        private string cusName="";
+        public CustomSceneSrc curCustomSceneSrc;
 
-        public string  GetCrsUrl() 
+        void Start()
         {
+            // Auto-loading runs only in the Unity editor; in player builds the cell waits for
+            // LoadSrcUI to be called.
+            if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor)
+            {
+                if (curCustomSceneSrc != null)
+                {
+                    customSceneViewerRectTran = transform.Find("CustomSceneViewer").GetComponent<RectTransform>();
+                    myCustomSceneViewer = customSceneViewerRectTran.GetComponent<CustomSceneViewer>();
 
-            // Returns null until SetCrsUrl has been called, because the field has no initial
-            // value.
-            return cusSrcUrl;
+                    // An empty path skips text loading, but the viewer UI is still built from
+                    // curCustomSceneSrc.
+                    if (curCustomSceneXMLUrl != "")
+                    {
+                        // The viewer must be found before this call, because the loaded text is
+                        // passed to its LoadCustomSceneXML.
+                        ResManager.Instance.LoadTxtSync(curCustomSceneXMLUrl, myCustomSceneViewer.LoadCustomSceneXML);
+
+                        if (curCustomSceneSrc != null)
+                        {
+                            myCustomSceneViewer.LoadUIOfCurCustomSceneSrc();
+                        }
+                        else
+                        {
+                            LoadSrcUI(new NorriVan.Course.TFCustomScene(curCustomSceneXMLUrl.Remove(curCustomSceneXMLUrl.Length - 4, 4)));
+
+                        }
+                    }
+                    else
+                    {
+                        if (curCustomSceneSrc != null)
+                        {
+                            myCustomSceneViewer.LoadUIOfCurCustomSceneSrc();
+
+                        }
+                    }
+                }
+                else
+                {
+                    // Cells placed under ActiveSrcList may have no CustomSceneSrc, so the
+                    // missing-source error is logged only for other parents.
+                    if (transform.parent.name != "ActiveSrcList")
+                    {
+                        Debug.LogError("你必须为TFCustomSceneUICell脚本curCustomSceneSrc指定CustomSceneSrc脚本的物体。");
+                    }
+                }
+            }
         }
 
-        public void SetCaption(string caption)
+        public void LoadSrcUI(NorriVan.Course.TFCustomScene _customScene, Action onExitAction = null)
         {
-            cusName = caption;
-            // Requires sceneNameText to be assigned in the Inspector. The caption is also kept in
-            // cusName, which starts as an empty string.
-            sceneNameText.text = caption;
+            // This must run first because it sets customSceneViewerRectTran, which the viewer
+            // lookup below reads.
+            InitializeBaseSrcUIInfo(_customScene, onExitAction);
+            // myCustomScene must be set before LoadSrc, which passes it to the viewer.
+            myCustomScene = _customScene;
+            myCustomScene.MySrcUICell = this;
+            myText.text = _customScene.Name;
+            myCustomSceneViewer = customSceneViewerRectTran.GetComponent<CustomSceneViewer>();
+
+            LoadSrc();
         }
 
-        public void SetCrsUrl(string _url) 
+        protected override void InitializeBaseSrcUIInfo(NorriVan.Course.TFSrcCell _mySrcCell, Action onExitAction = null)
         {
+            base.InitializeBaseSrcUIInfo(_mySrcCell, onExitAction);
+            srcBtn.image.sprite = NorriVan.Course.CourseSrcUtility.instance.customSceneIcon;
 
-            // Stored as given, with no check for null or an empty value.
-            cusSrcUrl = _url;
+            // Throws if the cell has no child named CustomSceneViewer.
+            customSceneViewerRectTran = transform.Find("CustomSceneViewer").GetComponent<RectTransform>();
 
         }
 
-        public void ShowOutline()
+        protected override void LoadSrc()
         {
-            //暂无需求
-        }
-        public void HideOutline() 
-        {
-            //暂无需求
-        }
+            base.LoadSrc();
 
-        public void SetCrsFocus(ITFCrsUICell focusCell)
-        {
-            //暂无需求
+            myCustomSceneViewer.LoadCustomSceneSrc(myCustomScene);
+
         }
 
+        public override void ShowSrc()
+        {
+            base.ShowSrc();
+            myCustomSceneViewer.ShowCustomSceneSrc();
 
+        }
+
+        public override void HideSrc()
+        {
+            // The custom objects are hidden before the viewer window is closed.
+            myCustomSceneViewer.HideCustomObjSrc();
+            myCustomSceneViewer.CloseWindow();
+        }
 
     }
-
-
-
-
 }
