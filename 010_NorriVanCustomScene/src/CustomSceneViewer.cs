@@ -16,7 +16,7 @@ using IETool;
 
 namespace NorriVan.CustomScene
 { 
-    public class CustomSceneViewer : MonoBehaviour,IGetSrcInfoForExtDataServerFromConfigXML
+    public partial class CustomSceneViewer : MonoBehaviour,IGetSrcInfoForExtDataServerFromConfigXML
     {
         internal string customScenePath;
 

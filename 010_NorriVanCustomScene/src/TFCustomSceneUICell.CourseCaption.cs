@@ -9,7 +9,7 @@ namespace NorriVan.CustomScene
     /// 直角教程界面呈现使用，挂接在UICell上的脚本，
     /// 获取课程数据，显示标题，准备体验效果
     /// </summary>
-    public class TFCustomSceneUICell : MonoBehaviour ,ITFCrsUICell
+    public partial class TFCustomSceneUICell : ITFCrsUICell
     {
         /// <summary>
         /// 课程名字获取控件

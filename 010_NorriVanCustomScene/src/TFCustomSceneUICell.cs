@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace NorriVan.CustomScene
 {
-    public class TFCustomSceneUICell : NorriVan.Course.BaseSourceUICell
+    public partial class TFCustomSceneUICell : NorriVan.Course.BaseSourceUICell
     {
         NorriVan.Course.TFCustomScene myCustomScene;//当前的CustomSceneSrc对应的Src
 
