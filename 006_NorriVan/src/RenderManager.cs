@@ -60,11 +60,11 @@ namespace NorriVan
         /// <summary>
         /// 实时升级非URP材质到URP材质
         /// </summary>
-        /// <param name="rootGObj">父节点</param>
-        public void UpdateChildrenRendererToURPMaterial(Transform rootGObj)
+        /// <param name="rootTran">父节点</param>
+        public void UpdateChildrenRendererToURPMaterial(Transform rootTran)
         {
-            // Includes inactive objects and any renderer on rootGObj itself.
-            Renderer[] tempRenders = rootGObj.GetComponentsInChildren<Renderer>(true);
+            // Includes inactive objects and any renderer on rootTran itself.
+            Renderer[] tempRenders = rootTran.GetComponentsInChildren<Renderer>(true);
 
             // Renderers gathered by earlier calls stay listed until the coroutine clears them.
             nonURPrenderersList.AddRange(tempRenders);
@@ -84,7 +84,7 @@ namespace NorriVan
                 // Destroyed renderers compare equal to null and are skipped.
                 if (item != null)
                 {
-                    UpdateRendererToUPRMat(item);
+                    UpdateRendererToURPMat(item);
                 }
             }
             nonURPrenderersList.Clear();
@@ -95,7 +95,7 @@ namespace NorriVan
         /// 升级子节点上所有的renderer
         /// </summary>
         /// <param name="render"></param>
-        private void UpdateRendererToUPRMat(Renderer render)
+        private void UpdateRendererToURPMat(Renderer render)
         {
             if (render != null)
             {

@@ -429,10 +429,10 @@ namespace NorriVan.CommonStep
                                     XmlElement xle_wrongOp = wrongOptionList[j] as XmlElement;
                                     if (xle_wrongOp.HasAttribute("tranPath"))
                                     {
-                                        Transform _ttt = transform.Find(xle_wrongOp.GetAttribute("tranPath"));
-                                        if (_ttt != null)
+                                        Transform _optionTran = transform.Find(xle_wrongOp.GetAttribute("tranPath"));
+                                        if (_optionTran != null)
                                         {
-                                            CommonSelectableStepTriggerWrongOption _triggerObj = _ttt.GetComponent<CommonSelectableStepTriggerWrongOption>();
+                                            CommonSelectableStepTriggerWrongOption _triggerObj = _optionTran.GetComponent<CommonSelectableStepTriggerWrongOption>();
                                             if (_triggerObj != null)
                                             {
                                                 if (xle_wrongOp.HasAttribute("actorName"))
@@ -452,10 +452,10 @@ namespace NorriVan.CommonStep
                                     XmlElement xle_paraOp = paraOptionList[j] as XmlElement;
                                     if (xle_paraOp.HasAttribute("tranPath"))
                                     {
-                                        Transform _ttt = transform.Find(xle_paraOp.GetAttribute("tranPath"));
-                                        if (_ttt != null)
+                                        Transform _optionTran = transform.Find(xle_paraOp.GetAttribute("tranPath"));
+                                        if (_optionTran != null)
                                         {
-                                            CommonSetParaStepTriggerOption _triggerObj = _ttt.GetComponent<CommonSetParaStepTriggerOption>();
+                                            CommonSetParaStepTriggerOption _triggerObj = _optionTran.GetComponent<CommonSetParaStepTriggerOption>();
                                             if (_triggerObj != null)
                                             {
                                                 if (xle_paraOp.HasAttribute("actorName"))

@@ -1422,17 +1422,17 @@ namespace NorriVan.Course
 
         private string RegOriUrl(string oriUrl)
         {
-            string tovverUrl = oriUrl;
+            string relativeUrl = oriUrl;
             if (oriUrl.StartsWith("[ISVR]"))
             {
-                tovverUrl = "";
+                relativeUrl = "";
                 string[] urlAry = oriUrl.Split(new char[] { '/', '\\' });
                 for (int i = 3; i < urlAry.Length; i++)
                 {
-                    tovverUrl = Path.Combine(tovverUrl, urlAry[i]);
+                    relativeUrl = Path.Combine(relativeUrl, urlAry[i]);
                 }
             }
-            return tovverUrl;
+            return relativeUrl;
         }
 
         /// <summary>

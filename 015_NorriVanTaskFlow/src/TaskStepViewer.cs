@@ -410,12 +410,12 @@ namespace NorriVan.TaskFlow
                         {
                             TFStep stepTemp = taskTemp.steps[k];
 
-                            // rtTTTT is a fresh local on each iteration, so each step's enter/exit
+                            // rtStep is a fresh local on each iteration, so each step's enter/exit
                             // closures recolour their own row.
-                            RectTransform rtTTTT = GameObject.Instantiate(stepItemPrefab, stepListRectTran);
-                            rtTTTT.name = "Step" + k.ToString(); 
-                            rtTTTT.Find("NumBG/Num").GetComponent<Text>().text = (k + 1).ToString();
-                            rtTTTT.Find("StepDesc").GetComponent<Text>().text = stepTemp.stepName;
+                            RectTransform rtStep = GameObject.Instantiate(stepItemPrefab, stepListRectTran);
+                            rtStep.name = "Step" + k.ToString(); 
+                            rtStep.Find("NumBG/Num").GetComponent<Text>().text = (k + 1).ToString();
+                            rtStep.Find("StepDesc").GetComponent<Text>().text = stepTemp.stepName;
 
                             //当操作步骤被流程控制执行的时候，响应流程控制器触发的UI变化。
                             stepTemp.uiEventEntering = delegate ()
@@ -424,12 +424,12 @@ namespace NorriVan.TaskFlow
 
                                 // The active step gets a half-transparent cyan highlight. Exit
                                 // restores the dim default of black at 0.25 alpha.
-                                rtTTTT.GetComponent<Image>().color = new Color(0f, 0.88f, 0.88f, 0.5f);
+                                rtStep.GetComponent<Image>().color = new Color(0f, 0.88f, 0.88f, 0.5f);
                             };
 
                             stepTemp.uiEventExit = delegate ()
                             {
-                                rtTTTT.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.25f);
+                                rtStep.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.25f);
                             };
                         }
                     }
