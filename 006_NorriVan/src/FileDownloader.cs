@@ -27,13 +27,11 @@ namespace NorriVan
         {
             UnityWebRequest headRequest = UnityWebRequest.Head(loadPath);
             yield return headRequest.SendWebRequest();
-            RectTransform _ui = ui;
-            string _savePath = savePath;
             if (string.IsNullOrEmpty(headRequest.error) == false)
             {
                 Debug.LogError("获取不到资源文件");
              
-                checkedAction?.Invoke(0 ,_savePath  , _ui);
+                checkedAction?.Invoke(0 ,savePath  , ui);
                 yield break;
             }
             // The response must carry a numeric Content-Length, or Parse throws.
@@ -57,11 +55,11 @@ namespace NorriVan
             if (realLength< totalLength)
             {
                 double percent = (double)realLength / totalLength;
-                checkedAction?.Invoke((float)percent, _savePath, _ui);
+                checkedAction?.Invoke((float)percent, savePath, ui);
             }
             else
             {            
-                checkedAction?.Invoke(1,_savePath, _ui);
+                checkedAction?.Invoke(1,savePath, ui);
             }
         }
         public IEnumerator DownLoadRemotePackage(string loadPath, string savePath, Action loadedAction, Action<float> _progress = null, Action<string> loadedFail = null)

@@ -103,10 +103,9 @@ namespace NorriVan.CommonStep
             {
                 foreach (float item in rightValues)
                 {
-                    float temp = item;
                     // The comparison is exact float equality; a value that differs only by
                     // rounding does not match.
-                    if (value==temp)
+                    if (value==item)
                     {
                         return true;  //只要给出的值在取值列表里面，那就是正确值
                     }

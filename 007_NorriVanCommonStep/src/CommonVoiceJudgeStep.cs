@@ -237,12 +237,11 @@ namespace NorriVan.CommonStep
                       // Recognition starts only when the post mission has a datum to write to.
                       if (MyCourseSystem.MyCommonPostMissionSrc.HasPostDatumInWriteTransform)
                       {
-                          // 识别刚上传的这段录音（原先这里写死了一个测试文件的地址）
-                          string tempAudioUrl = _audioUrl;
+                          // 识别刚上传的这段录音
                           WmhAudioFileUrlToStringByAliSenseVoice myVoiceToStr = GetComponent<WmhAudioFileUrlToStringByAliSenseVoice>();
                           if (myVoiceToStr != null)
                           {
-                              myVoiceToStr.StartTransData(tempAudioUrl);
+                              myVoiceToStr.StartTransData(_audioUrl);
                           }
                           else
                           {

@@ -272,7 +272,7 @@ namespace NorriVan.CustomObj
 					string[] paraInfoS = paraS[i].Split(':');
 					if (paraInfoS == null)
 					{
-						Debug.Log(((UnityEngine.Object)myCustomObjSrc).name + "结构参数的第" + i + "个参数用：拆分后为空");
+						Debug.Log(myCustomObjSrc.name + "结构参数的第" + i + "个参数用：拆分后为空");
 					}
 					else if (paraInfoS.Length == 1)
 					{

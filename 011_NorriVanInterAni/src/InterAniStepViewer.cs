@@ -892,7 +892,7 @@ namespace NorriVan.InterAni
 				// The scroll window never grows taller than the content, so a short list does not
 				// leave empty space; the content itself always takes the full list height.
 				windowHeight = Mathf.Min((int)ctrllineRT.rect.height, windowHeight);
-				contentRectTran.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, (float)ctrllineRT.rect.height);
+				contentRectTran.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, ctrllineRT.rect.height);
 				scrollviewWinRectTran.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, (float)windowHeight);
 			}
 		}

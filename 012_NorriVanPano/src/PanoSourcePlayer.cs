@@ -385,7 +385,7 @@ namespace NorriVan.Pano
             //让上一个全景节点按钮高亮状态关闭
             if (curPanoNode != null && curPanoNode.uiRectTran != null)
             {
-                ((Transform)curPanoNode.uiRectTran).GetChild(0).gameObject.SetActive(false);
+                curPanoNode.uiRectTran.GetChild(0).gameObject.SetActive(false);
             }
 
             // The old node's highlight (first child of its button) is turned off before
@@ -396,7 +396,7 @@ namespace NorriVan.Pano
             //当前全景节点按钮高亮
             if (curPanoNode.uiRectTran != null)
             {
-                ((Transform)curPanoNode.uiRectTran).GetChild(0).gameObject.SetActive(true);
+                curPanoNode.uiRectTran.GetChild(0).gameObject.SetActive(true);
             }
         }
 

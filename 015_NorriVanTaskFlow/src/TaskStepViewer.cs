@@ -519,42 +519,41 @@ namespace NorriVan.TaskFlow
         {
             RectTransform rt = parentTran.Find("TaskContent/MediaBtns").GetComponent<RectTransform>();
 
-            var temp = targetTask;
-            for (var i = 0; i < temp.extTexts.Length; i++)
+            for (var i = 0; i < targetTask.extTexts.Length; i++)
             {
                 var kTemp = i;
-                CreateExtMediaButton(rt, SrcType.text, temp.extTexts[kTemp].mediaName, delegate ()
+                CreateExtMediaButton(rt, SrcType.text, targetTask.extTexts[kTemp].mediaName, delegate ()
                 {
-                    GeneralSourceViewAPI.Instance.OpenText(temp.extTexts[kTemp].textAsset);
+                    GeneralSourceViewAPI.Instance.OpenText(targetTask.extTexts[kTemp].textAsset);
                 });
             }
 
-            for (var i = 0; i < temp.extPictures.Length; i++)
+            for (var i = 0; i < targetTask.extPictures.Length; i++)
             {
                 var kTemp = i;
-                CreateExtMediaButton(rt, SrcType.Picture, temp.extPictures[kTemp].mediaName, delegate ()
+                CreateExtMediaButton(rt, SrcType.Picture, targetTask.extPictures[kTemp].mediaName, delegate ()
                 {
-                    GeneralSourceViewAPI.Instance.OpenImage(temp.extPictures[kTemp].picture);
+                    GeneralSourceViewAPI.Instance.OpenImage(targetTask.extPictures[kTemp].picture);
                 });
             }
 
-            for (var i = 0; i < temp.extAudios.Length; i++)
+            for (var i = 0; i < targetTask.extAudios.Length; i++)
             {
                 var kTemp = i;
-                CreateExtMediaButton(rt, SrcType.audio, temp.extAudios[kTemp].mediaName, delegate ()
+                CreateExtMediaButton(rt, SrcType.audio, targetTask.extAudios[kTemp].mediaName, delegate ()
                 {
-                    GeneralSourceViewAPI.Instance.OpenAudio(temp.extAudios[kTemp].audio);
+                    GeneralSourceViewAPI.Instance.OpenAudio(targetTask.extAudios[kTemp].audio);
                 });
             }
 
-            for (var i = 0; i < temp.extVideos.Length; i++)
+            for (var i = 0; i < targetTask.extVideos.Length; i++)
             {
                 var kTemp = i;
-                CreateExtMediaButton(rt, SrcType.video, temp.extVideos[i].mediaName, delegate ()
+                CreateExtMediaButton(rt, SrcType.video, targetTask.extVideos[i].mediaName, delegate ()
                 {
                     // The video path is rebuilt from the flow URL plus only the file name of
                     // absoluteUrl. The directory part of absoluteUrl is ignored.
-                    string filePath = GeneralUtility.GetBundleSrcExtMediaUrlFromTagPlatformUrl(myTaskFlow.Url, Path.GetFileName(temp.extVideos[kTemp].absoluteUrl));
+                    string filePath = GeneralUtility.GetBundleSrcExtMediaUrlFromTagPlatformUrl(myTaskFlow.Url, Path.GetFileName(targetTask.extVideos[kTemp].absoluteUrl));
                     GeneralSourceViewAPI.Instance.OpenVideo(filePath);
                 });
             }
