@@ -184,12 +184,12 @@ namespace NorriVan.Pano
 									extActor.billboard = true;
 									extActor.actorName = extActorMono.actorName;
 									// The yaw is taken from the local position's x and z with Atan2, so
-									// the quadrant is kept, and converted to degrees (57.29578 ≈
+									// the quadrant is kept, and converted to degrees (Mathf.Rad2Deg,
 									// 180/π). For example, x=1, z=1 gives 45 and x=0, z=-1 gives 180.
-									extActor.rotOffsetY = Mathf.Atan2(extActorMono.transform.localPosition.x, extActorMono.transform.localPosition.z) * 57.29578f;
+									extActor.rotOffsetY = Mathf.Atan2(extActorMono.transform.localPosition.x, extActorMono.transform.localPosition.z) * Mathf.Rad2Deg;
 									// The pitch is the elevation over the horizontal distance, negated
 									// because a positive euler x turns the view down.
-									extActor.rotOffsetX = -Mathf.Atan2(extActorMono.transform.localPosition.y, new Vector2(extActorMono.transform.localPosition.x, extActorMono.transform.localPosition.z).magnitude) * 57.29578f;
+									extActor.rotOffsetX = -Mathf.Atan2(extActorMono.transform.localPosition.y, new Vector2(extActorMono.transform.localPosition.x, extActorMono.transform.localPosition.z).magnitude) * Mathf.Rad2Deg;
 									extActor.targetEvents = extActorMono.targetEvents;
 									panoNode.extActors.Add(extActor);
 								}
@@ -204,8 +204,8 @@ namespace NorriVan.Pano
 									ExtPanoNode extPanoNode = new ExtPanoNode();
 									// The same position-to-angle conversion as for actors is used
 									// here.
-									extPanoNode.rotOffsetY = Mathf.Atan2(extPanoNodeMono.transform.localPosition.x, extPanoNodeMono.transform.localPosition.z) * 57.29578f;
-									extPanoNode.rotOffsetX = -Mathf.Atan2(extPanoNodeMono.transform.localPosition.y, new Vector2(extPanoNodeMono.transform.localPosition.x, extPanoNodeMono.transform.localPosition.z).magnitude) * 57.29578f;
+									extPanoNode.rotOffsetY = Mathf.Atan2(extPanoNodeMono.transform.localPosition.x, extPanoNodeMono.transform.localPosition.z) * Mathf.Rad2Deg;
+									extPanoNode.rotOffsetX = -Mathf.Atan2(extPanoNodeMono.transform.localPosition.y, new Vector2(extPanoNodeMono.transform.localPosition.x, extPanoNodeMono.transform.localPosition.z).magnitude) * Mathf.Rad2Deg;
 									if (extPanoNodeMono.targetNodeMono != null)
 									{
 										// The target is left unset when no target node is

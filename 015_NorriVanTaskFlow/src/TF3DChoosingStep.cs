@@ -160,7 +160,7 @@ namespace NorriVan.TaskFlow
                     }
                     // Example: with fov 60, tan(30°)=0.577, times 0.5*2 gives 0.577, divided by
                     // 0.577 and times 0.1 gives a scale of 0.1.
-                    var my3DStepViewerScale = Mathf.Tan(Mathf.PI / 180 * fovTemp / 2) * 0.5f * 2 / 0.577f * 0.1f;
+                    var my3DStepViewerScale = Mathf.Tan(Mathf.Deg2Rad * fovTemp / 2) * 0.5f * 2 / 0.577f * 0.1f;
                     tran.localScale = new Vector3(my3DStepViewerScale, my3DStepViewerScale, my3DStepViewerScale);
 
                     tran.eulerAngles = CtrllerManager.instance.myCtrller.head.transform.eulerAngles;
@@ -183,7 +183,7 @@ namespace NorriVan.TaskFlow
                 }
                 // Width of the view at distance 0.5, which is where the panel is placed in front
                 // of the head.
-                var disFromPoint = Mathf.Tan(Mathf.PI / 180 * fovTemp / 2) * 0.5f * 2;
+                var disFromPoint = Mathf.Tan(Mathf.Deg2Rad * fovTemp / 2) * 0.5f * 2;
                 var my3DStepViewerScale = disFromPoint / 0.577f * 0.1f;
                 tran.localScale = new Vector3(my3DStepViewerScale, my3DStepViewerScale, my3DStepViewerScale);
 
