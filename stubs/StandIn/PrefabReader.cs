@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 
 namespace StandIn
 {
-    /// <summary>Reads and writes prefab files (see the contract's format); loads asset files for Resources, bundles and scenes.</summary>
+    /// <summary>Reads prefab files (the format is in the README's stand-ins section); loads asset files for Resources, bundles and scenes.</summary>
     public static class PrefabReader
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;

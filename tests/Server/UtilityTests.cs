@@ -40,7 +40,7 @@ namespace NorriVan.Tests.Server
             Assert.Equal((shot.height + slice - 1) / slice, reader.NumberOfPages);
             Assert.Equal(595, reader.GetPageSize(1).Width, 0);
             Assert.Equal(842, reader.GetPageSize(1).Height, 0);
-            // 放图片的模板覆盖整页（原先 500×750 的模板裁掉了页面上部与右侧）
+            // 放图片的模板覆盖整页，页面上部与右侧不被裁掉
             PdfDictionary res = (PdfDictionary)PdfReader.GetPdfObject(reader.GetPageN(1).Get(PdfName.Resources));
             PdfDictionary xobjects = (PdfDictionary)PdfReader.GetPdfObject(res.Get(PdfName.Xobject));
             foreach (PdfName key in xobjects.Keys)
@@ -113,7 +113,7 @@ namespace NorriVan.Tests.Server
             Assert.Equal(Color.red, m.GetColor("_BaseColor"));
             Assert.Equal(1f, m.GetFloat("_AlphaClip"));
             Assert.Equal(2450, m.renderQueue);
-            // URP 材质在第二个子节点下也算（原先只查第一个子节点）
+            // URP 材质在第二个子节点下也算（不只查第一个子节点）
             Assert.True(RenderManager.IsURPMaterial(model.transform));
 
             GameObject line = new GameObject("Line");

@@ -60,7 +60,7 @@ namespace NorriVan.Tests.Wormhole
             stream.StartTransData(Question);
             Until(() => last.texts.Count > 0);
             Engine.Step(5);
-            // 最后的 stop 事件不带 content：最后数据事件照样驱动一次（§8 第4条）
+            // 最后的 stop 事件不带 content：最后数据事件照样驱动一次
             Assert.Equal(new[] { Scored }, last.texts);
             string[] partial = all.texts.Distinct().ToArray();
             Assert.True(partial.Length > 1, "pieces: " + partial.Length);
@@ -136,7 +136,7 @@ namespace NorriVan.Tests.Wormhole
             tts.Initialize();
             tts.StartTransData("好");
             Until(() => Recordings(persistentDir).Length == 1);
-            // 不足1秒的声音在任务完成时播放（§8 第5条），结束指令每隔一段时间才重发一次（§8 第1条）
+            // 不足1秒的声音在任务完成时播放，结束指令每隔一段时间才重发一次
             Assert.Single(sink.clips);
             Assert.Single(ai.received, r => r.Text.Contains("finish-task"));
             byte[] wav = File.ReadAllBytes(Recordings(persistentDir)[0]);
@@ -172,11 +172,11 @@ namespace NorriVan.Tests.Wormhole
             Engine.StepSeconds(3);
             Assert.Single(last.texts);
             Assert.StartsWith("当前为测试模式", last.texts[0]);
-            // 测试模式的流式文本是逐渐变长的前缀，不会自我重复（§8 第6条）
+            // 测试模式的流式文本是逐渐变长的前缀，不会自我重复
             Assert.All(all.texts, t => Assert.StartsWith(t, last.texts[0]));
             Assert.Empty(ai.received);
 
-            // 配置补全之后不再走测试模式（§8 第7条）
+            // 配置补全之后不再走测试模式
             stream.SetAuthInfo(ai.Config(AIServer.ChatPath));
             stream.StartTransData("你好");
             Until(() => last.texts.Count == 2);

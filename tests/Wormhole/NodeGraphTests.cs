@@ -41,7 +41,7 @@ namespace NorriVan.Tests.Wormhole
             Until(() => answer.texts.Count == 1);
             Assert.StartsWith("得分：75；", answer.texts[0]);
 
-            // 下一轮从空白开始（§8 第8条）：第一个空条目是 ref，EndTransData 用已有的值结束
+            // 下一轮从空白开始：第一个空条目是 ref，EndTransData 用已有的值结束
             prompt.SetActiveParamItem();
             prompt.StartTransIntData(3);
             Assert.Equal("参考答案「3」，学生回答「」，请给出得分", once.texts.Last());
