@@ -1,4 +1,4 @@
-// 008 打开资源的几处小错：http 图片集的相对行、主体已卸载的场景再打开、媒体窗口标题、按 url 打开的主题课名称（解析失败的课程提示文件名）、
+// 008 打开资源：http 图片集的相对行、主体已卸载的场景再打开、媒体窗口标题、按 url 打开的主题课名称（解析失败的课程提示文件名）、
 // 焦点移走后卡片按钮一次即显示、ISVR 适配器记下的资源编号、命令行上的启动参数不当作资源
 using System;
 using System.Diagnostics;
@@ -11,7 +11,7 @@ using Xunit;
 
 namespace NorriVan.Tests.Course
 {
-    public class SourceSlipsTests : CourseTest
+    public class SourceOpeningTests : CourseTest
     {
         private const string Cells = View + "/ActiveSrcList";
 
