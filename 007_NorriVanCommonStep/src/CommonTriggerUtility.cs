@@ -43,8 +43,8 @@ namespace NorriVan.CommonStep
             }
             else
             {
-                var tempTran = new GameObject();
-                triggerCamTarget = tempTran.transform;
+                GameObject tempGo = new GameObject();
+                triggerCamTarget = tempGo.transform;
                 triggerCamTarget.SetParent(triggerCam.transform);
                 // With no child, a new target is created 1 unit straight ahead of the camera.
                 triggerCamTarget.localPosition = new Vector3(0, 0, 1);
