@@ -156,8 +156,7 @@ namespace NorriVan.Tests.TaskFlow
         [Fact]
         public void ThreeDTriggersRunByMouseThroughTheController()
         {
-            OpenKinds();
-            foreach (string ui in new[] { "BtnTrigger", "SliderTrigger", "ToggleTrigger", "DropTrigger", "InputTrigger" }) Confirm(ui);
+            SkipTo(0);
             // 选择：先点干扰项（扣一半），再点正确项
             ClickObject("Kinds/Scene/Blue");
             ClickObject("Kinds/Scene/Red");
@@ -228,8 +227,7 @@ namespace NorriVan.Tests.TaskFlow
         [Fact]
         public void AutoExecuteRunsEachThreeDTriggerKindToTheEndOfItsStepForNoPoints()
         {
-            OpenKinds();
-            foreach (string ui in new[] { "BtnTrigger", "SliderTrigger", "ToggleTrigger", "DropTrigger", "InputTrigger" }) Confirm(ui);
+            SkipTo(0);
             string[] steps = { "Select", "Switch", "Path", "Press", "Angle", "Position", "Target", "Grab" };
             for (int i = 0; i < steps.Length; i++)
             {
