@@ -684,7 +684,8 @@ namespace NorriVan.CustomObj
 		/// </summary>
 		internal void ShowCustomObjSrc()
 		{
-			myGO.SetActive(true);
+			// 还在载入或载入失败的资源没有物体：再次打开时只显示卡片
+			if (myGO != null) myGO.SetActive(true);
 		}
 		/// <summary>
 		/// 将当前的CustomObjSrc物体隐藏

@@ -839,9 +839,8 @@ namespace NorriVan.CustomScene
 
         internal void ShowCustomSceneSrc()
         {
-            // myGO is null until a scene is found and is cleared on destroy; calling this before a
-            // load throws.
-            myGO.SetActive(true);
+            // 还在载入或载入失败的资源没有物体：再次打开时只显示卡片
+            if (myGO != null) myGO.SetActive(true);
         }
 
         internal void HideCustomObjSrc()

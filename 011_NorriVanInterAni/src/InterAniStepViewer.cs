@@ -155,12 +155,14 @@ namespace NorriVan.InterAni
 
         internal void ShowInterAniSrc()
         {
-            myGO.SetActive(true);
+            // 还在载入或载入失败的资源没有物体：再次打开时只显示卡片
+            if (myGO != null) myGO.SetActive(true);
         }
 
         internal void HideInterAniSrc()
         {
-            myGO.SetActive(false);
+            // 载入失败的资源没有物体：别的资源获得焦点时也会隐藏它
+            if (myGO != null) myGO.SetActive(false);
         }
 
         internal IEnumerator LoadInterAniSrcUI(Object _srcObj)

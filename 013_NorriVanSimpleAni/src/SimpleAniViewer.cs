@@ -152,7 +152,8 @@ namespace NorriVan.SimpleAni
         }
         internal void ShowSimpleAniSrc()
         {
-            myGO.SetActive(true);
+            // 还在载入或载入失败的资源没有物体：再次打开时只显示卡片
+            if (myGO != null) myGO.SetActive(true);
         }
         internal void HideSimpleAniSrc()
         {

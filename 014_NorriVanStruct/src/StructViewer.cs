@@ -882,7 +882,8 @@ namespace NorriVan.Struct
 
         internal void ShowStructSrc()
         {
-            myGO.SetActive(true);
+            // 还在载入或载入失败的资源没有物体：再次打开时只显示卡片
+            if (myGO != null) myGO.SetActive(true);
         }
 
         internal void HideStructSrc()

@@ -189,12 +189,14 @@ namespace NorriVan.TaskFlow
 
         internal void ShowTaskFlowSrc()
         {
-            myGO.SetActive(true);
+            // 还在载入或载入失败的资源没有物体：再次打开时只显示卡片
+            if (myGO != null) myGO.SetActive(true);
         }
 
         internal void HideTaskFlowSrc()
         {
-            myGO.SetActive(false);
+            // 载入失败的资源没有物体：别的资源获得焦点时也会隐藏它
+            if (myGO != null) myGO.SetActive(false);
         }
 
         internal void LoadUIOfCurTaskFlowSrc()

@@ -52,8 +52,12 @@ namespace NorriVan.Tests.InterAniPano
             Assert.False(StepRow("G1/S1").gameObject.activeSelf);   // groups start folded
             Assert.Null(StepRow("G1/S2").Find("MediaBtn"));         // a step without media has no media button
 
-            CourseSrcUtility.instance.GeneralLoad(Path.Combine(dataDir, "none.iani"));
+            TFInterAni none = new TFInterAni(Path.Combine(dataDir, "none.iani") + "|");
+            GeneralSourceViewAPI.Instance.OpenTFSrcCell(none, null, null);
             Until(() => Tips.StartsWith("加载失败"));
+            GeneralSourceViewAPI.Instance.OpenTFSrcCell(none, null, null);   // a course row opened again shows the failed card
+            CourseSrcUtility.instance.GeneralLoad(Path.Combine(dataDir, "demo.iani"));   // another card takes the focus and hides it
+            Assert.Equal(3, Find(View + "/ActiveSrcList").transform.childCount);
         }
 
         [Fact]
