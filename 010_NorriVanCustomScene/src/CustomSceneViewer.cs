@@ -100,8 +100,8 @@ namespace NorriVan.CustomScene
             //场景如果不是自定义场景,得用配置文件复写，得完整才能展示和关闭UI
             if (null != myCustomScene)
             {
-                // If no CustomSceneSrc was found for a course scene, nothing further runs, so the
-                // UI is never built and Loaded never becomes true.
+                // A course scene without a CustomSceneSrc ends as a failed load, so Loading is
+                // cleared on this path too.
                 if (null != myCustomSceneSrc)
                 {
                     myGO = myCustomSceneSrc.gameObject;
@@ -117,6 +117,12 @@ namespace NorriVan.CustomScene
                     // read actorName and srcUrl that the XML may replace.
                     OverrideInfoOrder();
                     ParseParameter(curPara);
+                }
+                else
+                {
+                    myCustomScene.LoadedFail = true;
+                    myCustomScene.Loading = false;
+                    myCustomScene.Loaded = true;
                 }
             }
             //自定义场景

@@ -1,5 +1,6 @@
 // 010 自定义场景（.cuss / [cuss]）：经 CussesManager 载入为主场景，头部对准场景的初始相机，Actor 按钮，资源链接到另一个场景再回来
 using GeneralCtrller;
+using NorriVan.Course;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -48,6 +49,15 @@ namespace NorriVan.Tests.Bundle
             Press(System.Array.Find(roomCell.GetComponentsInChildren<Text>(), t => t.text == "回大厅").transform.parent.gameObject);
             Until(() => SceneManager.GetActiveScene().name == "Hall" && GameObject.Find("CussRootHall") != null);
             Until(() => Vector3.Distance(HeadPosition(), new Vector3(3, 2, -6)) < 0.01f);
+        }
+
+        [Fact]
+        public void ACourseSceneWithoutCustomSceneSrcEndsAsAFailedLoad()
+        {
+            TFCustomScene bare = new TFCustomScene(Package("Bare", "cuss", "<Prefab scene=\"Bare\"><GameObject name=\"BareRoot\"/></Prefab>", null) + "|");
+            GeneralSourceViewAPI.Instance.OpenTFSrcCell(bare, null, null);
+            Until(() => SceneManager.GetActiveScene().name == "Bare" && !bare.Loading);
+            Assert.True(bare.Loaded && bare.LoadedFail);
         }
     }
 }
