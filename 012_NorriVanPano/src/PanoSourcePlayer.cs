@@ -24,6 +24,8 @@ namespace NorriVan.Pano
         private Quaternion _lastViewRotation;
         private Vector3 _lastViewScale;
         private float _lastViewFOV;
+        // 已在全景空间中（切换节点）时不再记录视角，退出时才能回到进入前的视角
+        private bool _inPanoSpace;
 
         protected Transform avatarTran;
         protected Camera[] avatarCams;
@@ -547,12 +549,16 @@ namespace NorriVan.Pano
                 avatarCams = _avatarCameras;
             }
 
-            // The avatar's pose is recorded before it is moved onto this object with no rotation.
-            // ExitPanoSpace puts the recorded pose back.
+            // The avatar's pose is recorded, on the first entry only, before it is moved onto this
+            // object with no rotation. ExitPanoSpace puts the recorded pose back.
             if (avatarTran != null)
             {
-                _lastViewPosition = avatarTran.position;
-                _lastViewRotation = avatarTran.rotation;
+                if (!_inPanoSpace)
+                {
+                    _lastViewPosition = avatarTran.position;
+                    _lastViewRotation = avatarTran.rotation;
+                    _lastViewScale = avatarTran.localScale;
+                }
                 avatarTran.position = this.transform.position;
                 avatarTran.rotation = Quaternion.identity;
             }
@@ -565,12 +571,16 @@ namespace NorriVan.Pano
             // kept as the single value restored to every camera.
             if ((fixedViewFov>0)&&(avatarCams != null)&&(avatarCams.Length>0))
             {
-                _lastViewFOV = avatarCams[0].fieldOfView;
+                if (!_inPanoSpace)
+                {
+                    _lastViewFOV = avatarCams[0].fieldOfView;
+                }
                 for (int i = 0; i < avatarCams.Length; i++)
                 {
                     avatarCams[i].fieldOfView = fixedViewFov;
                 }
             }
+            _inPanoSpace = true;
         }
 
         public void ExitPanoSpace()
@@ -578,6 +588,7 @@ namespace NorriVan.Pano
             avatarTran.position = _lastViewPosition;
             avatarTran.rotation = _lastViewRotation;
             avatarTran.localScale = _lastViewScale;
+            _inPanoSpace = false;
 
             // Uses the same fixedViewFov test as EnterPanoSpace, so FOV is restored only when it
             // was overridden.

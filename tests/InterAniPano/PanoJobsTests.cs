@@ -95,6 +95,9 @@ namespace NorriVan.Tests.InterAniPano
         [Fact]
         public void NodesAreReachedFromTheCatalogueTheMapAndAHotspot()
         {
+            Avatar.position = new Vector3(1, 2, 3);
+            Avatar.rotation = Quaternion.Euler(0, 40, 0);
+            Vector3 position = Avatar.position, scale = Avatar.localScale;
             Open(WriteTour());
             ClickObj(NodeRow("大厅"));
             Until(() => !Find("[BaseManager]/PanoSourcePlayer/FadeScreen").activeSelf);
@@ -116,6 +119,11 @@ namespace NorriVan.Tests.InterAniPano
             Transform toCorridor = Find(Actors).GetComponentsInChildren<PanoExtNodeActor>().First().transform;
             ClickHotspot(toCorridor);
             Assert.Equal("走廊", CurNode);
+
+            Player.ExitPanoSpace();                                            // back to the pose before the tour, not that of a node
+            Assert.True(Vector3.Distance(position, Avatar.position) < 0.01f);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 40, 0), Avatar.rotation) < 0.01f);
+            Assert.Equal(scale, Avatar.localScale);
         }
 
         [Fact]
