@@ -247,6 +247,7 @@ namespace NorriVan
                 Debug.Log("我的渲染模式是Opaque");
             }
             if (albedo != null) _render.materials[matNum].SetTexture("_BaseMap", albedo);
+            _render.materials[matNum].SetColor("_BaseColor", albedoColor);
             if (spec != null) _render.materials[matNum].SetTexture("_SpecGlossMap", spec);
             if (emission != null)
             {

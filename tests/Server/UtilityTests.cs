@@ -115,6 +115,10 @@ namespace NorriVan.Tests.Server
             Assert.Equal(2450, m.renderQueue);
             // URP 材质在第二个子节点下也算（不只查第一个子节点）
             Assert.True(RenderManager.IsURPMaterial(model.transform));
+            GameObject specPart = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            specPart.GetComponent<Renderer>().material = new Material(Shader.Find("Standard (Specular setup)")) { color = Color.green };
+            rm.UpdateChildrenRendererToURPMaterial(specPart.transform);
+            Assert.Equal(Color.green, specPart.GetComponent<Renderer>().material.GetColor("_BaseColor"));   // the tint of a specular material is kept
 
             GameObject line = new GameObject("Line");
             line.transform.SetParent(model.transform);
