@@ -273,7 +273,10 @@ namespace Wormhole
                 playingAudioSource.Stop();
                 playingAudioSource.clip = null;
                 clip = null;
-                buffer.Clear();
+                lock (bufferLock)
+                {
+                    buffer.Clear();
+                }
                 isTransfering = true;
                 preSendTime = Time.time;
                 coroutine = StartCoroutine(SendRunTaskInstruction());
@@ -622,7 +625,10 @@ namespace Wormhole
             }
 
             isTransfering = false;
-            buffer.Clear();
+            lock (bufferLock)
+            {
+                buffer.Clear();
+            }
             haveReceivedData = false;
             textBuffer = "";
             taskID = "";
