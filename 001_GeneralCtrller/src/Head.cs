@@ -501,7 +501,9 @@ namespace GeneralCtrller
             // the same head object.
             if (myCtrller.head.mainCams != null && myCtrller.head.mainCams.Length > 0)
             {
-                if (myMainCam != null)
+                // A single camera is the main camera; tiled cameras are picked by the cursor's
+                // viewport (Initialize always sets myMainCam, so it cannot tell the two apart).
+                if (mainCams.Length == 1)
                 {
                     return myMainCam.ScreenToWorldPoint(Input.mousePosition + new Vector3(0, 0, z));
                 }
