@@ -47,15 +47,20 @@ namespace StandIn
             {
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); } catch (Exception) { return; }
-                byte[] body;
-                using (MemoryStream ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
-                lock (received) received.Add(new ReceivedRequest { method = ctx.Request.HttpMethod, path = ctx.Request.Url.AbsolutePath, query = ctx.Request.Url.Query, body = body });
-                byte[] answer = Encoding.UTF8.GetBytes("本机未获授权");
-                ctx.Response.StatusCode = 403;
-                ctx.Response.ContentType = "text/plain; charset=utf-8";
-                ctx.Response.ContentLength64 = answer.Length;
-                ctx.Response.OutputStream.Write(answer, 0, answer.Length);
-                ctx.Response.Close();
+                // 客户端断开或服务器已关闭时放下这次请求，不让异常结束进程
+                try
+                {
+                    byte[] body;
+                    using (MemoryStream ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
+                    lock (received) received.Add(new ReceivedRequest { method = ctx.Request.HttpMethod, path = ctx.Request.Url.AbsolutePath, query = ctx.Request.Url.Query, body = body });
+                    byte[] answer = Encoding.UTF8.GetBytes("本机未获授权");
+                    ctx.Response.StatusCode = 403;
+                    ctx.Response.ContentType = "text/plain; charset=utf-8";
+                    ctx.Response.ContentLength64 = answer.Length;
+                    ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception) { }
             }
         }
     }
