@@ -335,6 +335,12 @@ namespace NorriVan.CustomObj
 			{
 				TipsWinManager.Instance.ShowTips("本资源用较高版本编辑器制作，若运行有误或兼容性存在问题，请前往官方下载地址下载并升级ImageSpace客户端（就是本程序的更高版本）");
 			}
+			// 根元素不对的配置文件不复写，同配置文件不存在时一样直接初始化界面
+			if (null == customObjSrcConfigData)
+			{
+				InitializeUI();
+				return;
+			}
 			//复写信息
 			XmlNodeList nodeList = customObjSrcConfigData.SelectNodes("sourceActor");
 			if (nodeList != null && nodeList.Count > 0)

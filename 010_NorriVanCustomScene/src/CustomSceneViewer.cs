@@ -278,9 +278,9 @@ namespace NorriVan.CustomScene
             StartCoroutine(DelayToUpdateLayout());
 
             
-            // myCustomSceneSrc is dereferenced here without a null check, so this method needs a
-            // found scene source to get past this point.
-            ICommonMissionSrc cms = myCustomSceneSrc.GetComponent<ICommonMissionSrc>();
+            // Without a found scene source there is no mission or source info to set up; the data
+            // server login and the loaded state below still run.
+            ICommonMissionSrc cms = null != myCustomSceneSrc ? myCustomSceneSrc.GetComponent<ICommonMissionSrc>() : null;
             
             if (null != cms)
             {
@@ -316,7 +316,7 @@ namespace NorriVan.CustomScene
                 }
                     
             }
-            else //通用资源
+            else if (null != myCustomSceneSrc) //通用资源
             {
                 IGeneralSrcInfo gsi = myCustomSceneSrc.GetComponent<IGeneralSrcInfo>();
                 if(null!=gsi)
@@ -432,6 +432,12 @@ namespace NorriVan.CustomScene
                 if (!GeneralUtility.PlatformVersionIsHigherThanVersion(xlnOfCussSrc.Attributes["editorVersion"].Value)){
                     TipsWinManager.Instance.ShowTips("本资源用较高版本编辑器制作，若运行有误或兼容性存在问题，请升级ISVR客户端（本程序）");
                 }
+            }
+            // 根元素不对的配置文件不复写，同配置文件不存在时一样直接初始化界面
+            if (null == xlnOfCussSrc)
+            {
+                InitializeUI();
+                return;
             }
 
             // The newer element name is tried first and the older "cuss" prefixed name is the

@@ -498,6 +498,12 @@ namespace NorriVan.InterAni
                     TipsWinManager.Instance.ShowTips("本资源用较高版本编辑器制作，若运行有误或兼容性存在问题，请升级ISVR客户端（本程序）");
                 }
             }
+            // 根元素不对的配置文件不复写，同配置文件不存在时一样直接初始化界面
+            if (null == rootNode)
+            {
+                InitializeUI();
+                return;
+            }
 
             for (int i = 0, count = iagbs.Length; i < count; i++)
             {
@@ -551,8 +557,6 @@ namespace NorriVan.InterAni
             ICommonMissionSrc cms = interAniSrc.GetComponent<ICommonMissionSrc>();
             if (cms != null)
             {
-                // rootNode is used here without a null check, so a file without an interAniSrc
-                // root fails when either of these components exists.
                 XmlNode commonMissionNode = rootNode.SelectSingleNode("commonMissionSrc");
                 //复写数据值
                 if (commonMissionNode != null)

@@ -353,9 +353,8 @@ namespace NorriVan.SimpleAni
             myXDoc.XmlResolver = null;
             myXDoc.LoadXml(xmlContent);
             var theBody = simpleAniSrc.aniBody;
-            // Returning here skips InitializeUI, so a body-less source gets no toggles, recorders
-            // or login.
-            if (theBody == null) { return; }
+            // A body-less source skips the overrides, but its UI is still built.
+            if (theBody == null) { InitializeUI(); return; }
             var rootNode = myXDoc.SelectSingleNode("simpleAniSrc");
             // The notice only appears when the file names an editorVersion newer than the
             // platform; loading continues either way.
@@ -363,6 +362,12 @@ namespace NorriVan.SimpleAni
                 && !GeneralUtility.PlatformVersionIsHigherThanVersion(rootNode.Attributes["editorVersion"].Value))
             {
                 TipsWinManager.Instance.ShowTips("本资源用较高版本编辑器制作，若运行有误或兼容性存在问题，请升级ISVR客户端（本程序）", 0);
+            }
+            // 根元素不对的配置文件不复写，同配置文件不存在时一样直接初始化界面
+            if (null == rootNode)
+            {
+                InitializeUI();
+                return;
             }
             var aniSections = myXDoc.SelectNodes("simpleAniSrc/aniBody/aniSection");
 
@@ -388,8 +393,6 @@ namespace NorriVan.SimpleAni
                 Debug.Log("simpleAniSrc/aniBody/aniSection路径没有XMLNode");
             }
 
-            // rootNode is used unchecked from here on, so the file must have a simpleAniSrc root
-            // or this throws.
             aniSections = rootNode.SelectNodes("extAudioActor");
             if (aniSections != null && aniSections.Count > 0)
             {

@@ -789,6 +789,12 @@ namespace NorriVan.TaskFlow
                     TipsWinManager.Instance.ShowTips("本资源用较高版本编辑器制作，若运行有误或兼容性存在问题，请升级ISVR客户端（本程序）", 0f);
                 }
             }
+            // 根元素不对的配置文件不复写，同配置文件不存在时一样直接初始化界面
+            if (null == ele)
+            {
+                InitializeUI();
+                return;
+            }
 
             if (ele.HasAttribute("nameOfMission"))
             {

@@ -1,5 +1,6 @@
 // 各查看器把任务交给资源根物体上的 ICommonMissionSrc（此处由测试类实现）；[ISVR] 评分资源登录其数据服务器；脱离平台独立运行的资源提示后退出
 using System.IO;
+using System.Linq;
 using System.Xml;
 using NorriVan.Course;
 using StandIn;
@@ -17,15 +18,24 @@ namespace NorriVan.Tests.Bundle
         [InlineData("cuss", "NorriVan.CustomScene.CustomSceneSrc", "customSceneSrc", "TFCustomSceneUICell")]
         [InlineData("sani", "NorriVan.SimpleAni.SimpleAniBody", "simpleAniSrc", "TFSimpleAniUICell")]
         [InlineData("struct", "NorriVan.Struct.StructSrcBody", "structSrc", "WelviNixUICell")]
+        // 根元素不对的配置不复写，界面照样建起
+        [InlineData("cuso", "NorriVan.CustomObj.CustomObjSrc", "other", "TFCustomObjUICell")]
+        [InlineData("cuss", "NorriVan.CustomScene.CustomSceneSrc", "other", "TFCustomSceneUICell")]
+        [InlineData("sani", "NorriVan.SimpleAni.SimpleAniBody", "other", "TFSimpleAniUICell")]
+        [InlineData("struct", "NorriVan.Struct.StructSrcBody", "other", "WelviNixUICell")]
+        // 没有动画体的简单动画：不复写，界面照样建起
+        [InlineData("sani", "NorriVan.SimpleAni.SimpleAniSrc", "simpleAniSrc", "TFSimpleAniUICell")]
         public void ViewerHandsTheMissionItsConfigAndItsUIParent(string tag, string root, string configRoot, string cell)
         {
             RecordingMission.calls.Clear();
-            string extra = tag == "sani" ? "<Component type=\"NorriVan.SimpleAni.SimpleAniSrc\"><Field name=\"aniBody\" ref=\"Task\"/></Component>" : "";
+            string extra = root == "NorriVan.SimpleAni.SimpleAniBody" ? "<Component type=\"NorriVan.SimpleAni.SimpleAniSrc\"><Field name=\"aniBody\" ref=\"Task\"/></Component>" : "";
             Open(Package("Task", tag, "<Prefab" + (tag == "cuss" ? " scene=\"Task\"" : "") + "><GameObject name=\"Task\"><Component type=\"" + root + "\"/>" + extra
                 + "<Component type=\"NorriVan.Tests.Bundle.RecordingMission\"/></GameObject></Prefab>",
                 "<" + configRoot + "><part name=\"任务\"/><commonMissionSrc title=\"装配\"/></" + configRoot + ">"));
-            Until(() => RecordingMission.calls.Count == 3);
-            Assert.Equal(new[] { "OverrideSrcInfo 装配", "AddSrcOpDataContainer", "InitializeUI " + cell + " False" }, RecordingMission.calls);
+            string[] calls = { "OverrideSrcInfo 装配", "AddSrcOpDataContainer", "InitializeUI " + cell + " False" };
+            if (configRoot == "other" || root == "NorriVan.SimpleAni.SimpleAniSrc") calls = calls.Skip(1).ToArray();
+            Until(() => RecordingMission.calls.Count == calls.Length);
+            Assert.Equal(calls, RecordingMission.calls);
         }
 
         [Fact]

@@ -166,6 +166,24 @@ namespace NorriVan.Tests.Editor
             Assert.Contains(logs, l => l.StartsWith("Dialog \"错误\": 授权检测失败: 编辑插件未获授权（403）"));
         }
 
+        [Fact]
+        public void AFreeStandingSceneWhoseSourceIsNotPickedStillFinishesItsPreview()
+        {
+            // 两个场景源都不以 CussRoot 开头：取不到场景源，预览照样建完界面，不抛异常
+            string dir = Path.Combine(persistentDir, "Two"), scene = Path.Combine(dir, "Twoscene.xml");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(scene, "<Prefab scene=\"Two/Twoscene\"><GameObject name=\"Hall\"><Component type=\"NorriVan.CustomScene.CustomSceneSrc\"/></GameObject>"
+                + "<GameObject name=\"Room\"><Component type=\"NorriVan.CustomScene.CustomSceneSrc\"/></GameObject></Prefab>");
+            AssetBundle bundle = AssetBundle.LoadFromFile(scene);
+            SceneManager.LoadScene("Two/Twoscene");
+            bundle.Unload(false);
+            GameObject cells = Find(Cells);
+            cells.GetComponentInChildren<TFCustomSceneUICell>(true).curCustomSceneSrc = GameObject.Find("Hall").GetComponent<CustomSceneSrc>();
+            cells.SetActive(true);
+            Engine.Step(5);
+            Assert.DoesNotContain(logs, l => l.StartsWith("System.NullReferenceException"));
+        }
+
         [Theory]
         [InlineData("NorriVan.CustomScene.CustomSceneSrc", "cuss")]
         [InlineData("NorriVan.Pano.PanoTriggerSrc", "pano")]

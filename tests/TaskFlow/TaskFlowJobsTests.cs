@@ -84,6 +84,12 @@ namespace NorriVan.Tests.TaskFlow
             Open("NoXml.gtf");
             Transform cells = Find(Cell).transform.parent;
             Assert.Equal("照明电路", cells.GetChild(cells.childCount - 1).Find("TaskStepViewer/TitleBar/MissionText").GetComponent<Text>().text);
+
+            // 根元素不对的配置不复写，面板照样建起
+            File.Copy(Path.Combine(flowDir, "Lesson.gtf"), Path.Combine(flowDir, "OtherRoot.gtf"));
+            File.WriteAllText(Path.Combine(flowDir, "OtherRoot.xml"), "<other nameOfMission=\"别的\"/>");
+            Open("OtherRoot.gtf");
+            Assert.Equal("照明电路", cells.GetChild(cells.childCount - 1).Find("TaskStepViewer/TitleBar/MissionText").GetComponent<Text>().text);
         }
 
         [Fact]
