@@ -34,6 +34,7 @@ namespace NorriVan.CommonStep
         private Text analysisText;
 
         private bool haveStandardAnswer;
+        private bool answerWrong;
 
         private void Awake()
         {
@@ -218,6 +219,7 @@ namespace NorriVan.CommonStep
                         if (!targetStep.inputItemInfoList[i].answerRight)
                         {
                             //证明这个字段回答错误了
+                            answerWrong = true;
                             analysisStr += targetStep.inputItemInfoList[i].analysisStr;
                         }
                     }
@@ -230,9 +232,9 @@ namespace NorriVan.CommonStep
                 ExecuteTrigger();
                 return;
             }
-            // The analysis string is non-empty only when some wrong item had analysis text. A
-            // wrong item with empty analysis text therefore costs no score.
-            if (haveStandardAnswer && !string.IsNullOrEmpty(analysisStr))
+            // A wrong item costs the score even when it has no analysis text; the deduction
+            // message then falls back to a plain one.
+            if (haveStandardAnswer && answerWrong)
             {
                 targetStep.MinusOperateScoreOfStepByRatio(1, analysisStr != "" ? analysisStr : "回答错误扣分；");
                 analysisTran.gameObject.SetActive(true);

@@ -54,13 +54,13 @@ namespace NorriVan.CommonStep
                 eventStatuses[curStatusNum].exitStatusEvent?.Invoke();
             }
 
-            // An out-of-range value fires no enter event and leaves curStatusNum unchanged, so
-            // Update tries again every frame.
+            // An out-of-range value fires no enter event but is still recorded, so Update does
+            // not exit again every frame and a return to the old status enters it again.
             if (myDatum.value >= 0 && myDatum.value < eventStatuses.Length)
             {
                 eventStatuses[myDatum.value].enterStatusEvent?.Invoke();
-                curStatusNum = myDatum.value;
             }
+            curStatusNum = myDatum.value;
         }
     }
 }

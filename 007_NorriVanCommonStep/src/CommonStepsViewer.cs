@@ -523,7 +523,7 @@ namespace NorriVan.CommonStep
                                 {
                                     stepTemp.statusImg.color = Color.white;
                                 }
-                                stepTemp.myTipsBtn.interactable = true;
+                                stepTemp.myTipsBtn.interactable = !commonMissionSrc.IsExamine;//考核模式下就锁掉提示按钮
                                 stepTemp.myAutoExecuteBtn.interactable = true;
                                 stepTemp.myUndoBtn?.interactable = false;
                             }

@@ -32,8 +32,7 @@ namespace NorriVan.TaskFlow
                     Debug.LogError(this.transform.name + "上的CommonIntDriveStatus组件的myDatum参数没指定数据组件。");
                     return;
                 }
-                // Only a change of value fires a transition. An out-of-range value never updates
-                // curStatusNum, so it retries every frame.
+                // Only a change of value fires a transition.
                 if (myDatum.value != curStatusNum)
                 {
                     DriveStatus();
@@ -49,8 +48,8 @@ namespace NorriVan.TaskFlow
                 return;
             }
 
-            // The current state's exit event runs even when the new value is out of range, and
-            // curStatusNum is then left unchanged.
+            // The current state's exit event runs even when the new value is out of range; the
+            // value is then recorded, so a later return to the old index enters it again.
             if (curStatusNum >= 0 && curStatusNum < eventStatuses.Length)
             {
                 if (eventStatuses[curStatusNum].exitStatusEvent != null)
@@ -61,9 +60,8 @@ namespace NorriVan.TaskFlow
             {
                 if (eventStatuses[myDatum.value].enterStatusEvent != null)
                     eventStatuses[myDatum.value].enterStatusEvent();
-
-                curStatusNum = myDatum.value;
             }
+            curStatusNum = myDatum.value;
 
         }
     }

@@ -29,6 +29,7 @@ namespace NorriVan.Tests.Mission
             StartMission();
             Assert.True(mission.IsExamine);
             Assert.False(viewer.Find("MissionView/Status/IsExamToggle").GetComponent<Toggle>().interactable);
+            Assert.False(viewer.Find("StepsView/Content/Group0/Step0/StatusPanels/TipsBtn").GetComponent<Button>().interactable);   // 考核模式下没有提示
             Assert.True(Step<CommonStepBase>("Prepare/Power").IsActiveStep);
             Assert.False(Step<CommonStepBase>("Prepare/Beaker").IsActiveStep);
             Assert.False(Step<CommonStepBase>("Check/Quiz").IsActiveStep);

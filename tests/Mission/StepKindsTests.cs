@@ -136,6 +136,23 @@ namespace NorriVan.Tests.Mission
         }
 
         [Fact]
+        public void AWrongInputWithoutAnalysisTextStillCostsTheStepScore()
+        {
+            OpenMission("Kinds");
+            StartMission();
+            Step<CommonInputFieldStep>("Ops/Input").inputItemInfoList[0].analysisStr = "";
+            ClickAt(Part("Scene/Form"));
+            Engine.StepSeconds(0.4f);
+            Transform form = Object.FindObjectOfType<CommonInputFieldTrigger>().transform;
+            form.GetComponentInChildren<InputField>().text = "6%";
+            Press(form.Find("Bottom/ConfirmBtn").gameObject);
+            Press(form.Find("Bottom/ConfirmBtn").gameObject);   // 读过（空的）解析后再确定
+            Respond();
+            Assert.True(Kind("Input").IsFinished);
+            Assert.Equal(0f, Kind("Input").GetScore);
+        }
+
+        [Fact]
         public void WindowStepsGradeDialogueTextInputSpokenAnswerAnd3DChoice()
         {
             OpenMission("Kinds");

@@ -110,6 +110,11 @@ namespace NorriVan.Tests.TaskFlow
             Engine.Step(2);
             Datum<TaskIntDatum>("Mode").SetValue("2");
             Engine.Step(2);
+            // 超出状态表的值只退出一次当前状态，回到原值时再次进入
+            Datum<TaskIntDatum>("Mode").SetValue("5");
+            Engine.Step(2);
+            Datum<TaskIntDatum>("Mode").SetValue("2");
+            Engine.Step(2);
             Assert.Equal(45f, Obj("Needle").localEulerAngles.z, 2);
             Assert.Equal(0.2f, Obj("Marker").localPosition.x, 3);
             Assert.Equal(1f, Obj("Bar").localScale.y, 3);
@@ -117,7 +122,8 @@ namespace NorriVan.Tests.TaskFlow
             Assert.Equal(0.5f, Obj("Fan").GetComponent<Animator>().standInStateNormalizedTime, 3);
             Assert.Equal(1f, Obj("Bulb").GetComponent<Light>().intensity, 3);
             Assert.Equal("0.5V", Obj("Meter").GetComponent<TextMesh>().text);
-            Assert.Equal("+1-1+2", log);
+            // 开场几帧里状态表还空着，值 0 已记为当前状态，所以先退出 0
+            Assert.Equal("-0+1-1+2-2+2", log);
         }
 
         [Fact]
