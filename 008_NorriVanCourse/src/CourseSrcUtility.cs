@@ -1701,7 +1701,7 @@ namespace NorriVan.Course
             FileInfo[] files = oriDir.GetFiles();
             foreach (FileInfo file in files)
             {
-                File.Copy(file.FullName, Path.Combine(destDir.FullName, file.Name));
+                File.Copy(file.FullName, Path.Combine(destDir.FullName, file.Name), true);
             }
             DirectoryInfo[] subDirs = oriDir.GetDirectories();
             foreach (DirectoryInfo dir in subDirs)

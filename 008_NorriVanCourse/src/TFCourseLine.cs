@@ -73,8 +73,9 @@ namespace NorriVan.Course{
 			if (xmlNodes == null || xmlNodes.Count == 0) {
 				xmlNodes = myXmlNode.SelectNodes ("src");
 			}
+			SourcesList.Clear ();
 			if (xmlNodes != null && xmlNodes.Count > 0) {
-				// Sources are appended, so calling this again adds a second copy of each source.
+				// The document's sources replace the list, so calling this again adds no copies.
 				for (int i = 0, len = xmlNodes.Count; i < len; i++) {
 					Debug.Log (xmlNodes[i].ToString ());
 					TFSrcCell source =CourseSrcUtility.instance.MakeSrcCell(xmlNodes[i],"");

@@ -80,8 +80,8 @@ namespace NorriVan.Course {
 
         /// <summary>
         /// The fields are re-read only when the name is empty or updateInfo is set. The
-        /// non-short-circuit "|" makes no difference here. Items are always appended, never
-        /// cleared, so calling this twice duplicates the list.
+        /// non-short-circuit "|" makes no difference here. The item list is replaced by the
+        /// document's items.
         /// </summary>
         public void LoadContent(XmlDocument _xDoc, bool updateInfo = false){
             //重新获取资源列表
@@ -99,6 +99,7 @@ namespace NorriVan.Course {
             }            
             XmlNode n = _xDoc.SelectSingleNode("subject");
             XmlNodeList Xl = n.SelectNodes("src");
+            this.sourcesList.Clear();
             for(int i = 0,imax = Xl.Count; i < imax; i++){
                 TFSrcCell newSrcCell = CourseSrcUtility.instance.MakeSrcCell(Xl[i],"");
                 if (newSrcCell is TFSource) {

@@ -1133,11 +1133,13 @@ namespace NorriVan.Pano
             if (bgAudioIsPlaying)
             {
                 bgAudioSource.Play();
+                bgAudioIsPlaying = false;
             }
             
             if (mediaIsPlaying)
             {
                 panoVideoRenderer.Play();
+                mediaIsPlaying = false;
             }
 
         }

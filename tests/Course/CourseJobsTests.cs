@@ -66,10 +66,17 @@ namespace NorriVan.Tests.Course
         public void SubjectAndCourseLineFilesOpenTheirLists()
         {
             Write("readme.txt", "t");
-            CourseSrcUtility.instance.GeneralLoad(Write("one.subject", "<subject id=\"s\" name=\"单节\"><intro>i</intro><tags><tag>x</tag></tags><!-- c --><src name=\"节文本\" url=\"" + Path.Combine(dataDir, "readme.txt") + "\"/></subject>"));
+            string subjectUrl = Write("one.subject", "<subject id=\"s\" name=\"单节\"><intro>i</intro><tags><tag>x</tag></tags><!-- c --><src name=\"节文本\" url=\"" + Path.Combine(dataDir, "readme.txt") + "\"/></subject>");
+            TFSubject subject = new TFSubject(subjectUrl + "|");
+            GeneralSourceViewAPI.Instance.OpenTFSrcCell(subject, null, null);
             Until(() => Shown(View + "/CourseWin"));
             Assert.Equal(2, Find(Rows).transform.childCount);
             Assert.NotNull(Find(Rows + "/节文本"));
+            // 再次载入（刷新）时列表被文件中的条目替换，不重复
+            XmlDocument doc = new XmlDocument();
+            doc.Load(subjectUrl);
+            subject.LoadContent(doc, true);
+            Assert.Single(subject.SourcesList);
 
             CourseSrcUtility.instance.GeneralLoad(Write("one.courseline", "<courseLine id=\"l\" name=\"线\"><intro>i</intro><src name=\"线文本\" url=\"" + Path.Combine(dataDir, "readme.txt") + "\"/></courseLine>"));
             Until(() => Find(Rows + "/线文本") != null);
@@ -214,6 +221,11 @@ namespace NorriVan.Tests.Course
             Until(() => copied != null);
             Assert.Equal("Custom/cube[cuso]/Windows/cube.cuso", copied.Replace('\\', '/'));
             Assert.True(File.Exists(Path.Combine(persistentDir, "Custom", "cube[cuso]", "cube.xml")));
+            // 同名包已存在：确认替换后覆盖导入
+            copied = null;
+            CourseSrcUtility.instance.CopySrcToPersitentPath(bundle, url => copied = url, null);
+            Click(Canvas + "/MsgWin/MsgPanel/OkBtn");
+            Until(() => copied != null);
 
             string removed = null;
             CourseSrcUtility.instance.RemoveCustomSourceFromPersitentPath(copied, url => removed = url, null);

@@ -167,7 +167,12 @@ namespace NorriVan.Tests.InterAniPano
 
             ClickObj(Find(Main + "/NodesViewer/Groups/PanoGroup(Clone)/FuncPanels/FuncPanel/AudioBtn").GetComponent<Button>());   // the group's music loads
             Until(() => Player.bgAudioSource.clip != null && Player.bgAudioSource.clip.name == "g" && Player.bgAudioSource.isPlaying);
+            TFPanoUICell card = Object.FindObjectOfType<TFPanoUICell>();
+            card.HideSrc(); card.ShowSrc();                                           // 隐藏再显示：音乐接着播放
+            Assert.True(Player.bgAudioSource.isPlaying);
             Click(Main + "/BgAudioToggle");
+            Assert.False(Player.bgAudioSource.isPlaying);
+            card.HideSrc(); card.ShowSrc();                                           // 暂停后的音乐不被重新播放
             Assert.False(Player.bgAudioSource.isPlaying);
             ClickObj(Find(Main + "/NodesViewer/Groups/PanoGroup(Clone)/FuncPanels/FuncPanel/IntroBtn").GetComponent<Button>());
             Until(() => IntroTexts == "一楼简介");
